@@ -1,0 +1,7 @@
+namespace DraleDex.PackageUpdater
+{
+    interface IPackageUpdater
+    {
+        void SearchForUpdate();
+    }
+}

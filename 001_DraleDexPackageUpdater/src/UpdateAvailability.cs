@@ -1,0 +1,10 @@
+namespace DraleDex.PackageUpdater;
+
+public enum UpdateAvailability
+{
+    UpToDate,
+    Available,
+    Required,
+    Error,
+    Unknown,
+}

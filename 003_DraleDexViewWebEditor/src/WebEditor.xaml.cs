@@ -1,0 +1,26 @@
+using System.Windows;
+using DraleDex.ViewModels.WebEditor;
+
+namespace DraleDex.View.WebEditor
+{
+    /// <summary>
+    /// WebEditor
+    /// </summary>
+    public partial class WebEditor : Window
+    {
+        public WebEditor(WebEditorViewModel viewModel)
+        {
+            DataContext = viewModel;
+            Width = SystemParameters.PrimaryScreenWidth > 1550 ? 1550 : SystemParameters.PrimaryScreenWidth > 1400 ? 1400 : 1200;
+            Height = SystemParameters.PrimaryScreenHeight > 700 ? 700 : 600;
+            InitializeComponent();
+            IsKeyboardFocusedChanged += (sender, args) =>
+            {
+                if ((bool)args.NewValue)
+                {
+                    viewModel.webView.Focus();
+                }
+            };
+        }
+    }
+}

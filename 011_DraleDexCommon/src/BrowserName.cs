@@ -1,0 +1,7 @@
+namespace DraleDex.Common;
+
+public enum BrowserName
+{
+    Chrome,
+    Edge
+}

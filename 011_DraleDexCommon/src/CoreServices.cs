@@ -1,0 +1,8 @@
+namespace DraleDex.Common;
+
+public enum CoreServices
+{
+    Paraphrasing,
+    Summarization,
+    Translation
+}

@@ -1,0 +1,8 @@
+namespace DraleDex.Common.Models.AssistantSidebar;
+
+public enum SidebarReplacementType
+{
+    None,
+    FullWord,
+    Phrase
+}

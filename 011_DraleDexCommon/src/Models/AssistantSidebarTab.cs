@@ -1,0 +1,8 @@
+namespace DraleDex.Common.Models;
+
+public enum AssistantSidebarTab
+{
+    GrammarChecker,
+    AIChat,
+    Paraphraser
+}

@@ -1,0 +1,9 @@
+namespace DraleDex.Common.Models;
+
+public enum GrammarCheckerState
+{
+    NoErrors,
+    NothingToCheck,
+    IsProcessing,
+    ErrorsFound
+}

@@ -1,0 +1,10 @@
+namespace DraleDex.Common.Models;
+
+public enum HostAppTab
+{
+    Home,
+    WritingStudio,
+    AiChat,
+    Insider,
+    Settings
+}

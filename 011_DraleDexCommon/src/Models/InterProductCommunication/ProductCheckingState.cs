@@ -1,0 +1,7 @@
+namespace DraleDex.Common.Models.InterProductCommunication;
+
+public enum ProductCheckingState
+{
+    Enabled,
+    Disabled
+}

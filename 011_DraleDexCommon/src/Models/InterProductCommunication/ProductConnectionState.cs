@@ -1,0 +1,8 @@
+namespace DraleDex.Common.Models.InterProductCommunication;
+
+public enum ProductConnectionState
+{
+    Disconnected,
+    Connecting,
+    Connected
+}

@@ -1,0 +1,10 @@
+namespace DraleDex.Common.Models.InterProductCommunication;
+
+public enum ProductType
+{
+    Unknown,
+    ChromeExtension,
+    EdgeExtension,
+    WebApp,
+    WordPlugin
+}

@@ -1,0 +1,7 @@
+namespace DraleDex.Common.Models.TextSelection;
+
+public enum TextSelectionResolutionMode
+{
+    Exact,
+    Sentence
+}

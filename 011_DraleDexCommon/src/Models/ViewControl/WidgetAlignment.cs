@@ -1,0 +1,9 @@
+namespace DraleDex.Common.Models.ViewControl;
+
+public enum WidgetAlignment
+{
+    TopLeft,
+    TopRight,
+    BottomLeft,
+    BottomRight
+}

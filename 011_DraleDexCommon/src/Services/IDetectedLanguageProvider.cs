@@ -1,0 +1,6 @@
+namespace DraleDex.Common.Services;
+
+public interface IDetectedLanguageProvider
+{
+    string LanguageCode { get; }
+}

@@ -1,0 +1,6 @@
+namespace DraleDex.ViewModels.AssistantSidebar.Components;
+
+public sealed record SidebarTabAnalytics(
+    string EventName,
+    string Action,
+    string ActionSource);

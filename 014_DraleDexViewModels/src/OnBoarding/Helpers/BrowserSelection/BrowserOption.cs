@@ -1,0 +1,8 @@
+namespace DraleDex.ViewModels.OnBoarding.Helpers.BrowserSelection
+{
+    public enum BrowserOption
+    {
+        Chrome,
+        Edge
+    }
+}

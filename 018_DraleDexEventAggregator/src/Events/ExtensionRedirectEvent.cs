@@ -1,0 +1,7 @@
+using DraleDex.Common;
+
+namespace DraleDex.EventAggregator.Events;
+
+public class ExtensionRedirectEvent : IEvent
+{
+}

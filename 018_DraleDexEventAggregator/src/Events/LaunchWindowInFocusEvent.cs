@@ -1,0 +1,5 @@
+using DraleDex.Common;
+
+namespace DraleDex.EventAggregator.Events;
+
+public class LaunchWindowInFocusEvent : IEvent;

@@ -1,0 +1,40 @@
+using System;
+using System.Threading;
+
+namespace DraleDex.Threading;
+
+public interface IWorkerThread
+{
+	/// <summary>
+	/// Gets whether the current thread is this worker thread
+	/// </summary>
+	bool IsCurrent { get; }
+
+	/// <summary>
+	/// Gets apartment state of thread
+	/// </summary>
+	ApartmentState ApartmentState { get; }
+
+	/// <summary>
+	/// Wakes the thread and causes a NotifyIdle event
+	/// </summary>
+	void Wake();
+
+	/// <summary>
+	/// Executes an action and returns immediately
+	/// </summary>
+	void Run(Action action);
+
+	/// <summary>
+	/// Executes an action and waits for it to finish
+	/// </summary>
+	void ExecuteSync(Action action, bool prioritized = false);
+
+	/// <summary>
+	/// Executes an action with timeout and waits for it to finish
+	/// </summary>
+	/// <param name="action">Action to execute</param>
+	/// <param name="timeout">Maximum time to wait for completion</param>
+	void ExecuteSync(Action action, TimeSpan timeout, bool prioritized = false)
+		=> ExecuteSync(action, prioritized);
+}

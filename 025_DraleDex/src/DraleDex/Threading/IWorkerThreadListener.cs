@@ -1,0 +1,6 @@
+namespace DraleDex.Threading;
+
+public interface IWorkerThreadListener
+{
+    void OnIdle();
+}

@@ -1,0 +1,42 @@
+using DraleDex.AppSettings;
+using DraleDex.Common;
+using DraleDex.ViewModels.HostApp;
+using GalvaVio.View.AssistantSidebar;
+using System.Windows;
+
+namespace DraleDex.View.HostApp
+{
+    public partial class HostApp : Window
+    {
+        public HostApp(
+            HostAppViewModel hostAppViewModel,
+            IAppSettings appSettingsContext,
+            ISidePanelService sidePanelService
+        )
+        {
+            InitializeComponent();
+            DataContext = hostAppViewModel;
+
+            if (!Flags.IsGalvavio || appSettingsContext.GetSuccessAnimationShown())
+            {
+                SuccessLottieAnimation.Visibility = Visibility.Collapsed;
+            }
+            
+            Activated += (s, e) =>
+            {
+                if (!appSettingsContext.GetSuccessAnimationShown())
+                {
+                    SuccessLottieAnimation.PlayAnimation();
+                    appSettingsContext.SetSuccessAnimationShown();
+                }
+
+                sidePanelService.CloseAndRestore();
+            };
+
+            SuccessLottieAnimation.OnStop += (s, e) =>
+            {
+                SuccessLottieAnimation.Visibility = Visibility.Collapsed;
+            };
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Net;
+
+namespace DraleDex.CoreChecker.EnvironmentFunctionality
+{
+    internal static class CookieContainerHolder
+    {
+        internal static CookieContainer CookieContainer = new CookieContainer();
+    }
+}

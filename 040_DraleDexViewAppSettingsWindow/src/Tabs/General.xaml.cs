@@ -1,0 +1,22 @@
+/*
+ * Code-behind for the General tab, which scrolls to the top on load; the window hides its hotkey
+ * panel and separator by name.
+ */
+using System.Windows;
+using System.Windows.Controls;
+
+namespace DraleDex.View.AppSettingsWindow.Tabs;
+
+public partial class General : UserControl
+{
+    public General()
+    {
+        InitializeComponent();
+    }
+
+    private void ScrollViewer_Loaded(object sender, RoutedEventArgs e)
+    {
+        if (sender is ScrollViewer scrollViewer)
+            scrollViewer.ScrollToVerticalOffset(0.0);
+    }
+}

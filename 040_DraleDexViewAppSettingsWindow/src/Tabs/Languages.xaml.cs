@@ -1,0 +1,22 @@
+/*
+ * Code-behind for the Languages tab, which scrolls to the top on load; the window reaches into it
+ * for the language selector.
+ */
+using System.Windows;
+using System.Windows.Controls;
+
+namespace DraleDex.View.AppSettingsWindow.Tabs;
+
+public partial class Languages : UserControl
+{
+    public Languages()
+    {
+        InitializeComponent();
+    }
+
+    private void ScrollViewer_Loaded(object sender, RoutedEventArgs e)
+    {
+        if (sender is ScrollViewer scrollViewer)
+            scrollViewer.ScrollToVerticalOffset(0.0);
+    }
+}
