@@ -23,6 +23,12 @@ public class AutomationConstants
 
     public const string ButtonClassName = "Button";
 
+    public const int UIA_EditControlTypeId = 50004;
+    public const int UIA_ListControlTypeId = 50008;
+    public const int UIA_GroupControlTypeId = 50026;
+    public const int UIA_WindowControlTypeId = 50032;
+    public const int UIA_PaneControlTypeId = 50033;
+
     public const string TrayHostClass = "Shell_TrayWnd";
 
     public const string TrayExtensionClass = "TopLevelWindowForOverflowXamlIsland";

@@ -14,4 +14,5 @@ public enum OutlookFieldId
     Body = 4,
     [StringValue("4101")]
     Subject = 5,
+    MessageBody = Body,
 }

@@ -1,7 +1,7 @@
 namespace Windows.Win32;
 
-[System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.298+e4a7320acd.RR")]
-internal class UnhookWindowsHookExSafeHandle : System.Runtime.InteropServices.SafeHandle
+[global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.298+e4a7320acd.RR")]
+internal class UnhookWindowsHookExSafeHandle : global::System.Runtime.InteropServices.SafeHandle
 {
     internal UnhookWindowsHookExSafeHandle() : base(INVALID_HANDLE_VALUE, true)
     {
@@ -25,5 +25,5 @@ internal class UnhookWindowsHookExSafeHandle : System.Runtime.InteropServices.Sa
         return (bool)PInvoke.UnhookWindowsHookEx((Windows.Win32.UI.WindowsAndMessaging.HHOOK)this.handle);
     }
 
-    private static readonly nint INVALID_HANDLE_VALUE = new System.IntPtr(-1);
+    private static readonly nint INVALID_HANDLE_VALUE = new global::System.IntPtr(-1);
 }

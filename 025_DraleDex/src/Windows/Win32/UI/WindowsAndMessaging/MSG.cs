@@ -39,5 +39,5 @@ internal struct MSG
     /// <para>Type: <b><see cref="System.Drawing.Point">POINT</see></b></para>
     /// <para>The cursor position, in screen coordinates, when the message was posted.</para>
     /// </summary>
-    internal System.Drawing.Point pt;
+    internal global::System.Drawing.Point pt;
 }
