@@ -14,24 +14,24 @@ namespace DraleDex.Analytics
         /// Track event in the analytics backend.
         /// </summary>
         /// <param name="eventName">Event</param>
-        /// <param name="context">Context</param>
-        /// <param name="type">Event Type</param>
+        /// <param name="category">Context</param>
+        /// <param name="action">Event Type</param>
         /// <param name="app">Active App</param>
         /// <param name="value">Event Value</param>
-        /// <param name="additionalProperties">Additional event properties to merge with the default event properties</param>
+        /// <param name="properties">Additional event properties to merge with the default event properties</param>
         /// <param name="lazyProperties">Optional deferred evaluator for additional event properties. Resolved inside the queued tracking callback.</param>
-        void TrackEvent(string eventName, string context, string type, string app = "", string value = "", Dictionary<string, object> additionalProperties = null, Func<Dictionary<string, object>> lazyProperties = null);
+        void TrackEvent(string eventName, string category, string action = "user", string app = "", string value = "", Dictionary<string, object> properties = null, Func<Dictionary<string, object>> lazyProperties = null);
 
         /// <summary>
         /// Track action in the analytics backend.
         /// </summary>
-        /// <param name="eventName">Event</param>
+        /// <param name="category">Event</param>
         /// <param name="action">Action</param>
-        /// <param name="actionSource">Action Source</param>
-        /// <param name="type">Event Type</param>
-        /// <param name="app">Active App</param>
-        /// <param name="customEventProperties">Additional event properties</param>
-        void TrackAction(string eventName, string action, string actionSource, string type, string app = "", Dictionary<string, object> customEventProperties = null);
+        /// <param name="source">Action Source</param>
+        /// <param name="appState">Event Type</param>
+        /// <param name="product">Active App</param>
+        /// <param name="data">Additional event properties</param>
+        void TrackAction(string category, string action, string source, string appState = "user", string product = "", Dictionary<string, object> data = null);
 
         /// <summary>
         /// Track custom event in the analytics backend with custom event properties.

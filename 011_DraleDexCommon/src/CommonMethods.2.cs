@@ -2,6 +2,8 @@ using System.Collections;
 using System.Collections.Specialized;
 using System.Diagnostics;
 using System.Drawing;
+using System.IO;
+using System.Management;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows;
@@ -11,10 +13,9 @@ using DraleDex.Common.Models;
 using DraleDex.Common.Models.Controller;
 using DraleDex.Common.Models.InterProductCommunication;
 using DraleDex.LanguageResource;
-using DraleDex.UIAccess.Common.Win32;
 using Microsoft.Win32;
 using NLog;
-using static DraleDex.Common.Models.Constants;
+using static DraleDex.Common.Constants;
 
 namespace DraleDex.Common;
 
@@ -129,7 +130,7 @@ public static partial class CommonMethods
         return languages;
     }
 
-    public static string ToQueryString(NameValueCollection nvc)
+    public static string ToQueryString(this NameValueCollection nvc)
     {
         var sb = new StringBuilder("?");
 
@@ -159,6 +160,12 @@ public static partial class CommonMethods
 
         var value = key.GetValue("MachineGuid") as string;
         return string.IsNullOrWhiteSpace(value) ? null : value;
+    }
+
+    public static string? GetProcessorId()
+    {
+        using var searcher = new ManagementObjectSearcher("SELECT ProcessorId FROM Win32_Processor");
+        return searcher.Get().Cast<ManagementObject>().Select(processor => processor["ProcessorId"] as string).FirstOrDefault();
     }
 
     public static string GetDeviceId()

@@ -6,6 +6,12 @@ using DraleDex.Common.Models.InterProductCommunication;
 
 namespace DraleDex.Common;
 
+public delegate void AppNavigation(string url);
+
+public delegate void ApplyMouseHoverThresholds(int mouseThrottleMs, int hoverStartDelayMs, int hoverEndDelayMs);
+
+public delegate void ApplyUpdate();
+
 public delegate void ClearSentenceHighlights();
 
 public delegate void CloseApplication();

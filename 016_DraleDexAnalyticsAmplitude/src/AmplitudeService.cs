@@ -43,14 +43,14 @@ public class AmplitudeService
         _versionNumber = Assembly.GetEntryAssembly()?.GetName().Version?.ToString() ?? "0.0.0.0";
     }
     
-    public void SetUserProperties(string userId, string deviceId, bool authenticated, bool premium, Dictionary<string, object> userProperties = null, string country = "N/A")
+    public void SetUserProperties(string userId, string deviceId, bool userIsAuthenticated, bool userIsPremium, Dictionary<string, object> additionalUserProperties = null, string country = "N/A")
     {
         _userId = userId;
         _deviceId = deviceId;
-        _userProperties = userProperties;
+        _userProperties = additionalUserProperties;
         _country = country;
-        _authenticated = authenticated;
-        _premium = premium;
+        _authenticated = userIsAuthenticated;
+        _premium = userIsPremium;
     }
     
     public void Track(string eventName, Dictionary<string, object> eventSpecificProperties = null)

@@ -14,6 +14,7 @@ using DraleDex.GeoIP;
 using DraleDex.GeoIP.Models;
 using Newtonsoft.Json;
 using NLog;
+using ViewControl = DraleDex.Common.Models.ViewControl;
 
 namespace DraleDex.AppSettings;
 

@@ -9,7 +9,7 @@ namespace DraleDex.LanguageResource
 {
     public static class LocalizationProvider
     {
-        public enum CultureLanguagesName { de, fr, es, en, nl, pt_BR }
+        public enum CultureLanguagesName { de, fr, es, en, nl, pt_BR, pt = pt_BR }
         public static CultureLanguagesName AppLanguages { get; set; } = LanguageCodeToCultureLanguagesName(CultureInfo.CurrentUICulture.Name);
 
         private static readonly List<DependencyObject> ContentObjects;

@@ -4,5 +4,8 @@ public enum AssistantSidebarTab
 {
     GrammarChecker,
     AIChat,
-    Paraphraser
+    Paraphraser,
+    Commands = GrammarChecker,
+    AiChatbot = AIChat,
+    AiChatHistory = GrammarChecker
 }

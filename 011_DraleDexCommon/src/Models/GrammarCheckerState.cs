@@ -2,8 +2,8 @@ namespace DraleDex.Common.Models;
 
 public enum GrammarCheckerState
 {
-    NoErrors,
-    NothingToCheck,
-    IsProcessing,
-    ErrorsFound
+    NoMistakesFound,
+    NoText,
+    CheckInProgress,
+    HasErrors
 }

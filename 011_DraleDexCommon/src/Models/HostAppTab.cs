@@ -6,5 +6,7 @@ public enum HostAppTab
     WritingStudio,
     AiChat,
     Insider,
-    Settings
+    Settings,
+    Chat = AiChat,
+    CheckText = Home
 }

@@ -8,5 +8,6 @@ public enum KeyModifier
     Ctrl = 2,
     Shift = 4,
     Win = 8,
+    CtrlShift = Ctrl | Shift,
     NoRepeat = 0x4000
 }

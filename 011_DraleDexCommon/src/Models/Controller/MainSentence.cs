@@ -1,4 +1,3 @@
-using DraleDex.Common.Models.ToolBox;
 using NLog;
 using System;
 using System.Collections.Generic;
@@ -26,7 +25,7 @@ public class MainSentence
     public List<MainPhrase> Phrases = new();
     public Paragraph[] Paragraphs = Array.Empty<Paragraph>();
     public List<Rectangle> Positions = new();
-    public List<Models.RedLine.RedLineError> Highlights = new();
+    public List<Models.RedLineError> Highlights = new();
     public string HighlightColor { get; set; } = CommonMethods.TryGetColor("BrandDefault", "#5C4CFF");
 
     public string CombinedPhrases { get; set; } = string.Empty;

@@ -1,5 +1,3 @@
-using DraleDex.Common.UserConfig;
-
 namespace DraleDex.Common.Models.CoreChecker;
 
 /// <summary>

@@ -5,5 +5,6 @@ public enum WidgetAlignment
     TopLeft,
     TopRight,
     BottomLeft,
-    BottomRight
+    BottomRight,
+    Right = BottomRight
 }

@@ -1,6 +1,6 @@
 using System.Windows.Input;
 
-namespace DesktopErrorFinder.UIOverlay.Commands;
+namespace DraleDex.Common.Commands;
 
 /// <summary>
 /// Wraps a parameterless action as an ICommand. Its can-execute answer is fixed when the command is
