@@ -2,12 +2,11 @@ using System.Collections.Concurrent;
 using Interop.UIAutomationClient;
 using DraleDex.AppSettings;
 using DraleDex.Common;
-using DraleDex.Common.Constants;
+using static DraleDex.Common.Constants;
 using DraleDex.Common.Extensions;
 using DraleDex.Common.Models;
 using DraleDex.Common.Models.Controller;
 using DraleDex.Common.Models.CoreChecker;
-using DraleDex.UIAccess.Abstractions;
 using DraleDex.UIAccess.AppArchetypes;
 using DraleDex.UIAccess.Bridge;
 using DraleDex.UIAccess.Common.Model;
@@ -173,7 +172,7 @@ namespace DraleDex.UIAccess
 
 
         #region Methods
-        public void RefreshEnabledApplications(List<Common.Models.SupportedApplication> applicationList)
+        public void RefreshEnabledApplications(List<SupportedApplication> applicationList)
         {
             _enabledProcesses.Clear();
             SupportedProcessList.Clear();

@@ -7,7 +7,7 @@
  */
 using System;
 using System.Collections.Generic;
-using DraleDex.Common.Constants;
+using static DraleDex.Common.Constants;
 using DraleDex.Common.Models;
 using DraleDex.Common.Models.CoreChecker;
 using DraleDex.Common.Models.Controller;

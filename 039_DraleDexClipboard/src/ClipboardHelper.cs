@@ -1,8 +1,8 @@
 using System.Runtime.InteropServices;
 using System.Threading;
-using Clipboard = System.Windows.Clipboard;
-
 namespace DraleDex.Clipboard;
+
+using Clipboard = System.Windows.Clipboard;
 
 public static class ClipboardHelper
 {

@@ -8,7 +8,6 @@ using DraleDex.Clipboard.Native;
 using NLog;
 using RtfPipe;
 using DraleDex.LanguageResource;
-using Clipboard = System.Windows.Clipboard;
 using DataFormats = System.Windows.DataFormats;
 using DataObject = System.Windows.DataObject;
 using Forms = System.Windows.Forms;
@@ -19,6 +18,8 @@ using MSG = System.Windows.Interop.MSG;
 using WindowInteropHelper = System.Windows.Interop.WindowInteropHelper;
 
 namespace DraleDex.Clipboard;
+
+using Clipboard = System.Windows.Clipboard;
 
 public class ClipboardTool
 {

@@ -8,7 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Interop.UIAutomationClient;
 using DraleDex.Common;
-using DraleDex.Common.Constants;
+using static DraleDex.Common.Constants;
 using DraleDex.Hooks;
 using DraleDex.UIAccess.Common.Model;
 using DraleDex.UIAccess.Helpers;
@@ -1212,7 +1212,7 @@ namespace DraleDex.UIAccess.AppArchetypes
                     var noFindCondition = AutomationAction.Invoke().Automation.CreatePropertyCondition(
                         (int)UIA_PropertyIds.UIA_AutomationIdPropertyId, automationId);
                     var controlCondition = AutomationAction.Invoke().Automation.CreatePropertyCondition(
-                        (int)UIA_PropertyIds.UIA_ControlTypeIdPropertyId, (int)UIA_ControlTypeIds.UIA_EditControlTypeId);
+                        (int)UIA_PropertyIds.UIA_ControlTypePropertyId, (int)UIA_ControlTypeIds.UIA_EditControlTypeId);
                     var combined = AutomationAction.Invoke().Automation.CreateAndCondition(
                         noFindCondition, controlCondition);
 
@@ -1351,7 +1351,7 @@ namespace DraleDex.UIAccess.AppArchetypes
                 {
                     try
                     {
-                        capturedMousePos = DraleDex.Common.NativeMethods.GetMousePosition();
+                        capturedMousePos = DraleDex.WindowsApi.WindowTools.GetCursorPosition() ?? default;
 
                         if (element.GetCurrentPattern(UIA_PatternIds.UIA_TextPattern2Id) is IUIAutomationTextPattern2 textPattern2 
                             && textPattern2.GetSelection() is { Length: > 0 } selection)

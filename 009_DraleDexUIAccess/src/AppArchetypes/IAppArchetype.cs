@@ -6,7 +6,7 @@
 using System;
 using System.Collections.Generic;
 using Interop.UIAutomationClient;
-using DraleDex.Common.Constants;
+using static DraleDex.Common.Constants;
 using DraleDex.UIAccess.Common.Model;
 
 

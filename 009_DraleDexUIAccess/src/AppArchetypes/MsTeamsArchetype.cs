@@ -1,5 +1,5 @@
 using Interop.UIAutomationClient;
-using DraleDex.Common.Constants;
+using static DraleDex.Common.Constants;
 using DraleDex.UIAccess.Common.Model;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Interop.UIAutomationClient;
-using DraleDex.Common.Constants;
+using static DraleDex.Common.Constants;
 using DraleDex.UIAccess.Common;
 using DraleDex.UIAccess.Common.Helper;
 using DraleDex.UIAccess.Common.Model;

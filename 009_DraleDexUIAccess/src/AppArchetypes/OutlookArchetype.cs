@@ -3,7 +3,7 @@ using DraleDex.UIAccess.Common;
 using DraleDex.UIAccess.Common.Helper;
 using DraleDex.UIAccess.Common.Model;
 using DraleDex.UIAccess.Helpers;
-using DraleDex.Common.Constants;
+using static DraleDex.Common.Constants;
 using DraleDex.UIAccess.NativeHelper;
 using NLog;
 using System;

@@ -3,9 +3,10 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using Interop.UIAutomationClient;
 using NLog;
-using DraleDex.Common.Constants;
+using static DraleDex.Common.Constants;
 using DraleDex.UIAccess.Common.Model;
 using DraleDex.UIAccess.Helpers;
+using DraleDex.UIAccess.Models.Model;
 
 namespace DraleDex.UIAccess.AppArchetypes
 {

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using Interop.UIAutomationClient;
 using NLog;
-using DraleDex.Common.Constants;
+using static DraleDex.Common.Constants;
 using DraleDex.UIAccess.Common.Model;
 using DraleDex.UIAccess.Helpers;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Interop.UIAutomationClient;
-using DraleDex.Common.Constants;
+using static DraleDex.Common.Constants;
 using DraleDex.UIAccess.Common;
 using DraleDex.UIAccess.Common.Model;
 using DraleDex.UIAccess.Helpers;

@@ -1,4 +1,4 @@
-using DraleDex.Common.Constants;
+using static DraleDex.Common.Constants;
 using Interop.UIAutomationClient;
 using NLog;
 using LogManager = NLog.LogManager;

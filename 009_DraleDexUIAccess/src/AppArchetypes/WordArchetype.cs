@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Interop.UIAutomationClient;
-using DraleDex.Common.Constants;
+using static DraleDex.Common.Constants;
 using DraleDex.UIAccess.Common;
 using DraleDex.UIAccess.Common.Model;
 using DraleDex.UIAccess.Helpers;

@@ -1,5 +1,4 @@
-using DraleDex.Common.Constants;
-using DraleDex.UIAccess.Common.Interface;
+using static DraleDex.Common.Constants;
 using DraleDex.UIAccess.Common.Model;
 using DraleDex.UIAccess.Helpers;
 using DraleDex.UIAccess.NativeHelper;
@@ -129,7 +128,7 @@ namespace DraleDex.UIAccess.AppArchetypes
                     return;
                 }
                 RegisterListeners();
-                _fullText = GetAllText(default);
+                _fullText = GetAllText(CancellationToken.None);
                 CheckWindowState();
                 var hwnd = GetElementRuntimeId(found);
                 ApplicationChangedNotification(_elementWritable, hwnd);
@@ -764,13 +763,13 @@ namespace DraleDex.UIAccess.AppArchetypes
                         if (IsDocumentWritable(sender))
                         {
                             _elementWritable = true;
-                            _fullText = GetAllText(default);
+                            _fullText = GetAllText(CancellationToken.None);
                             ApplicationChangedNotification(true,"");
                         }
                     }
                     else
                     {
-                        var text = GetAllText(default);
+                        var text = GetAllText(CancellationToken.None);
                         _fullText = text;
                         _ = Task.Run(() =>
                         {

@@ -7,7 +7,7 @@
  */
 using Interop.UIAutomationClient;
 using DraleDex.Common;
-using DraleDex.Common.Constants;
+using static DraleDex.Common.Constants;
 using DraleDex.UIAccess.Common.Model;
 using DraleDex.UIAccess.Helpers;
 using NLog;

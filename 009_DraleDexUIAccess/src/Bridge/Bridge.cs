@@ -1,4 +1,3 @@
-using DraleDex.Threading.Worker;
 using DraleDex.UIAccess.Model;
 using Newtonsoft.Json;
 using NLog;

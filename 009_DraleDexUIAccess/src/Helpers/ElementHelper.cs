@@ -214,7 +214,7 @@ namespace DraleDex.UIAccess.Helpers
             return currentElement ?? element;
         }
 
-        internal static IUIAutomationElement GetWindowElementByClassName(IUIAutomationElement element,
+        internal static IUIAutomationElement GetWindowElementByClassName(this IUIAutomationElement element,
             IUIAutomationTreeWalker treeWalker, string className)
         {
             var currentElement = element;
@@ -235,7 +235,7 @@ namespace DraleDex.UIAccess.Helpers
             return currentElement ?? element;
         }
 
-        internal static IUIAutomationElement GetPaneElementByClassName(IUIAutomationElement element,
+        internal static IUIAutomationElement GetPaneElementByClassName(this IUIAutomationElement element,
             IUIAutomationTreeWalker treeWalker, string className)
         {
             var currentElement = element;

@@ -1,5 +1,4 @@
 using Interop.UIAutomationClient;
-using DraleDex.UIAccess.Helpers.Model;
 using NLog;
 using System;
 using System.Collections.Generic;

@@ -26,15 +26,16 @@ public interface IWorkerThread
 	void Run(Action action);
 
 	/// <summary>
-	/// Executes an action and waits for it to finish
+	/// Executes an action and waits for it to finish (unless waitForResult is false);
+	/// returns whether it finished in time
 	/// </summary>
-	void ExecuteSync(Action action, bool prioritized = false);
+	bool ExecuteSync(Action action, bool prioritized = false, bool waitForResult = true);
 
 	/// <summary>
-	/// Executes an action with timeout and waits for it to finish
+	/// Executes an action with timeout and waits for it to finish (unless waitForResult is false)
 	/// </summary>
 	/// <param name="action">Action to execute</param>
 	/// <param name="timeout">Maximum time to wait for completion</param>
-	void ExecuteSync(Action action, TimeSpan timeout, bool prioritized = false)
-		=> ExecuteSync(action, prioritized);
+	bool ExecuteSync(Action action, TimeSpan timeout, bool prioritized = false, bool waitForResult = true)
+		=> ExecuteSync(action, prioritized, waitForResult);
 }

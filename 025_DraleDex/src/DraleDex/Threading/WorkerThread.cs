@@ -79,20 +79,25 @@ public class WorkerThread : IWorkerThread
 		return new TaskImpl(task);
 	}
 
-	public void ExecuteSync(Action action, bool prioritized = false)
+	public bool ExecuteSync(Action action, bool prioritized = false, bool waitForResult = true)
 	{
-		ExecuteSync(action, DefaultSyncTimeout, prioritized);
+		return ExecuteSync(action, DefaultSyncTimeout, prioritized, waitForResult);
 	}
 
-	public void ExecuteSync(Action action, TimeSpan timeout, bool prioritized = false)
+	public bool ExecuteSync(Action action, TimeSpan timeout, bool prioritized = false, bool waitForResult = true)
 	{
 		if (IsCurrent)
 		{
 			action.Invoke();
-			return;
+			return true;
 		}
 
 		EnqueueAction(WrapInActionAndTask(action, out var task), prioritized);
+
+		if (!waitForResult)
+		{
+			return false;
+		}
 
 		if (!task.Wait(timeout))
 		{
@@ -103,7 +108,10 @@ public class WorkerThread : IWorkerThread
 			{
 				Logger.Warn(t.Exception, "Exception from timed-out ExecuteSync operation");
 			}, TaskContinuationOptions.OnlyOnFaulted);
+			return false;
 		}
+
+		return true;
 	}
 
 	private void RunPermanentJob()
