@@ -1,5 +1,5 @@
 using DraleDex.Analytics;
-using DraleDex.Analytics.Models;
+using System.IO;
 using DraleDex.Common.Models;
 using Microsoft.Win32;
 using NLog;

@@ -230,7 +230,7 @@ public class InterProductCommunicationHost : IInterproductCommunicationHost, ICo
             {
                 _clients.TryRemove(clientConnection.Id, out _);
                 Logger.Debug("Client disconnected: " + clientConnection.Id);
-                FireEvent(clientConnection.Id, ProductConnectionState.RemoteHostDisconnected);
+                FireEvent(clientConnection.Id, ProductConnectionState.Disconnected);
             }
 
             await CloseClientConnectionAsync(webSocket);
@@ -262,7 +262,7 @@ public class InterProductCommunicationHost : IInterproductCommunicationHost, ICo
             _clients[clientId] = clientConnection;
 
             Logger.Debug("Client connected: " + clientId + " (ECDH established)");
-            FireEvent(clientId, ProductConnectionState.RemoteHostConnected);
+            FireEvent(clientId, ProductConnectionState.Connecting);
 
             // Send handshake response with server's public key (still plaintext at this stage)
             var handshakeResponse = new SimpleMessage
@@ -273,7 +273,7 @@ public class InterProductCommunicationHost : IInterproductCommunicationHost, ICo
             };
             await SendRawAsync(webSocket, JsonConvert.SerializeObject(handshakeResponse, Constants.StandardEnumSerializerSettings));
 
-            FireEvent(clientId, ProductConnectionState.ContactProduct);
+            FireEvent(clientId, ProductConnectionState.Connected);
 
             var product = CommonMethods.GetProductTypeFromString(clientId);
             var utmData = GetUtmDataFromInstallationTriggerIfPresent(product);
@@ -433,7 +433,7 @@ public class InterProductCommunicationHost : IInterproductCommunicationHost, ICo
                             {
                                 ClientId = clientConnection.Id,
                                 Product = productType,
-                                CheckingState = ProductCheckingState.CheckingEnabled,
+                                CheckingState = ProductCheckingState.Enabled,
                                 Timestamp = DateTime.UtcNow
                             });
                             break;
@@ -444,7 +444,7 @@ public class InterProductCommunicationHost : IInterproductCommunicationHost, ICo
                             {
                                 ClientId = clientConnection.Id,
                                 Product = productType,
-                                CheckingState = ProductCheckingState.CheckingDisabled,
+                                CheckingState = ProductCheckingState.Disabled,
                                 Timestamp = DateTime.UtcNow
                             });
                             break;
@@ -619,7 +619,7 @@ public class InterProductCommunicationHost : IInterproductCommunicationHost, ICo
             var combinedBytes = Convert.FromBase64String(cipherText);
 
             // Does this have a magic byte at the front indicating it's special?
-            bool shortCircuitResponse = combinedBytes.Length > 0 && combinedBytes[0] == 1;
+            bool shortCircuitResponse = combinedBytes.Length % 16 == 1 && combinedBytes[0] == 1;
 
             using var aes = Aes.Create();
             aes.Key = key;

@@ -6,7 +6,7 @@
  * outcome, thrown exceptions included, comes back as a tuple rather than an exception, and each
  * failure is logged first.
  */
-using DraleDex.Common.Constants;
+using static DraleDex.Common.Constants;
 using DraleDex.Common.Models.CoreServices.Paraphrasing;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

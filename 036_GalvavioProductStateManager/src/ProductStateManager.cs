@@ -24,9 +24,9 @@ namespace Galvavio.ProductStateManager
 
         private static readonly ProductType[] KnownProducts = new[]
         {
-            ProductType.Word,
-            ProductType.Chrome,
-            ProductType.Edge,
+            ProductType.WordPlugin,
+            ProductType.ChromeExtension,
+            ProductType.EdgeExtension,
             ProductType.MicrosoftStore
         };
 
@@ -44,6 +44,9 @@ namespace Galvavio.ProductStateManager
             = new ConcurrentDictionary<ProductType, PendingUpdate>();
         private bool _disposed;
         private bool _webExtensionTriggered;
+
+        // The registry lookup for an installed browser; tests replace it where there is no registry.
+        internal Func<string, bool> IsAppInRegistery { get; init; } = CommonMethods.IsAppInRegistery;
 
         public ProductStateManager(IAppSettings appSettings, IAnalytics analytics, IEventAggregator eventAggregator, IExtensionManager extensionManager, IBrandSpecificConstants brandConstants, ICommandSender commandSender)
         {
@@ -63,8 +66,8 @@ namespace Galvavio.ProductStateManager
 
             Logger.Debug("ProductStateManager initialized");
 
-            if (_appSettings.GetProductInstallationTriggered(ProductType.Chrome) ||
-                _appSettings.GetProductInstallationTriggered(ProductType.Edge) ||
+            if (_appSettings.GetProductInstallationTriggered(ProductType.ChromeExtension) ||
+                _appSettings.GetProductInstallationTriggered(ProductType.EdgeExtension) ||
                 _appSettings.GetWebExtensionsBundlingTriggered())
             {
                 Logger.Debug("Web extension installation trigger detected from app settings");
@@ -100,7 +103,7 @@ namespace Galvavio.ProductStateManager
 
             foreach (var productType in KnownProducts)
             {
-                if (productType == ProductType.Word || productType == ProductType.MicrosoftStore)
+                if (productType == ProductType.WordPlugin || productType == ProductType.MicrosoftStore)
                     continue;
 
                 if (_productStates.TryGetValue(productType, out var currentState))
@@ -197,7 +200,7 @@ namespace Galvavio.ProductStateManager
                 Product = evt.Product,
                 UpdateAction = (state, connectionEvent) => state with
                 {
-                    InstallationState = ProductInstallationState.Uninstalled,
+                    InstallationState = ProductInstallationState.NotInstalled,
                     ConnectionState = connectionEvent.State,
                     InstanceId = null,
                     LastStateChange = DateTime.UtcNow
@@ -299,7 +302,7 @@ namespace Galvavio.ProductStateManager
                         action: "changed_installation_status",
                         source: "system",
                         appState: "system",
-                        product: productType == ProductType.Chrome ? "chrome" : "edge",
+                        product: productType == ProductType.ChromeExtension ? "chrome" : "edge",
                         data: new Dictionary<string, object>
                         {
                             { "status", newState.InstallationState.ToString() },
@@ -316,7 +319,7 @@ namespace Galvavio.ProductStateManager
                         action: "changed_connection_status",
                         source: "system",
                         appState: "system",
-                        product: productType == ProductType.Chrome ? "chrome" : "edge",
+                        product: productType == ProductType.ChromeExtension ? "chrome" : "edge",
                         data: new Dictionary<string, object>
                         {
                             { "status", newState.ConnectionState.ToString() },
@@ -333,7 +336,7 @@ namespace Galvavio.ProductStateManager
                         action: "changed_checking_status",
                         source: "system",
                         appState: "system",
-                        product: productType == ProductType.Chrome ? "chrome" : "edge",
+                        product: productType == ProductType.ChromeExtension ? "chrome" : "edge",
                         data: new Dictionary<string, object>
                         {
                             { "status", newState.CheckingState.ToString() },
@@ -372,16 +375,16 @@ namespace Galvavio.ProductStateManager
         {
             var detectedState = productType switch
             {
-                ProductType.Chrome => await DetectChromeExtensionStateAsync(),
-                ProductType.Edge => await DetectEdgeExtensionStateAsync(),
+                ProductType.ChromeExtension => await DetectChromeExtensionStateAsync(),
+                ProductType.EdgeExtension => await DetectEdgeExtensionStateAsync(),
                 _ => ProductInstallationState.Unknown
             };
 
-            if (currentState == ProductInstallationState.BlackListed ||
-                currentState == ProductInstallationState.NotInstalled ||
+            if (currentState == ProductInstallationState.Blacklisted ||
+                currentState == ProductInstallationState.Disabled ||
                 currentState == ProductInstallationState.Installed)
             {
-                if (detectedState is ProductInstallationState.NotAvailable or ProductInstallationState.Uninstalled)
+                if (detectedState is ProductInstallationState.Unavailable or ProductInstallationState.NotInstalled)
                 {
                     Logger.Trace($"{productType}: Ignoring detection {detectedState} (keeping {currentState})");
                     return currentState;
@@ -393,9 +396,9 @@ namespace Galvavio.ProductStateManager
 
         private async Task<ProductInstallationState> DetectChromeExtensionStateAsync() 
         {
-            if (!CommonMethods.IsAppInRegistery("Chrome"))
+            if (!IsAppInRegistery("Chrome"))
             {
-                return ProductInstallationState.NotAvailable;
+                return ProductInstallationState.Unavailable;
             }
             return await Task.Run(() =>
             {
@@ -403,7 +406,7 @@ namespace Galvavio.ProductStateManager
                 {
                     TrackExtensionStateStarted("Chrome");
                     var status = _extensionManager.GetChromeExtensionStatus(_brandConstants.ChromeExtensionId);
-                    return InterpretExtensionStatus(status, "Chrome", ProductType.Chrome);
+                    return InterpretExtensionStatus(status, "Chrome", ProductType.ChromeExtension);
                 }
                 catch (Exception ex)
                 {
@@ -421,7 +424,7 @@ namespace Galvavio.ProductStateManager
                 {
                     TrackExtensionStateStarted("Edge");
                     var status = _extensionManager.GetEdgeExtensionStatus(_brandConstants.EdgeExtensionId);
-                    return InterpretExtensionStatus(status, "Edge", ProductType.Edge);
+                    return InterpretExtensionStatus(status, "Edge", ProductType.EdgeExtension);
                 }
                 catch (Exception ex)
                 {
@@ -447,7 +450,7 @@ namespace Galvavio.ProductStateManager
             {
                 Logger.Trace($"{productType}: Extension not found in any profile");
                 TrackExtensionStateBlacklistFalse(browserName);
-                return ProductInstallationState.Uninstalled;
+                return ProductInstallationState.NotInstalled;
             }
 
             var status = statusList[0];
@@ -457,14 +460,14 @@ namespace Galvavio.ProductStateManager
             {
                 Logger.Trace($"{productType}: Extension is externally uninstalled (blacklisted)");
                 TrackExtensionState(browserName, "extension-is-blacklisted");
-                return ProductInstallationState.BlackListed;
+                return ProductInstallationState.Blacklisted;
             }
 
             if (status.DisabledReasons?.Count > 0)
             {
                 Logger.Trace($"{productType}: Extension is disabled (reasons: {string.Join(", ", status.DisabledReasons)})");
                 TrackExtensionState(browserName, "extension-is-disabled");
-                return ProductInstallationState.NotInstalled;
+                return ProductInstallationState.Disabled;
             }
 
             Logger.Trace($"{productType}: Extension is installed and enabled");

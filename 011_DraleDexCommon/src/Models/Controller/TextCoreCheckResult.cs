@@ -5,6 +5,6 @@ namespace DraleDex.Common.Models.Controller;
 
 public class TextCoreCheckResult : MainErrorCoreCheckResult
 {
-    public Language DetectedLanguage { get; init; }
+    public CoreChecker.Language DetectedLanguage { get; init; }
     public List<SentenceRange> SentenceRanges { get; init; } = new();
 }

@@ -6,5 +6,6 @@ public enum ProductType
     ChromeExtension,
     EdgeExtension,
     WebApp,
-    WordPlugin
+    WordPlugin,
+    MicrosoftStore
 }

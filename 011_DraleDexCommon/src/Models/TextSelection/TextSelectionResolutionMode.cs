@@ -3,5 +3,6 @@ namespace DraleDex.Common.Models.TextSelection;
 public enum TextSelectionResolutionMode
 {
     Exact,
-    Sentence
+    Sentence,
+    ExactFocusedField
 }

@@ -1,0 +1,85 @@
+/*
+ * Posts a text to the AI detection endpoint of the "CoreServices" client and returns the detection (scores
+ * per text and per chunk) with the model id. Every outcome comes back as an AiDetectionServiceResult; on a
+ * failure its Detection is null and Result says why (HTTP 408 and time-outs as RequestTimeoutOccurred).
+ * A cancellation through the caller's token throws OperationCanceledException.
+ */
+using static DraleDex.Common.Constants;
+using DraleDex.Common.Models.CoreServices.AiDetection;
+using Newtonsoft.Json;
+using NLog;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Galvavio.CoreServices;
+
+public class AiDetectionService
+{
+    private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
+    private readonly HttpClient _httpClient;
+
+    public AiDetectionService(IHttpClientFactory httpClientFactory)
+    {
+        _httpClient = httpClientFactory.CreateClient("CoreServices");
+    }
+
+    public async Task<AiDetectionServiceResult> DetectAiAsync(string text, CancellationToken cancellationToken = default)
+    {
+        var requestContent = JsonConvert.SerializeObject(new { text });
+
+        try
+        {
+            using var request = new HttpRequestMessage(HttpMethod.Post, "ai-detector/detect");
+            request.Content = new StringContent(requestContent, Encoding.UTF8, "application/json");
+            request.Headers.Add("qb-product", "AI_DETECTOR");
+            request.Headers.Add("platform-type", "windows-app");
+
+            var response = await _httpClient.SendAsync(request, cancellationToken);
+
+            if (response.StatusCode == HttpStatusCode.RequestTimeout)
+            {
+                Logger.Error("AI detection API request timed out.");
+                return Failed(ApiResults.RequestTimeoutOccurred, "AI detection API request timed out.");
+            }
+            if (!response.IsSuccessStatusCode)
+            {
+                Logger.Error($"AI detection API returned error status code: {response.StatusCode}.");
+                return Failed(ApiResults.ErrorOccurred, $"AI detection API returned error status code: {response.StatusCode}");
+            }
+
+            var responseContent = await response.Content.ReadAsStringAsync(cancellationToken);
+            var detectionResponse = JsonConvert.DeserializeObject<AiDetectionResponse>(responseContent);
+            if (detectionResponse?.Data is { TimedOut: true })
+            {
+                return Failed(ApiResults.RequestTimeoutOccurred, "AI detection timed out on the server.");
+            }
+            if (detectionResponse?.Data?.Value is not { } detection)
+            {
+                Logger.Error($"Invalid response structure received from AI detection API. Response = {responseContent}");
+                return Failed(ApiResults.ErrorOccurred, detectionResponse?.Message ?? "Invalid response structure received from AI detection API.");
+            }
+
+            return new AiDetectionServiceResult(detection, detection.ModelId ?? string.Empty, ApiResults.Ok, "Success");
+        }
+        catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
+        {
+            throw;
+        }
+        catch (TaskCanceledException ex)
+        {
+            Logger.Error(ex, "TaskCanceledException occurred during AI detection.");
+            return Failed(ApiResults.RequestTimeoutOccurred, "AI detection request timed out.");
+        }
+        catch (Exception ex)
+        {
+            Logger.Error(ex, "Error occurred while calling the AI detection API.");
+            return Failed(ApiResults.ErrorOccurred, "Error occurred while calling the AI detection API.");
+        }
+    }
+
+    private static AiDetectionServiceResult Failed(ApiResults result, string message) =>
+        new(null!, string.Empty, result, message);
+}

@@ -1,0 +1,62 @@
+using DraleDex.Common.BrandSpecific;
+using DraleDex.Common.Models.InterProductCommunication;
+using DraleDex.EventAggregator;
+using DraleDex.EventAggregator.Events;
+using DraleDex.Tests.Doubles;
+using Galvavio.Extensions;
+using Galvavio.ProductStateManager;
+
+namespace DraleDex.Tests.Services;
+
+public class ProductStateManagerTests
+{
+    [Fact]
+    public async Task EdgeState_FollowsDetection_StickyStates_Connection_AndPendingUninstall()
+    {
+        var settings = new TestAppSettings();
+        var events = new EventAggregatorImpl();
+        var extensions = new FakeExtensionManager();
+        var commands = new RecordingCommandSender();
+        using var manager = new ProductStateManager(settings, new NoAnalytics(), events, extensions, new QbSpecificConstants(), commands) { IsAppInRegistery = _ => false };
+        ProductInstallationState Edge() => manager.GetProductState(ProductType.EdgeExtension).InstallationState;
+        void Connection(ProductConnectionState state) =>
+            events.PublishAndRetain(new ConnectedProductChangedEvent { InstanceId = "edge-1", Product = ProductType.EdgeExtension, State = state });
+
+        extensions.EdgeStatus = null;
+        await manager.RefreshInstallationStatesAsync();
+        Assert.Equal(ProductInstallationState.Unknown, Edge());
+
+        extensions.EdgeStatus = [new BrowserExtensionStatus { Installed = true, DisabledReasons = [1] }];
+        await manager.RefreshInstallationStatesAsync();
+        Assert.Equal(ProductInstallationState.Disabled, Edge());
+        Assert.Equal(ProductInstallationState.Disabled, settings.ProductInstallationStates[ProductType.EdgeExtension]);
+
+        extensions.EdgeStatus = [];
+        await manager.RefreshInstallationStatesAsync();
+        Assert.Equal(ProductInstallationState.Disabled, Edge()); // not found in the profile doesn't override a sticky state
+
+        Connection(ProductConnectionState.Connected);
+        Assert.Equal(ProductInstallationState.Installed, Edge());
+        Assert.True(manager.IsProductConnected(ProductType.EdgeExtension));
+        await manager.SetCheckingStateAsync(ProductType.EdgeExtension, false);
+        Assert.Equal([("edge-1", Galvavio.InterProductCommunication.Messages.CommandType.SetCheckingState)], commands.Sent);
+
+        events.Publish(new ClientUninstallingEvent { ClientId = "edge-1", Product = ProductType.EdgeExtension });
+        Connection(ProductConnectionState.Connected);
+        Assert.Equal(ProductInstallationState.Installed, Edge());
+        Connection(ProductConnectionState.Disconnected);
+        Assert.Equal(ProductInstallationState.NotInstalled, Edge());
+        Assert.Equal(ProductInstallationState.NotInstalled, events.GetLastEvent<ProductStateChangedEvent>()!.StateInfo.InstallationState);
+    }
+
+    [Fact]
+    public async Task EdgeState_BlacklistedWhenExternallyUninstalled()
+    {
+        var extensions = new FakeExtensionManager { EdgeStatus = [new BrowserExtensionStatus { Installed = true, IsExternallyUninstalled = true }] };
+        using var manager = new ProductStateManager(new TestAppSettings(), new NoAnalytics(), new EventAggregatorImpl(), extensions, new QbSpecificConstants(), new RecordingCommandSender()) { IsAppInRegistery = _ => false };
+
+        await manager.RefreshInstallationStatesAsync();
+
+        Assert.Equal(ProductInstallationState.Blacklisted, manager.GetProductState(ProductType.EdgeExtension).InstallationState);
+    }
+}
