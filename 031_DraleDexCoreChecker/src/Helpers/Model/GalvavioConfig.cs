@@ -17,7 +17,8 @@ public class GalvavioConfig
     [JsonProperty("IS_PREMIUM_USER")]
     public bool IsPremiumUser = false;
 
-    [JsonProperty("GALVAVIO_API_URL")] internal string GalvavioApiUrl => _devMode ? DevEndpoint : ProdEndpoint;
+    [JsonProperty("GALVAVIO_API_URL")] internal string GalvavioApiUrl =>
+        Environment.GetEnvironmentVariable(AsyncCoreChecker.ApiUrlVariable) ?? (_devMode ? DevEndpoint : ProdEndpoint);
 
     [JsonProperty("USER_ID_TOKEN")] public string UserIdToken = string.Empty;
 
