@@ -38,6 +38,11 @@ public interface IAICursor
     double BarWidth { get; set; }
 
     /// <summary>
+    /// The dot's look (default, icon or text).
+    /// </summary>
+    IDotStyle DotStyle { get; }
+
+    /// <summary>
     /// The dot's diameter — width of the cursor column.
     /// </summary>
     double DotDiameter { get; }

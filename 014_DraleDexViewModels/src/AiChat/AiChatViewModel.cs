@@ -91,10 +91,10 @@ public class AiChatViewModel : WebAppViewModelBase
             DispatchDebugConsolePrefix = "[AiChat Debug]",
             BuildUrl = () => WebViewUrlBuilder.Build(
                 envUrls,
-                fallbackEnv: "PROD",
+                envKey: "PROD",
                 baseUrl: brandSpecificConstants.BaseUrl,
-                defaultPath: "/ai-chat",
-                isDarkTheme: SysThemeHelper.IsDarkTheme),
+                path: "/ai-chat",
+                isDark: SysThemeHelper.IsDarkTheme),
             ShouldInterceptNavigation = url => TryRouteExternalUrl(
                 url, brandSpecificConstants,
                 openLoginPage, openSignUpPage, openPremiumAction, openUpgradeAction),
@@ -118,27 +118,27 @@ public class AiChatViewModel : WebAppViewModelBase
         var decision = ExternalUrlRouter.Route(
             url,
             brandSpecificConstants.AllowedEditorRoutes,
-            ExternalUrlMatchMode.Equals,
+            ExternalUrlMatchMode.Exact,
             brandSpecificConstants.BaseUrl);
 
         switch (decision.Action)
         {
-            case ExternalUrlAction.PurchasePremium:
+            case ExternalUrlAction.OpenPremium:
                 openPremiumAction(BuildPurchaseReferrer(source: "ai-chat", decision));
                 return true;
-            case ExternalUrlAction.PurchaseUpgrade:
+            case ExternalUrlAction.OpenUpgrade:
                 openUpgradeAction(BuildPurchaseReferrer(source: "ai-chat", decision));
                 return true;
-            case ExternalUrlAction.OpenLoginPage:
+            case ExternalUrlAction.OpenLogin:
                 openLoginPage();
                 return true;
-            case ExternalUrlAction.OpenSignUpPage:
+            case ExternalUrlAction.OpenSignUp:
                 openSignUpPage();
                 return true;
-            case ExternalUrlAction.OpenInBrowser:
+            case ExternalUrlAction.OpenExternally:
                 CommonMethods.OpenUrl(decision.ExternalUrl);
                 return true;
-            case ExternalUrlAction.Blocked:
+            case ExternalUrlAction.Block:
                 Logger.Warn(decision.Error,
                     "Error while checking AiChat navigation URL (fail-closed): " + url);
                 return true;

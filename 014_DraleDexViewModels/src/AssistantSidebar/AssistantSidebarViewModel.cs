@@ -54,11 +54,11 @@ public partial class AssistantSidebarViewModel : ObservableObject, IDisposable
     private void TrackTabSelection(ISidebarTabViewModel tab, string actionSource)
     {
         _analytics.TrackAction(
-            eventName: tab.Analytics.EventName,
+            category: tab.Analytics.EventName,
             action: tab.Analytics.Action,
-            actionSource: actionSource,
-            actionValue: "user",
-            application: tab.CurrentActiveApplication);
+            source: actionSource,
+            appState: "user",
+            product: tab.CurrentActiveApplication);
     }
 
     private void SyncSelectionState(ISidebarTabViewModel? selectedTab)

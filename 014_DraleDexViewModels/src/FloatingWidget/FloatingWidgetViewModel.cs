@@ -473,7 +473,7 @@ public partial class FloatingWidgetViewModel : ObservableObject, IDisposable
         // Finds the corner nearest to the dropped position relative to the stored field rectangle,
         // optionally limited to the given working area.
         var alignment = SnapPointHelper.GetClosestAlignment(widgetTopLeft, _positionPosition,
-            WidgetAnchorHelper.OverlappingWindowWidth, WidgetAnchorHelper.WidgetHeight, workingArea);
+            WidgetAnchorHelper.CollapsedWidth, WidgetAnchorHelper.Height, workingArea);
 
         // Stored before realigning so the next Show for the same app uses this corner.
         _appSettings.SetPerAppWidgetAlignment(_currentAppName, alignment);
@@ -487,7 +487,7 @@ public partial class FloatingWidgetViewModel : ObservableObject, IDisposable
     /// </summary>
     private void AlignWidget(WidgetAlignment alignment, CancellationToken cancellationToken = default)
     {
-        var position = WidgetAnchorHelper.CalculateWidgetPosition(_positionPosition, alignment, WidgetAnchorHelper.OverlappingWindowWidth);
+        var position = WidgetAnchorHelper.CalculateWidgetPosition(_positionPosition, alignment, WidgetAnchorHelper.CollapsedWidth);
         var newTopPosition = position.Y;
         var newLeftPosition = position.X;
 
@@ -498,8 +498,8 @@ public partial class FloatingWidgetViewModel : ObservableObject, IDisposable
                 var workingAreaRect = ScreenHelper.ScaleToScreenDpi(t.Result.ToRectangle());
                 // The top edge keeps one widget height of room inside the working area, and each
                 // side keeps OverlappingWindowWidth plus 5.
-                const int topMarginForWidget = (int) WidgetAnchorHelper.WidgetHeight;
-                const double screenHorizontalMargins = WidgetAnchorHelper.OverlappingWindowWidth + 5;
+                const int topMarginForWidget = (int) WidgetAnchorHelper.Height;
+                const double screenHorizontalMargins = WidgetAnchorHelper.CollapsedWidth + 5;
                 
                 var topMost = workingAreaRect.Top + topMarginForWidget;
                 var bottomMost = workingAreaRect.Bottom;
@@ -598,11 +598,11 @@ public partial class FloatingWidgetViewModel : ObservableObject, IDisposable
 
             var distance = Math.Sqrt(Math.Pow(horizontalDistance, 2) + Math.Pow(verticalDistance, 2));
         
-            var minimize = distance < WidgetAnchorHelper.WidgetHeight;
+            var minimize = distance < WidgetAnchorHelper.Height;
             
             // Logs only on a state change or near the threshold, which keeps routine caret moves
             // out of the log.
-            if (IsMinimized != minimize || distance < WidgetAnchorHelper.WidgetHeight + 10)
+            if (IsMinimized != minimize || distance < WidgetAnchorHelper.Height + 10)
             {
                 Logger.Debug($"Caret distance: H:{horizontalDistance:F1}px V:{verticalDistance:F1}px D:{distance:F1}px Minimize:{minimize}");
             }

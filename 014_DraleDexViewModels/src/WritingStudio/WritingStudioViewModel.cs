@@ -105,10 +105,10 @@ namespace DraleDex.ViewModels.WritingStudio
                 case ExternalUrlAction.OpenSignUp:
                     openSignUpPage.Invoke();
                     return true;
-                case ExternalUrlAction.ExternalBrowser:
+                case ExternalUrlAction.OpenExternally:
                     CommonMethods.OpenUrl(decision.ExternalUrl);
                     return true;
-                case ExternalUrlAction.ParseError:
+                case ExternalUrlAction.Block:
                     Logger.Warn(decision.Error, $"Error while checking Writing Studio navigation URL (fail-closed): {url}");
                     return true;
                 default:
@@ -234,12 +234,12 @@ namespace DraleDex.ViewModels.WritingStudio
                 {
                     try
                     {
-                        var text = Clipboard.ContainsText()
-                            ? Clipboard.GetText(TextDataFormat.UnicodeText)
+                        var text = System.Windows.Clipboard.ContainsText()
+                            ? System.Windows.Clipboard.GetText(TextDataFormat.UnicodeText)
                             : string.Empty;
 
-                        var html = Clipboard.ContainsText(TextDataFormat.Html)
-                            ? ExtractHtmlFragment(Clipboard.GetText(TextDataFormat.Html))
+                        var html = System.Windows.Clipboard.ContainsText(TextDataFormat.Html)
+                            ? ExtractHtmlFragment(System.Windows.Clipboard.GetText(TextDataFormat.Html))
                             : string.Empty;
 
                         return (text, html);

@@ -89,7 +89,7 @@ public partial class BrowserExtensionItemsViewModel : ObservableObject, IDisposa
         foreach (var productState in allStates)
         {
             var productType = productState.Key;
-            if (productType is ProductType.Add_In or ProductType.Word_Add_In or ProductType.Desktop)
+            if (productType is ProductType.WordPlugin or ProductType.MicrosoftStore)
                 continue;
 
             ApplyProductState(productState.Key, productState.Value);
@@ -100,7 +100,7 @@ public partial class BrowserExtensionItemsViewModel : ObservableObject, IDisposa
 
     private void ApplyProductState(ProductType productType, ProductStateInfo productState)
     {
-        if (productType == ProductType.Add_In) return;
+        if (productType == ProductType.WordPlugin) return;
 
         var extension = BrowserExtensions
             .FirstOrDefault(x => x.ProductType == productType);
@@ -119,10 +119,10 @@ public partial class BrowserExtensionItemsViewModel : ObservableObject, IDisposa
         }
 
         extension.BrowserInstalled = productState.InstallationState != ProductInstallationState.NotInstalled;
-        extension.ExtensionConnected = productState.InstallationState == ProductInstallationState.Connected;
+        extension.ExtensionConnected = productState.ConnectionState == ProductConnectionState.Connected;
         extension.ExtensionEnabled = true;
 
-        extension.InstallExtension = productState.InstallationState != ProductInstallationState.Connecting &&
+        extension.InstallExtension = productState.ConnectionState != ProductConnectionState.Connecting &&
                                      productState.InstallationState != ProductInstallationState.NotInstalled &&
                                      productState.InstallationState != ProductInstallationState.Installed;
     }
@@ -133,11 +133,11 @@ public partial class BrowserExtensionItemsViewModel : ObservableObject, IDisposa
 
         switch (extension.ProductType)
         {
-            case ProductType.Chrome_Web_Extension:
+            case ProductType.ChromeExtension:
                 await HandleChromeExtensionInstallationAsync(extension, utmContent);
                 break;
 
-            case ProductType.Edge_Web_Extension:
+            case ProductType.EdgeExtension:
                 await HandleEdgeExtensionInstallationAsync(extension, utmContent);
                 break;
         }
@@ -174,13 +174,13 @@ public partial class BrowserExtensionItemsViewModel : ObservableObject, IDisposa
             _extensionManager.InstallChromeExtension();
 
             await RunWithProcessingIndicatorAsync(extension, () =>
-                BrowserHelper.OpenUrlInBrowser(_brandSpecificConstants.EnableChromeExtensionPageUrl));
+                BrowserHelper.OpenUrlInBrowser(_brandSpecificConstants.EnableChromeExtensionPageUrl, BrowserName.Chrome));
         }
         else
         {
             _prepareUtmData.Invoke(extension.ProductType, "bundled_extension_web_store", utmContent);
             _analytics.TrackAction(GetEventNameForUtmContent(utmContent), "opened-webstore", "clicked-install", "user", "chrome", null);
-            BrowserHelper.OpenUrlInBrowser(_brandSpecificConstants.ChromeWebExtensionUrl + utmContent);
+            BrowserHelper.OpenUrlInBrowser(_brandSpecificConstants.ChromeWebExtensionUrl + utmContent, BrowserName.Chrome);
         }
     }
 
@@ -224,11 +224,11 @@ public partial class BrowserExtensionItemsViewModel : ObservableObject, IDisposa
 
         switch (type)
         {
-        case ProductType.Chrome_Web_Extension:
+        case ProductType.ChromeExtension:
             displayName = "Chrome";
             iconPath = AssetsHelper.ChromeIcon;
             break;
-        case ProductType.Edge_Web_Extension:
+        case ProductType.EdgeExtension:
             displayName = "Edge";
             iconPath = AssetsHelper.EdgeIcon;
             break;

@@ -5,7 +5,6 @@ using DraleDex.Common.Helpers;
 using DraleDex.EventAggregator;
 using DraleDex.EventAggregator.Events;
 using System;
-using System.Reactive;
 
 namespace DraleDex.ViewModels.LaunchWindow.Components
 {

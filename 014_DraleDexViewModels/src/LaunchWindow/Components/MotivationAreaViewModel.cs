@@ -1,4 +1,3 @@
-using System.Reactive;
 using CommunityToolkit.Mvvm.ComponentModel;
 using DraleDex.AppSettings;
 using DraleDex.Analytics;

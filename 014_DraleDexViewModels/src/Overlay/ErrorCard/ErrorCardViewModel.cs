@@ -206,7 +206,7 @@ namespace DraleDex.ViewModels.Overlay.ErrorCard
 
                 SelectedError = error;
                 Suggestion =
-                    SuggestionDiffHelper.DiffAndClassifySuggestions(SelectedError, excludeSameWordFamily: true);
+                    SuggestionDiffHelper.DiffAndClassifySuggestions(SelectedError);
 
                 
                 _updateRedLineAreaVisibility?.Invoke(true, errorId);

@@ -47,7 +47,7 @@ public static class SuggestionDiffHelper
         {
             Suggestion = classification.Suggestion,
             ReplacementType = classification.ReplacementType,
-            TextToReplace = classification.Suggestion.Type == SuggestionType.GCChange
+            TextToReplace = classification.Suggestion.Type == SuggestionType.Replacement
                 ? error?.CoreError?.OriginalPhrase ?? string.Empty
                 : string.Empty,
             ShowContext = showContext,
@@ -93,12 +93,12 @@ public static class SuggestionDiffHelper
 
         if (!isUserLoggedIn)
         {
-            return CreateSpecialResult(SuggestionType.GCLogin);
+            return CreateSpecialResult(SuggestionType.Login);
         }
 
         if (!isPremium)
         {
-            return CreateSpecialResult(SuggestionType.GCPremium);
+            return CreateSpecialResult(SuggestionType.GetPremium);
         }
 
         if (!string.Equals(coreError.Rule.IssueType, "RECOMMENDATION", StringComparison.OrdinalIgnoreCase) ||
@@ -109,7 +109,7 @@ public static class SuggestionDiffHelper
 
         var suggestion = new SuggestionDisplay
         {
-            Type = SuggestionType.GCRecommendation,
+            Type = SuggestionType.RecommendationSenetenceLevel,
             Change = coreError.Fixes?.FirstOrDefault()?.Value ?? string.Empty,
         };
 
@@ -152,7 +152,7 @@ public static class SuggestionDiffHelper
             var removedChange = ConcatRange(originalTokens, firstDiffIndex, originalLastDiff);
             var commonPrefix = ConcatRange(fixTokens, 0, firstDiffIndex - 1);
             var commonSuffix = ConcatRange(fixTokens, fixLastDiff + 1, fixTokens.Count - 1);
-            var type = forSidebar ? SuggestionType.GCChange : TypeFromChange(change, isAddition: true, removedChange: removedChange);
+            var type = forSidebar ? SuggestionType.Replacement : TypeFromChange(change, isAddition: true, removedChange: removedChange);
 
             return new SuggestionClassificationResult(
                 new SuggestionDisplay
@@ -237,10 +237,10 @@ public static class SuggestionDiffHelper
         // Sel replacements only apply when exactly one word replaces at most two words.
         if (addedWordCount != 1 || removedWordCount > 2)
         {
-            return SidebarReplacementType.BlockedTwoWordsReplacingOne;
+            return SidebarReplacementType.Phrase;
         }
 
-        return SidebarReplacementType.ReplacementSel;
+        return SidebarReplacementType.FullWord;
     }
 
     private static int CountWords(string value)
@@ -299,20 +299,20 @@ public static class SuggestionDiffHelper
     {
         if (isAddition && removedChange is not null && IsWordLike(change) && IsWordLike(removedChange))
         {
-            return SuggestionType.GCChange;
+            return SuggestionType.Replacement;
         }
 
         if (string.IsNullOrWhiteSpace(change))
         {
-            return isAddition ? SuggestionType.GCInsertSpaces : SuggestionType.GCDeleteSpaces;
+            return isAddition ? SuggestionType.SpaceAddition : SuggestionType.SpaceRemoval;
         }
 
         if (!IsWordLike(change))
         {
-            return isAddition ? SuggestionType.GCInsertPuncuation : SuggestionType.GCDeletePunctuation;
+            return isAddition ? SuggestionType.PunctuationAddition : SuggestionType.PunctuationRemoval;
         }
 
-        return isAddition ? SuggestionType.GCInsert : SuggestionType.GCDelete;
+        return isAddition ? SuggestionType.WordAddition : SuggestionType.WordRemoval;
     }
 
     private static bool IsWordLike(string value)

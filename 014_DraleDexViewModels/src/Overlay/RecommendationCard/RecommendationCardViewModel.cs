@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Threading;
 using DraleDex.Analytics;
@@ -47,7 +46,7 @@ public partial class RecommendationCardViewModel : ObservableObject, IDisposable
     [ObservableProperty] private Visibility _doMoreVisibility;
 
     public string DoMoreInButtonText =>
-        InsertBrandName(LocalizationProvider.GetLocalizedString("DoMoreIn"));
+        LocalizationProvider.GetLocalizedString("DoMoreIn").InsertBrandName();
 
     [ObservableProperty] private MainError _selectedRecommendation;
     [ObservableProperty] private string _categoryName;
@@ -76,7 +75,8 @@ public partial class RecommendationCardViewModel : ObservableObject, IDisposable
         UpdateRedLineAreaVisibility updateRedLineAreaVisibility,
         TriggerToolbox triggerToolbox,
         OpenLoginPage openLoginPage,
-        OpenPremiumAction openPremiumUpgradeAction
+        OpenPremiumAction openPremiumUpgradeAction,
+        ClearSentenceHighlights clearSentenceHighlights
     )
     {
         _analytics = analytics;
@@ -89,6 +89,7 @@ public partial class RecommendationCardViewModel : ObservableObject, IDisposable
         Suggestion = new SuggestionDisplay();
         _openLoginPage = openLoginPage;
         _openPremiumUpgradeAction = openPremiumUpgradeAction;
+        _clearSentenceHighlights = clearSentenceHighlights;
     }
 
     public void ShowRecommendationCard(

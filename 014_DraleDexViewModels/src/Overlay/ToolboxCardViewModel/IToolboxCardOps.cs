@@ -1,4 +1,4 @@
-using DraleDex.Common.Constants;
+using static DraleDex.Common.Constants;
 using DraleDex.Common.Models;
 using DraleDex.Common.Models.Controller;
 using System.Windows;

@@ -10,7 +10,7 @@ using DraleDex.AppSettings;
 using DraleDex.Analytics;
 using DraleDex.ViewModels.Common.ViewModels;
 using DraleDex.Common;
-using DraleDex.Common.Constants;
+using static DraleDex.Common.Constants;
 using DraleDex.Common.Helpers;
 using DraleDex.Common.Models;
 using DraleDex.Common.Models.Controller;

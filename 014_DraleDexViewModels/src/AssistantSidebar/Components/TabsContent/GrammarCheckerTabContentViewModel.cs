@@ -3,7 +3,7 @@ using System.Windows.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using DraleDex.AppSettings;
 using DraleDex.Common;
-using DraleDex.Common.Constants;
+using static DraleDex.Common.Constants;
 using DraleDex.Common.Helpers;
 using DraleDex.Common.Models;
 using DraleDex.Common.Models.AssistantSidebar;
@@ -425,7 +425,7 @@ public partial class GrammarCheckerTabContentViewModel : SidebarTabViewModelBase
 
     partial void OnSelectedCardChanged(MainError? oldValue, MainError newValue)
     {
-        if (newValue?.CoreError == null || newValue.CoreError.Rule == null)
+        if (newValue?.CoreError == null || newValue.CoreError.Rule.Id == null)
         {
             SelectedCardSuggestion = new SidebarSuggestionDisplay();
             SelectedCardDictionaryVisibility = Visibility.Collapsed;

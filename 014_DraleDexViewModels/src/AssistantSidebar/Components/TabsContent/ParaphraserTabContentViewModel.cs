@@ -5,7 +5,7 @@ using CommunityToolkit.Mvvm.Input;
 using DraleDex.AppSettings;
 using DraleDex.Analytics;
 using DraleDex.Common;
-using DraleDex.Common.Constants;
+using static DraleDex.Common.Constants;
 using DraleDex.Common.Helpers;
 using DraleDex.Common.Models;
 using DraleDex.Common.Models.CoreServices.Paraphrasing;
@@ -382,20 +382,21 @@ public partial class ParaphraserTabContentViewModel : SidebarTabViewModelBase, I
         var cancellation = new CancellationTokenSource();
         _requestCancellation = cancellation;
 
+        var dialect = _appSettings.GetLanguageVariantEnglish()?.LanguageVariantId
+                ?[^2..]
+                .ToUpperInvariant()
+                ?? string.Empty;
+        if (dialect.Equals("GB", StringComparison.OrdinalIgnoreCase))
+        {
+            dialect = "UK";
+        }
         var request = new ParaphraseRequest
         {
             Text = Selection.Text,
             ModeId = SelectedMode.ModeId,
             SourceLanguage = GetBaseLanguageCode(_detectedLanguageProvider.LanguageCode),
-            Dialect = _appSettings.GetLanguageVariantEnglish()?.LanguageVariantId
-                ?[^2..]
-                .ToUpperInvariant()
-                ?? string.Empty
+            Dialect = dialect
         };
-        if (request.Dialect.Equals("GB", StringComparison.OrdinalIgnoreCase))
-        {
-            request.Dialect = "UK";
-        }
 
         State = ParaphraserState.Paraphrasing;
         ParaphraseCommand.NotifyCanExecuteChanged();

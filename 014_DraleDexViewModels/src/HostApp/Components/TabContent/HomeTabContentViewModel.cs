@@ -203,7 +203,7 @@ public partial class HomeTabContentViewModel : ObservableObject
         UpdateMotivation();
         if (CurrentMotivationViewModel?.MotivationName == "terms-update")
         {
-            _analytics.TrackEvent("shown_ui_element", "app-home", "system", eventContext: new Dictionary<string, object>()
+            _analytics.TrackEvent("shown_ui_element", "app-home", "system", properties: new Dictionary<string, object>()
             {
                 ["element"] = "terms-update",
             });

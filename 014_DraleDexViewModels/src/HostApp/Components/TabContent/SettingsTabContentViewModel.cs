@@ -4,7 +4,7 @@ using DraleDex.AppSettings;
 using DraleDex.Common;
 using DraleDex.Common.BrandSpecific;
 using DraleDex.Common.Commands;
-using DraleDex.Common.Constants;
+using static DraleDex.Common.Constants;
 using DraleDex.Common.Helpers;
 using DraleDex.Common.Models;
 using DraleDex.LanguageResource;
@@ -28,8 +28,8 @@ namespace DraleDex.ViewModels.HostApp.Components.TabContent
         private readonly IAppSettings _appSettingsContext;
         private readonly IAnalytics _analytics;
         private readonly IBrandSpecificMethods _brandSpecificMethods;
-        private readonly Common.ApplyUpdate _applyUpdate;
-        private readonly Common.OpenAccountDetails _openAccountDetails;
+        private readonly DraleDex.Common.ApplyUpdate _applyUpdate;
+        private readonly DraleDex.Common.OpenAccountDetails _openAccountDetails;
         private readonly IUserContextService _userContext;
         private readonly IBannerResolver _resolver;
         private readonly IHotKeyManager _hotKeyManager;
@@ -139,8 +139,8 @@ namespace DraleDex.ViewModels.HostApp.Components.TabContent
             IBrandSpecificMethods brandSpecificMethods,
             IUserContextService userContext,
             IBannerResolver resolver,
-            Common.ApplyUpdate applyUpdate,
-            Common.OpenAccountDetails openAccountDetails,
+            DraleDex.Common.ApplyUpdate applyUpdate,
+            DraleDex.Common.OpenAccountDetails openAccountDetails,
             IHotKeyManager hotKeyManager)
         {
             _analytics = analytics;
@@ -200,14 +200,14 @@ namespace DraleDex.ViewModels.HostApp.Components.TabContent
 
             if (Flags.IsGalvavio)
             {
-                LanguagesEnglish = CommonMethods.GetGalvaVioLanguageDialects(LanguagesIDForVariants.ENGLISH.ToString());
+                LanguagesEnglish = CommonMethods.GetGalvaVioLanguageDialects(LanguagesIDForVariants.English.ToString());
             }
             else
             {
-                LanguagesEnglish = CommonMethods.GetLanguageDialects(LanguagesIDForVariants.ENGLISH.ToString());
-                LanguagesGerman = CommonMethods.GetLanguageDialects(LanguagesIDForVariants.GERMAN.ToString());
-                LanguagesPortuguese = CommonMethods.GetLanguageDialects(LanguagesIDForVariants.PORTUGUESE.ToString());
-                LanguagesCatalan = CommonMethods.GetLanguageDialects(LanguagesIDForVariants.CATALAN.ToString());
+                LanguagesEnglish = CommonMethods.GetLanguageDialects(LanguagesIDForVariants.English.ToString());
+                LanguagesGerman = CommonMethods.GetLanguageDialects(LanguagesIDForVariants.German.ToString());
+                LanguagesPortuguese = CommonMethods.GetLanguageDialects(LanguagesIDForVariants.Portuguese.ToString());
+                LanguagesCatalan = CommonMethods.GetLanguageDialects(LanguagesIDForVariants.Catalan.ToString());
             }
         }
         private void BindSelectLanguageDropDown()
@@ -287,7 +287,7 @@ namespace DraleDex.ViewModels.HostApp.Components.TabContent
 
             switch (availability)
             {
-                case UpdateAvailability.Available:
+                case UpdateAvailability.UpToDate:
                     {
                         UpdateAvailableVisibility = Visibility.Hidden;
                         NoUpdateVisibility = Visibility.Visible;
@@ -296,8 +296,8 @@ namespace DraleDex.ViewModels.HostApp.Components.TabContent
                         CheckForUpdateVisibility = Visibility.Visible;
                         break;
                     }
-                case UpdateAvailability.NotAvailable:
-                case UpdateAvailability.BlockedByPolicy:
+                case UpdateAvailability.Available:
+                case UpdateAvailability.Required:
                     {
                         UpdateAvailableVisibility = Visibility.Visible;
                         NoUpdateVisibility = Visibility.Collapsed;
@@ -306,7 +306,7 @@ namespace DraleDex.ViewModels.HostApp.Components.TabContent
                         CheckForUpdateVisibility = Visibility.Collapsed;
                         break;
                     }
-                case UpdateAvailability.Busy:
+                case UpdateAvailability.Unknown:
                 case UpdateAvailability.Error:
                     {
                         UpdateAvailableVisibility = Visibility.Collapsed;

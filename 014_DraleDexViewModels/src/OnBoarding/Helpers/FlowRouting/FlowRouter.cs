@@ -72,9 +72,9 @@ public partial class FlowRouter : IFlowRouter
             case OnboardingStepId.ParaphraseAndTranslateStep:
                 {
                     RefreshExtensionStates();
-                    var chromeInstalled = _chromeExtensionState?.InstallationState == ProductInstallationState.Enabled;
-                    var edgeInstalled = _edgeExtensionState?.InstallationState == ProductInstallationState.Enabled;
-                    var chromeNotConnected = _chromeExtensionState?.InstallationState == ProductInstallationState.NotRegistered;
+                    var chromeInstalled = _chromeExtensionState?.InstallationState == ProductInstallationState.Installed;
+                    var edgeInstalled = _edgeExtensionState?.InstallationState == ProductInstallationState.Installed;
+                    var chromeNotConnected = _chromeExtensionState?.InstallationState == ProductInstallationState.Unavailable;
                     if (chromeInstalled && edgeInstalled)
                     {
                         return new OnboardingFlowResult.Finish();
@@ -147,20 +147,20 @@ public partial class FlowRouter : IFlowRouter
     {
         var website = productStateInfo?.InstallationState switch
         {
-            ProductInstallationState.NotRegistered or ProductInstallationState.NotInstalled or ProductInstallationState.MinimumVersionRequired => true,
+            ProductInstallationState.Unavailable or ProductInstallationState.NotInstalled => true,
             _ => false
         };
 
         var utmSource = website ? "bundled_extension_web_store" : "bundled_extension_auto_install";
 
-        var type = productStateInfo?.ProductType ?? ProductType.None;
+        var type = productStateInfo?.ProductType ?? ProductType.Unknown;
 
         _prepareUtmData(type, utmSource, "onboarding_cta");
 
         _analytics.TrackAction("onboarding_interaction", website ? "opened-webstore" : "installed-extensions",
             "clicked-setup", "user", "", new()
             {
-                ["activeBrowser"] = type == ProductType.WebExtensionChrome ? "chrome" : "edge"
+                ["activeBrowser"] = type == ProductType.ChromeExtension ? "chrome" : "edge"
             }
         );
 
@@ -169,10 +169,16 @@ public partial class FlowRouter : IFlowRouter
             : new OnboardingFlowResult.InstallAndEnableExtensionAndFinish(installAction, openConfirmationAction);
     }
 
+    private OnboardingFlowResult InstallEdgeExtension() =>
+        InstallExtension(_edgeExtensionState, () => _extensionManager?.InstallEdgeExtension(), OpenEdgeWebStore, EnableEdgeExtension);
+
+    private OnboardingFlowResult InstallChromeExtension() =>
+        InstallExtension(_chromeExtensionState, () => _extensionManager?.InstallChromeExtension(), OpenChromeWebStore, EnableChromeExtension);
+
     private void RefreshExtensionStates()
     {
-        _chromeExtensionState = _productStateManager?.GetProductState(ProductType.WebExtensionChrome);
-        _edgeExtensionState = _productStateManager?.GetProductState(ProductType.WebExtensionEdge);
+        _chromeExtensionState = _productStateManager?.GetProductState(ProductType.ChromeExtension);
+        _edgeExtensionState = _productStateManager?.GetProductState(ProductType.EdgeExtension);
     }
 
     private void OpenEdgeWebStore()

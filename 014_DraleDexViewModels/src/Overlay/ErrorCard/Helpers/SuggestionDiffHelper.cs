@@ -127,19 +127,19 @@ namespace DraleDex.ViewModels.Overlay.ErrorCard.Helpers
             if (string.IsNullOrWhiteSpace(change))
             {
                 if (!isAddition)
-                    return SuggestionType.WhiteSpaceDeletion;
+                    return SuggestionType.SpaceRemoval;
                 else
-                    return SuggestionType.WhiteSpaceAddition;
+                    return SuggestionType.SpaceAddition;
             }
             if (!isWordLike)
             {
                 if (!isAddition)
-                    return SuggestionType.PunctuationDeletion;
+                    return SuggestionType.PunctuationRemoval;
                 else
                     return SuggestionType.PunctuationAddition;
             }
             if (!isAddition)
-                return SuggestionType.WordDeletion;
+                return SuggestionType.WordRemoval;
 
             return SuggestionType.WordAddition;
         }

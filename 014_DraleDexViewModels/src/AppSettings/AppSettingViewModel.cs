@@ -1,10 +1,9 @@
-using DesktopErrorFinder.AppSettings;
-using DesktopErrorFinder.Analysis;
-using DesktopErrorFinder.Common;
-using DesktopErrorFinder.Common.Models;
-using DesktopErrorFinder.Database.ClassModels;
-using DesktopErrorFinder.UIOverlay.Helpers;
-using DesktopErrorFinder.WindowsApi;
+using DraleDex.AppSettings;
+using DraleDex.Common;
+using DraleDex.Common.BrandSpecific;
+using DraleDex.Common.Helpers;
+using DraleDex.Common.Models;
+using DraleDex.WindowsApi;
 using DraleDex.Analytics;
 using DraleDex.PackageUpdater;
 using NLog;
@@ -15,29 +14,30 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Windows.ApplicationModel;
-using Constants = DesktopErrorFinder.Common.Constants;
-using DesktopErrorFinder.UIOverlay.Commands;
+using static DraleDex.Common.Constants;
+using DraleDex.Common.Commands;
+using CommunityToolkit.Mvvm.Input;
 using System.Reflection;
 using System.Globalization;
-using LocalizationProvider = DesktopErrorFinder.LanguageResource.LocalizationProvider;
+using LocalizationProvider = DraleDex.LanguageResource.LocalizationProvider;
 
-namespace DesktopErrorFinder.UIOverlay.ViewModels
+namespace DraleDex.ViewModels.AppSettings
 {
     public class AppSettingViewModel : ViewModelBase
     {
         #region Variables
         public Action CloseAction { get; set; }
-        public string IconBlueChecked => IconHelper.IconBlueChecked;
+        public string IconBlueChecked => AssetsHelper.IconBlueChecked;
 
-        private List<SupportedProcess> _supportedApplicationList;
-        private List<LanguageVairant> _languagesEnglish;
-        private LanguageVairant _sLanguagesEnglish;
-        private LanguageVairant _sLanguagesGerman;
-        private List<LanguageVairant> _languagesGerman;
-        private List<LanguageVairant> _languagesPortuguese;
-        private LanguageVairant _sLanguagesPortuguese;
-        private List<LanguageVairant> _languagesCatalan;
-        private LanguageVairant _sLanguagesCatalan;
+        private List<SupportedApplication> _supportedApplicationList;
+        private List<LanguageVariant> _languagesEnglish;
+        private LanguageVariant _sLanguagesEnglish;
+        private LanguageVariant _sLanguagesGerman;
+        private List<LanguageVariant> _languagesGerman;
+        private List<LanguageVariant> _languagesPortuguese;
+        private LanguageVariant _sLanguagesPortuguese;
+        private List<LanguageVariant> _languagesCatalan;
+        private LanguageVariant _sLanguagesCatalan;
         private List<Language> _motherTounge;
         private Language _sMotherTounge;
         private List<HotKey> _availableHotKeys = new()
@@ -117,7 +117,7 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
 
         public string AppSettingTitle => "AppSetting";
 
-        public List<SupportedProcess> SupportedApplicationList
+        public List<SupportedApplication> SupportedApplicationList
         {
             get
             {
@@ -130,7 +130,7 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
             }
         }
 
-        public List<LanguageVairant> LanguagesEnglish
+        public List<LanguageVariant> LanguagesEnglish
         {
             get
             {
@@ -143,7 +143,7 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
             }
         }
 
-        public LanguageVairant SLanguagesEnglish
+        public LanguageVariant SLanguagesEnglish
         {
             get
             {
@@ -156,7 +156,7 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
             }
         }
 
-        public LanguageVairant SLanguagesGerman
+        public LanguageVariant SLanguagesGerman
         {
             get
             {
@@ -169,7 +169,7 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
             }
         }
 
-        public List<LanguageVairant> LanguagesGerman
+        public List<LanguageVariant> LanguagesGerman
         {
             get
             {
@@ -182,7 +182,7 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
             }
         }
 
-        public List<LanguageVairant> LanguagesPortuguese
+        public List<LanguageVariant> LanguagesPortuguese
         {
             get
             {
@@ -191,11 +191,11 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
             set
             {
                 _languagesPortuguese = value;
-                OnPropertyChanged(nameof(_languagesPortuguese));
+                OnPropertyChanged(nameof(LanguagesPortuguese));
             }
         }
 
-        public LanguageVairant SLanguagesPortuguese
+        public LanguageVariant SLanguagesPortuguese
         {
             get
             {
@@ -204,11 +204,11 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
             set
             {
                 _sLanguagesPortuguese = value;
-                OnPropertyChanged(nameof(_sLanguagesPortuguese));
+                OnPropertyChanged(nameof(SLanguagesPortuguese));
             }
         }
 
-        public List<LanguageVairant> LanguagesCatalan
+        public List<LanguageVariant> LanguagesCatalan
         {
             get
             {
@@ -221,7 +221,7 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
             }
         }
 
-        public LanguageVairant SLanguagesCatalan
+        public LanguageVariant SLanguagesCatalan
         {
             get
             {
@@ -300,7 +300,7 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
             set
             {
                 _selectedPreferredLanguages = value;
-                OnPropertyChanged("SelectedAllLanguages");
+                OnPropertyChanged(nameof(SelectedPreferredLanguages));
             }
         }
 
@@ -683,7 +683,7 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
         }
         public ICommand IsCheckBoxEnableDisable
         {
-            get { return _isCheckBoxEnableDisable ??= new ParameterCommandHandler(CheckBoxEnableDisable); }
+            get { return _isCheckBoxEnableDisable ??= new RelayCommand<object>(CheckBoxEnableDisable); }
         }
         public ICommand ActivatedCommand
         {
@@ -704,31 +704,35 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
         static readonly NLog.Logger Logger = LogManager.GetCurrentClassLogger();
 
         private readonly IAppSettings _appSettingsContext;
-        private readonly IAnalyzer _analyzer;
         private readonly IAnalytics _analytics;
-        private readonly NotifyIconHelper _notifyIconHelper;
-        private readonly HotKeyManager _hotKeyManager;
+        private readonly IHotKeyManager _hotKeyManager;
         private readonly EnabledAppsChanged _enabledAppsChanged;
         private readonly EditorNavigation _editorNavigation;
+        private readonly IBrandSpecificConstants _brandSpecificConstants;
+        private readonly IBrandSpecificMethods _brandSpecificMethods;
+        private readonly ApplyUpdate _applyUpdate;
 
-        public AppSettingViewModel(IAnalyzer analyzer,
+        public AppSettingViewModel(
           IAppSettings appSettingsContext,
-          NotifyIconHelper notifyIconHelper,
-          HotKeyManager hotKeyManager,
+          IHotKeyManager hotKeyManager,
           EnabledAppsChanged enabledAppsChanged,
           EditorNavigation editorNavigation,
-          IAnalytics analytics
+          IAnalytics analytics,
+          IBrandSpecificConstants brandSpecificConstants,
+          IBrandSpecificMethods brandSpecificMethods,
+          ApplyUpdate applyUpdate
           )
         {
-            _analyzer = analyzer;
             _analytics = analytics;
             _appSettingsContext = appSettingsContext;
             _hotKeyManager = hotKeyManager;
             _enabledAppsChanged = enabledAppsChanged;
             _editorNavigation = editorNavigation;
-            _notifyIconHelper = notifyIconHelper;
+            _brandSpecificConstants = brandSpecificConstants;
+            _brandSpecificMethods = brandSpecificMethods;
+            _applyUpdate = applyUpdate;
             InsiderVisibility = _appSettingsContext.GetInsiderMode() ? Visibility.Visible : Visibility.Collapsed;
-            TestGroupNumber = _appSettingsContext.GetIndividualNumber().ToString();
+            TestGroupNumber = _appSettingsContext.GetTestingGroup().ToString();
             AccountTypeBasic = Visibility.Visible;
             AccountTypePremium = Visibility.Hidden;
             CheckForUserLogin();
@@ -750,23 +754,23 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
             RefreshUpdateCheckTimestamp();
             switch (availability)
             {
-                case UpdateAvailability.Available:
+                case UpdateAvailability.UpToDate:
                     UpdateAvailableVisibility = Visibility.Collapsed;
                     NoUpdateVisibility = Visibility.Visible;
                     UpdateCheckFailedVisibility = Visibility.Hidden;
                     UpdateCheckTimestampVisibility = Visibility.Visible;
                     CheckForUpdateVisibility = Visibility.Visible;
                     break;
-                case UpdateAvailability.Deprecated:
-                case UpdateAvailability.OutdatedLegacyAvailable:
+                case UpdateAvailability.Available:
+                case UpdateAvailability.Required:
                     UpdateAvailableVisibility = Visibility.Visible;
                     NoUpdateVisibility = Visibility.Hidden;
                     UpdateCheckFailedVisibility = Visibility.Hidden;
                     UpdateCheckTimestampVisibility = Visibility.Visible;
                     CheckForUpdateVisibility = Visibility.Hidden;
                     break;
-                case UpdateAvailability.UpdateCheckFailed:
-                case UpdateAvailability.UpdateRevoked:
+                case UpdateAvailability.Error:
+                case UpdateAvailability.Unknown:
                     UpdateAvailableVisibility = Visibility.Hidden;
                     NoUpdateVisibility = Visibility.Hidden;
                     UpdateCheckFailedVisibility = Visibility.Visible;
@@ -785,7 +789,7 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
         }
         private async void CheckStartupTask()
         {
-            var startupTask = await Windows.ApplicationModel.StartupTask.GetAsync("DraleDex.Desktop");
+            var startupTask = await _brandSpecificMethods.GetStartupTaskAsync();
 
             switch (startupTask.State)
             {
@@ -834,10 +838,10 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
               .ToDictionary(x => x.LanguageName, x => x.LanguageId);
 
             MotherTounge = CommonMethods.GetMotherTongueLanguages();
-            LanguagesEnglish = CommonMethods.GetLanguageDialects(Constants.LanguagesIDForVariants.LanguageEnglish.ToString());
-            LanguagesGerman = CommonMethods.GetLanguageDialects(Constants.LanguagesIDForVariants.LanguageGerman.ToString());
-            LanguagesPortuguese = CommonMethods.GetLanguageDialects(Constants.LanguagesIDForVariants.LanguagePortuguese.ToString());
-            LanguagesCatalan = CommonMethods.GetLanguageDialects(Constants.LanguagesIDForVariants.LanguageCatalan.ToString());
+            LanguagesEnglish = CommonMethods.GetLanguageDialects(LanguagesIDForVariants.English.ToString());
+            LanguagesGerman = CommonMethods.GetLanguageDialects(LanguagesIDForVariants.German.ToString());
+            LanguagesPortuguese = CommonMethods.GetLanguageDialects(LanguagesIDForVariants.Portuguese.ToString());
+            LanguagesCatalan = CommonMethods.GetLanguageDialects(LanguagesIDForVariants.Catalan.ToString());
         }
 
         private void BindSelectLanguageDropDown()
@@ -853,24 +857,23 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
         private void CheckBoxEnableDisable(object sender)
         {
             var name = (string)sender;
-            var status = _appSettingsContext.GetEnabledApps().Find(e => e.ProcessName.Equals(name.ToUpper())).IsAllowToCheck;
+            var status = _appSettingsContext.GetEnabledApps().Find(e => e.Name.Equals(name)).CheckingEnabled;
             _appSettingsContext.SetAppEnabledState(name, status);
             _enabledAppsChanged?.Invoke();
 
-            _analyzer.TrackEvent(status ? "enable" : "disable", "", name, "", "settings");
             _analytics.TrackEvent(status ? "app_enabled" : "app_disabled", "settings", "action", name, "", null);
         }
 
         private void Login()
         {
             _analytics.TrackEvent("login_page_opened", "settings", "action", "", "", null);
-            Process.Start(new ProcessStartInfo { FileName = new UriBuilder(Constants.LoginUrl).ToString(), UseShellExecute = true });
+            Process.Start(new ProcessStartInfo { FileName = new UriBuilder(_brandSpecificConstants.LoginUrl).ToString(), UseShellExecute = true });
         }
 
         private void Signup()
         {
             _analytics.TrackEvent("sign_up_page_opened", "settings", "action", "", "", null);
-            Process.Start(new ProcessStartInfo { FileName = new UriBuilder(Constants.SignUpUrl).ToString(), UseShellExecute = true });
+            Process.Start(new ProcessStartInfo { FileName = new UriBuilder(_brandSpecificConstants.SignUpUrl).ToString(), UseShellExecute = true });
         }
 
         public void CheckForUserLogin()
@@ -906,21 +909,21 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
 
         private void Logout()
         {
-            _analyzer.TrackEvent("logout", "", "", "", "");
+            _analytics.TrackEvent("logout", "settings", "user");
             _appSettingsContext.DeleteLoginUser();
             CheckForUserLogin();
         }
 
         private void OpenAccount()
         {
-            _analyzer.TrackEvent("open_account", "", "", "", "");
+            _analytics.TrackEvent("open_account", "settings", "user");
             CloseAction();
             _editorNavigation("https://app.example/editor/settings/account");
         }
 
         private void OpenDictionary()
         {
-            _analyzer.TrackEvent("open_dictionary", "", "", "", "");
+            _analytics.TrackEvent("open_dictionary", "settings", "user");
             CloseAction();
             _editorNavigation("https://app.example/editor/settings/dictionary");
         }
@@ -940,27 +943,27 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
 
         public void LanguageVariantEnglishSelectionChanged()
         {
-            _appSettingsContext.SetLanguageVariantEnglish(SLanguagesEnglish.LanguageVairantId);
+            _appSettingsContext.SetLanguageVariantEnglish(SLanguagesEnglish.LanguageVariantId);
         }
 
         public void LanguageVariantGermanSelectionChanged()
         {
-            _appSettingsContext.SetLanguageVariantGerman(SLanguagesGerman.LanguageVairantId);
+            _appSettingsContext.SetLanguageVariantGerman(SLanguagesGerman.LanguageVariantId);
         }
 
         public void LanguageVariantPortugueseSelectionChanged()
         {
-            _appSettingsContext.SetLanguageVariantPortuguese(SLanguagesPortuguese.LanguageVairantId);
+            _appSettingsContext.SetLanguageVariantPortuguese(SLanguagesPortuguese.LanguageVariantId);
         }
 
         public void LanguageVariantCatalanSelectionChanged()
         {
-            _appSettingsContext.SetLanguageVariantCatalan(SLanguagesCatalan.LanguageVairantId);
+            _appSettingsContext.SetLanguageVariantCatalan(SLanguagesCatalan.LanguageVariantId);
         }
 
         public void ChangeUserEditorShortcutKey()
         {
-            _analyzer.TrackEvent("change_hotkey", "", "", "", "");
+            _analytics.TrackEvent("change_hotkey", "settings", "user");
             _appSettingsContext.SetEditorShortcut(SelectedHotKey);
             if (IsHotKeyEnabled)
             {
@@ -979,18 +982,18 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
             {
                 _hotKeyManager.Remove();
             }
-            _analyzer.TrackEvent(IsHotKeyEnabled ? "enable_hotkey" : "disbled_hotkey", "", "", "", "");
+            _analytics.TrackEvent(IsHotKeyEnabled ? "enable_hotkey" : "disbled_hotkey", "settings", "user");
         }
 
         private async void EnableStartUpHandler()
         {
-            _analyzer.TrackEvent("enabled_startup_task", "", "", "", "");
-            var startupTask = await Windows.ApplicationModel.StartupTask.GetAsync("DraleDex.Desktop");
+            _analytics.TrackEvent("enabled_startup_task", "settings", "user");
+            var startupTask = await _brandSpecificMethods.GetStartupTaskAsync();
             var result = await startupTask.RequestEnableAsync();
             Logger.Info($"result of changing : ${result}");
             if (result != Windows.ApplicationModel.StartupTaskState.Enabled)
             {
-                _analyzer.TrackEvent("enable_startup_task_failed", "", "", "", "");
+                _analytics.TrackEvent("enable_startup_task_failed", "settings", "user");
                 Logger.Error("StartUp Task failed to enable");
             }
             CheckStartupTask();
@@ -998,15 +1001,15 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
 
         private async void DisableStartUpHandler()
         {
-            _analyzer.TrackEvent("disabled_startup_task", "", "", "", "");
-            var startupTask = await Windows.ApplicationModel.StartupTask.GetAsync("DraleDex.Desktop");
+            _analytics.TrackEvent("disabled_startup_task", "settings", "user");
+            var startupTask = await _brandSpecificMethods.GetStartupTaskAsync();
             startupTask.Disable();
             CheckStartupTask();
         }
 
         private void CheckForUpdate()
         {
-            _analyzer.TrackEvent("search_for_update", "", "", "", "");
+            _analytics.TrackEvent("search_for_update", "settings", "user");
             NoUpdateVisibility = Visibility.Collapsed;
             UpdateCheckInProgressVisibility = Visibility.Visible;
             UpdateCheckFailedVisibility = Visibility.Collapsed;
@@ -1014,9 +1017,9 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
         }
         private void ApplyUpdate()
         {
-            _analyzer.TrackEvent("apply_update", "", "", "", "");
+            _analytics.TrackEvent("apply_update", "settings", "user");
             Flags.RestartApplication = true;
-            App.CloseTheApp();
+            _applyUpdate();
         }
         #endregion
 
