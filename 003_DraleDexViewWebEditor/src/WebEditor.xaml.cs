@@ -14,6 +14,7 @@ namespace DraleDex.View.WebEditor
             Width = SystemParameters.PrimaryScreenWidth > 1550 ? 1550 : SystemParameters.PrimaryScreenWidth > 1400 ? 1400 : 1200;
             Height = SystemParameters.PrimaryScreenHeight > 700 ? 700 : 600;
             InitializeComponent();
+            Activated += (_, _) => viewModel.ActivatedCommand.Execute(null);
             IsKeyboardFocusedChanged += (sender, args) =>
             {
                 if ((bool)args.NewValue)

@@ -5,7 +5,7 @@ using DraleDex.ViewModels.OnBoarding;
 
 namespace DraleDex.View.Onboarding;
 
-public partial class OnboardingWindow : Window
+public partial class OnboardingWindow : System.Windows.Window
 {
     private readonly OnboardingViewModel _viewModel;
     private bool _closingProgrammatically = false;

@@ -26,6 +26,8 @@ namespace DraleDex.View.LaunchWindow
             EnablementArea.DataContext = appEnablementAreaViewModel;
             UserInteractionArea.DataContext = userInteractionAreaViewModel;
             MotivationArea.DataContext = motivationAreaViewModel;
+            Activated += (_, _) => launchWindowViewModel.ActivatedCommand.Execute(null);
+            Closed += (_, _) => launchWindowViewModel.ClosedCommand.Execute(null);
 
             if (!Flags.IsGalvavio || appSettingsContext.GetSuccessAnimationShown())
             {

@@ -16,6 +16,8 @@ namespace DraleDex.View.HostApp
         {
             InitializeComponent();
             DataContext = hostAppViewModel;
+            Activated += (_, _) => hostAppViewModel.ActivatedCommand.Execute(null);
+            Closed += (_, _) => hostAppViewModel.ClosedCommand.Execute(null);
 
             if (!Flags.IsGalvavio || appSettingsContext.GetSuccessAnimationShown())
             {

@@ -18,6 +18,7 @@ namespace DraleDex.View.LogInSignUp
             DataContext = viewModel;
             InitializeComponent();
             if (viewModel.CloseAction == null) viewModel.CloseAction = Close;
+            Activated += (_, _) => viewModel.ActivatedCommand.Execute(null);
         }
     }
 }

@@ -26,6 +26,7 @@ public partial class AppSetting : Window
         // A CloseAction the view model already has is kept; only a missing one is set to close
         // this window.
         viewModel.CloseAction ??= Close;
+        Activated += (_, _) => viewModel.ActivatedCommand.Execute(null);
 
         if (Flags.IsGalvavio)
         {

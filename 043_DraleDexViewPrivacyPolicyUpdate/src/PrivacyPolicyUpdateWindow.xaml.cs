@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Documents;
 using System.Windows.Navigation;
-using DraleDex.Common.Constants;
+using static DraleDex.Common.Constants;
 using DraleDex.ViewModels.PrivacyPolicyUpdate;
 
 namespace DraleDex.View.PrivacyPolicyUpdate

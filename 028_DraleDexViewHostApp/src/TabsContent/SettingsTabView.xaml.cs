@@ -1,6 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using DraleDex.ViewModels.HostApp.Components.TabContent;
 
 namespace DraleDex.View.HostApp.TabsContent
 {
@@ -9,6 +11,15 @@ namespace DraleDex.View.HostApp.TabsContent
         public SettingsTabView()
         {
             InitializeComponent();
+            // The preferred-languages picker saves to the settings store the view model hands over.
+            DataContextChanged += (_, _) => PreferredLanguages._appSettingsContext = (DataContext as SettingsTabContentViewModel)?.AppSettings;
+        }
+
+        private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // The combo's Tag holds the view model command that saves the new selection.
+            if (e.AddedItems.Count > 0)
+                (((FrameworkElement)sender).Tag as ICommand)?.Execute(null);
         }
 
         private void ScrollViewer_Loaded(object sender, RoutedEventArgs e)

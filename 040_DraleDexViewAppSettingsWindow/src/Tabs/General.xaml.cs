@@ -4,6 +4,7 @@
  */
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace DraleDex.View.AppSettingsWindow.Tabs;
 
@@ -18,5 +19,12 @@ public partial class General : UserControl
     {
         if (sender is ScrollViewer scrollViewer)
             scrollViewer.ScrollToVerticalOffset(0.0);
+    }
+
+    private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+        // The combo's Tag holds the view model command that saves the new selection.
+        if (e.AddedItems.Count > 0)
+            (((FrameworkElement)sender).Tag as ICommand)?.Execute(null);
     }
 }

@@ -12,7 +12,7 @@ namespace GalvaVio.View.AssistantSidebar.TabsContent.Components
             DependencyProperty.Register(nameof(Display), typeof(SidebarSuggestionDisplay), typeof(SuggestionsContentControl));
 
         public static readonly DependencyProperty DisplayModeProperty =
-            DependencyProperty.Register(nameof(DisplayMode), typeof(SuggestionDisplayMode), typeof(SuggestionsContentControl), new PropertyMetadata(SuggestionDisplayMode.Default));
+            DependencyProperty.Register(nameof(DisplayMode), typeof(SuggestionDisplayMode), typeof(SuggestionsContentControl), new PropertyMetadata(SuggestionDisplayMode.Suggestion));
 
         public SidebarSuggestionDisplay Display
         {
