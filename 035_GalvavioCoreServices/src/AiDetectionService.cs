@@ -8,9 +8,7 @@ using static DraleDex.Common.Constants;
 using DraleDex.Common.Models.CoreServices.AiDetection;
 using Newtonsoft.Json;
 using NLog;
-using System.Net;
 using System.Net.Http;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -30,54 +28,24 @@ public class AiDetectionService
     {
         var requestContent = JsonConvert.SerializeObject(new { text });
 
-        try
-        {
-            using var request = new HttpRequestMessage(HttpMethod.Post, "ai-detector/detect");
-            request.Content = new StringContent(requestContent, Encoding.UTF8, "application/json");
-            request.Headers.Add("qb-product", "AI_DETECTOR");
-            request.Headers.Add("platform-type", "windows-app");
-
-            var response = await _httpClient.SendAsync(request, cancellationToken);
-
-            if (response.StatusCode == HttpStatusCode.RequestTimeout)
+        return await CoreServicesRequest.PostAsync(_httpClient, Logger, "ai-detector/detect", "AI_DETECTOR", requestContent,
+            ("AI detection", "AI detection", "AI detection", "AI detection"),
+            responseContent =>
             {
-                Logger.Error("AI detection API request timed out.");
-                return Failed(ApiResults.RequestTimeoutOccurred, "AI detection API request timed out.");
-            }
-            if (!response.IsSuccessStatusCode)
-            {
-                Logger.Error($"AI detection API returned error status code: {response.StatusCode}.");
-                return Failed(ApiResults.ErrorOccurred, $"AI detection API returned error status code: {response.StatusCode}");
-            }
+                var detectionResponse = JsonConvert.DeserializeObject<AiDetectionResponse>(responseContent);
+                if (detectionResponse?.Data is { TimedOut: true })
+                {
+                    return Failed(ApiResults.RequestTimeoutOccurred, "AI detection timed out on the server.");
+                }
+                if (detectionResponse?.Data?.Value is not { } detection)
+                {
+                    Logger.Error($"Invalid response structure received from AI detection API. Response = {responseContent}");
+                    return Failed(ApiResults.ErrorOccurred, detectionResponse?.Message ?? "Invalid response structure received from AI detection API.");
+                }
 
-            var responseContent = await response.Content.ReadAsStringAsync(cancellationToken);
-            var detectionResponse = JsonConvert.DeserializeObject<AiDetectionResponse>(responseContent);
-            if (detectionResponse?.Data is { TimedOut: true })
-            {
-                return Failed(ApiResults.RequestTimeoutOccurred, "AI detection timed out on the server.");
-            }
-            if (detectionResponse?.Data?.Value is not { } detection)
-            {
-                Logger.Error($"Invalid response structure received from AI detection API. Response = {responseContent}");
-                return Failed(ApiResults.ErrorOccurred, detectionResponse?.Message ?? "Invalid response structure received from AI detection API.");
-            }
-
-            return new AiDetectionServiceResult(detection, detection.ModelId ?? string.Empty, ApiResults.Ok, "Success");
-        }
-        catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
-        {
-            throw;
-        }
-        catch (TaskCanceledException ex)
-        {
-            Logger.Error(ex, "TaskCanceledException occurred during AI detection.");
-            return Failed(ApiResults.RequestTimeoutOccurred, "AI detection request timed out.");
-        }
-        catch (Exception ex)
-        {
-            Logger.Error(ex, "Error occurred while calling the AI detection API.");
-            return Failed(ApiResults.ErrorOccurred, "Error occurred while calling the AI detection API.");
-        }
+                return new AiDetectionServiceResult(detection, detection.ModelId ?? string.Empty, ApiResults.Ok, "Success");
+            },
+            Failed, cancellationToken);
     }
 
     private static AiDetectionServiceResult Failed(ApiResults result, string message) =>

@@ -11,9 +11,7 @@ using Newtonsoft.Json.Linq;
 using NLog;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -57,69 +55,38 @@ public class ParaphrasingApiClient
         };
         var requestContent = JsonConvert.SerializeObject(requestData);
 
-        try
-        {
-            using var request = new HttpRequestMessage(HttpMethod.Post, $"paraphraser/single-paraphrase/{modeId}");
-            request.Content = new StringContent(requestContent, Encoding.UTF8, "application/json");
-            request.Headers.Add("qb-product", "PARAPHRASER");
-            request.Headers.Add("platform-type", "windows-app");
-
-            var response = await _httpClient.SendAsync(request, cancellationToken);
-
-            if (response.StatusCode == HttpStatusCode.RequestTimeout)
+        return await CoreServicesRequest.PostAsync(_httpClient, Logger, $"paraphraser/single-paraphrase/{modeId}", "PARAPHRASER", requestContent,
+            ("Paraphraser", "paraphrasing", "Paraphrase", "paraphraser"),
+            resultString =>
             {
-                Logger.Error($"Paraphraser API request timed out. Request JSON = {requestContent}");
-                return ParaphrasingApiResponse.Failed(ApiResults.Timeout, "Paraphraser API request timed out.");
-            }
-            if (!response.IsSuccessStatusCode)
-            {
-                Logger.Error($"Paraphraser API returned error status code: {response.StatusCode}. Request JSON = {requestContent}");
-                return ParaphrasingApiResponse.Failed(ApiResults.Fail, $"Paraphraser API returned error status code: {response.StatusCode}");
-            }
+                var jsonResponse = JObject.Parse(resultString);
+                // Reply keys are one-based while the mode id is zero-based ("paras_1" for mode 0).
+                var modeKey = $"paras_{modeId + 1}";
+                if (jsonResponse["data"] is not JArray { Count: > 0 } data || data.First[modeKey] is not JArray { Count: > 0 } paras)
+                {
+                    Logger.Error($"Invalid response structure: missing data or '{modeKey}' array. Response = {resultString}");
+                    return ParaphrasingApiResponse.Failed(ApiResults.Fail, "Invalid response structure received from paraphraser API.");
+                }
 
-            var resultString = await response.Content.ReadAsStringAsync(cancellationToken);
-            var jsonResponse = JObject.Parse(resultString);
-            // Reply keys are one-based while the mode id is zero-based ("paras_1" for mode 0).
-            var modeKey = $"paras_{modeId + 1}";
-            if (jsonResponse["data"] is not JArray { Count: > 0 } data || data.First[modeKey] is not JArray { Count: > 0 } paras)
-            {
-                Logger.Error($"Invalid response structure: missing data or '{modeKey}' array. Response = {resultString}");
-                return ParaphrasingApiResponse.Failed(ApiResults.Fail, "Invalid response structure received from paraphraser API.");
-            }
+                var alternatives = paras
+                    .Select(para => para["alt"]?.ToString())
+                    .Where(alt => !string.IsNullOrEmpty(alt))
+                    .ToList();
+                if (alternatives.Count == 0)
+                {
+                    Logger.Error($"Paraphraser API returned no alternative. Response = {resultString}");
+                    return ParaphrasingApiResponse.Failed(ApiResults.Fail, "Paraphraser API returned empty paraphrased text.");
+                }
 
-            var alternatives = paras
-                .Select(para => para["alt"]?.ToString())
-                .Where(alt => !string.IsNullOrEmpty(alt))
-                .ToList();
-            if (alternatives.Count == 0)
-            {
-                Logger.Error($"Paraphraser API returned no alternative. Response = {resultString}");
-                return ParaphrasingApiResponse.Failed(ApiResults.Fail, "Paraphraser API returned empty paraphrased text.");
-            }
-
-            var first = data.First;
-            return ParaphrasingApiResponse.Succeeded(new ParaphrasedSentence
-            {
-                OriginalSentence = first["sent"]?.ToString(),
-                ParaphrasedText = alternatives[0],
-                Alternatives = alternatives,
-                ModelId = first["modelID"]?.ToString() ?? first["MODEL_ID"]?.ToString()
-            });
-        }
-        catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
-        {
-            throw;
-        }
-        catch (TaskCanceledException ex)
-        {
-            // The token was not cancelled, so HttpClient.Timeout ended the call.
-            Logger.Error(ex, "TaskCanceledException occurred during paraphrasing.");
-            return ParaphrasingApiResponse.Failed(ApiResults.Timeout, "Paraphrase request timed out.");
-        }
-        catch (Exception ex)
-        {
-            Logger.Error(ex, "Error occurred while calling the paraphraser API.");
-            return ParaphrasingApiResponse.Failed(ApiResults.Fail, "Error occurred while calling the paraphraser API.");
-        }
+                var first = data.First;
+                return ParaphrasingApiResponse.Succeeded(new ParaphrasedSentence
+                {
+                    OriginalSentence = first["sent"]?.ToString(),
+                    ParaphrasedText = alternatives[0],
+                    Alternatives = alternatives,
+                    ModelId = first["modelID"]?.ToString() ?? first["MODEL_ID"]?.ToString()
+                });
+            },
+            ParaphrasingApiResponse.Failed, cancellationToken);
     }
 }

@@ -37,7 +37,7 @@ namespace DraleDex.UIAccess.AppArchetypes
 				this.RegisterListeners();
 
 				this._fullText = this.GetAllText();
-				this.Logger.Trace($"HandleElement - Supported Telegram Elemenet - FullText Length = {this._fullText.Length}");
+				this.Logger.Trace($"HandleElement - Supported {this.ApplicationType} Elemenet - FullText Length = {this._fullText.Length}");
 
 				this.CheckWindowState();
 
@@ -47,7 +47,7 @@ namespace DraleDex.UIAccess.AppArchetypes
 			}
 			else
 			{
-				this.Logger.Trace("HandleElement - UnSupported Telegram Element");
+				this.Logger.Trace($"HandleElement - UnSupported {this.ApplicationType} Element");
 				this.ApplicationChangedNotification(false, "");
 			}
 		}
