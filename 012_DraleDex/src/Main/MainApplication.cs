@@ -64,6 +64,7 @@ using DraleDex.View.Onboarding;
 using DraleDex.View.Overlay;
 using DraleDex.View.TrayWindow;
 using DraleDex.View.WebEditor;
+using DraleDex.ViewModels.AICursor;
 using DraleDex.ViewModels.AppSettings;
 using DraleDex.ViewModels.AuthWall;
 using DraleDex.ViewModels.AiChat;
@@ -224,9 +225,19 @@ namespace DraleDex.Main
             });
             services.AddTransient<SpamCheckService>();
             services.AddSingleton<FetchService>();
+            // The setting that points the core checker's API at another server (the environment
+            // variable AsyncCoreChecker.ApiUrlVariable, e.g. the stand-in of stubs/BackendStandIn at
+            // http://127.0.0.1:5799/) points the named clients below at that same server: each keeps
+            // its path and only the server changes. Unset, every address stays as written here, and
+            // the spam-check and token clients keep their services' own addresses.
+            var backendServer = Environment.GetEnvironmentVariable(AsyncCoreChecker.ApiUrlVariable) is { Length: > 0 } server ? new Uri(server) : null;
+            Uri BackendAddress(string address) => backendServer == null ? new Uri(address) : new Uri(backendServer, new Uri(address).PathAndQuery);
+
             // The spam-check client shares the cookie container but has no retry handler attached,
             // unlike the FetchService and CoreServices clients below.
-            services.AddHttpClient("SpamCheck")
+            services.AddHttpClient("SpamCheck", client => {
+                    if (backendServer != null) client.BaseAddress = new Uri(backendServer, "api/");
+                })
                 .ConfigurePrimaryHttpMessageHandler(
                     provider => new HttpClientHandler {
                             CookieContainer = provider.GetRequiredService<CookieContainerHolder>().Instance
@@ -245,13 +256,13 @@ namespace DraleDex.Main
             // Only a base address is set; no primary handler is configured, so these requests do
             // not carry the shared cookie container.
             services.AddHttpClient("GeoIp", client => {
-                    client.BaseAddress = new Uri("https://grammar-service.example/webextension/init");
+                    client.BaseAddress = BackendAddress("https://grammar-service.example/webextension/init");
                 });
 
             // Likewise uses the default handler, so analytics requests are kept apart from the
             // session cookies.
             services.AddHttpClient("Amplitude", client => {
-                client.BaseAddress = new Uri("https://api2.amplitude.com/2/httpapi");
+                client.BaseAddress = BackendAddress("https://api2.amplitude.com/2/httpapi");
             });
 
             // Shares the cookie container but sets no base address and no retry pipeline, so
@@ -267,7 +278,7 @@ namespace DraleDex.Main
             // replaced during URI resolution. It also shares cookies and has the 408 retry
             // pipeline.
             services.AddHttpClient("CoreServices", client => {
-                    client.BaseAddress = new Uri("https://writing-api.example/api/");
+                    client.BaseAddress = BackendAddress("https://writing-api.example/api/");
                 })
                 .ConfigurePrimaryHttpMessageHandler(
                     provider => new HttpClientHandler {
@@ -444,15 +455,20 @@ namespace DraleDex.Main
             // Owner of undocked assistant sidebars.
             services.AddSingleton<TrayIcon>();
             services.AddSingleton<FloatingWidget>();
+            // The one multi-select box is the settings window's; the host app has none of its own.
             services.AddSingleton<DraleDex.View.AppSettingsWindow.Components.MultiSelectComboBox>();
-            services.AddSingleton<DraleDex.View.HostApp.Components.MultiSelectComboBox>();
             services.AddTransient<LaunchWindow>();
             services.AddTransient<OnboardingWindow>();
             services.AddTransient<AuthWallWindow>();
             services.AddTransient<HostApp>();
             // The AI cursor window is registered only under the brand flag; InitializeAICursor
-            // logs an error and returns when it cannot be resolved.
-            if (Flags.IsGalvavio) services.AddSingleton<AICursorWindow>();
+            // logs an error and returns when it cannot be resolved. Its view model comes in
+            // through IAICursor.
+            if (Flags.IsGalvavio)
+            {
+                services.AddSingleton<IAICursor, AICursorViewModel>();
+                services.AddSingleton<AICursorWindow>();
+            }
 
             // The delegate registrations from here on let other services call back into this class
             // without a reference to it. ApplyUpdate and CloseApplication both map to CloseTheApp,
@@ -564,6 +580,7 @@ namespace DraleDex.Main
                 // cookies and the 408 retry pipeline.
                 services.AddHttpClient("TokenManager", client => {
                         client.Timeout = TimeSpan.FromSeconds(10);
+                        if (backendServer != null) client.BaseAddress = backendServer;
                     })
                     .ConfigurePrimaryHttpMessageHandler(provider => new HttpClientHandler {
                         CookieContainer = provider.GetRequiredService<CookieContainerHolder>().Instance
@@ -676,6 +693,12 @@ namespace DraleDex.Main
             // the full chain with stack traces.
             Logger.Error($"Unhandled Exception ({ex.GetType()}) : {ex.Message}");
 
+            // Marking the exception handled keeps the app running. It is set before the first
+            // await: WPF reads it when this handler returns, which is at that await, so a later
+            // assignment would come too late. A broken cache folder below therefore does not turn
+            // a logged exception into a crash either.
+            e.Handled = true;
+
             // Catch Error in a local file "Error.txt"
             try
             {
@@ -697,15 +720,10 @@ namespace DraleDex.Main
 
                     ex = ex.InnerException;
                 }
-                // Marking the exception handled keeps the app running; the same is done when
-                // writing the file fails, so a broken cache folder does not turn a logged
-                // exception into a crash.
-                e.Handled = true;
             }
             catch (Exception localEx)
             {
                 Logger.Error("Failed to write exception to local file: " + localEx.Message, localEx);
-                e.Handled = true;
             }
         }
 
@@ -743,6 +761,10 @@ namespace DraleDex.Main
             InitializeToastNotificationManager();
             InitializeTrayAppWindowViewModel();
             InitializeOverlay();
+            if (Flags.IsGalvavio)
+            {
+                InitializeAICursor();
+            }
             InitializeTrayAppWindow();
             InitializeFloatingWidget();
             InitializeAssistantSidebarActivationHandler();
@@ -1172,9 +1194,9 @@ namespace DraleDex.Main
         private static string GetBridgeFailureReason(BridgeSessionEndReason reason)
         {
             return reason switch {
-                BridgeSessionEndReason.NothingFound => "nothing-found",
-                BridgeSessionEndReason.TokenPayloadDeserializationFailed => "parse-failed",
-                BridgeSessionEndReason.UnexpectedUiAutomationError => "uia-read-error",
+                BridgeSessionEndReason.Timeout => "nothing-found",
+                BridgeSessionEndReason.ParseFailed => "parse-failed",
+                BridgeSessionEndReason.UiaReadError => "uia-read-error",
                 _ => null
             };
         }
@@ -1182,12 +1204,12 @@ namespace DraleDex.Main
         private void TrackBridgeStatus(string action, string browserProcessName, Dictionary<string, object> properties = null)
         {
             _analytics.TrackAction(
-                actionContext: "status_tracker",
+                category: "status_tracker",
                 action: action,
-                actionComponent: "uia-connection",
-                actionSource: "system",
-                actionElement: string.Equals(browserProcessName, "msedge", StringComparison.OrdinalIgnoreCase) ? "edge" : "chrome",
-                additionalProperties: properties);
+                source: "uia-connection",
+                appState: "system",
+                product: string.Equals(browserProcessName, "msedge", StringComparison.OrdinalIgnoreCase) ? "edge" : "chrome",
+                data: properties);
         }
 
         private void InitializeNotifyIconHelper()
@@ -1195,6 +1217,9 @@ namespace DraleDex.Main
             _notifyIconHelper = _serviceProvider.GetService<TrayIcon>();
             _notifyIconHelper.OnEditorClicked += () => { OpenWebEditor(); };
             _notifyIconHelper.OnSettingsClicked += OpenHostAppSettings;
+            // The "AI Chat" item (brand flag and insider mode) opens the host app on its chat tab
+            // without a starting prompt.
+            _notifyIconHelper.OnAiChatClicked += () => OpenHostAppChat(string.Empty);
             _notifyIconHelper.OnSendFeedbackClicked += StartSendFeedback;
             _notifyIconHelper.OnExitClicked += CloseTheApp;
             // Handlers are attached before Init, so they are in place before the icon starts
@@ -1589,7 +1614,7 @@ namespace DraleDex.Main
                         {
                             Logger.Debug("Device ID not received within timeout, generating new Device ID");
                             _appSettingsContext.GenerateDeviceId();
-                            _analytics.TrackAction(actionContext: "ipc", action: "no_device_id_received_fallback", actionComponent: "", actionSource: "system");
+                            _analytics.TrackAction(category: "ipc", action: "no_device_id_received_fallback", source: "", appState: "system");
                             
                             // The false argument marks the published ID as a generated fallback,
                             // so subscribers can tell it from one that was received.
@@ -1712,12 +1737,12 @@ namespace DraleDex.Main
                 // launch window was actually shown, not for the onboarding or null paths that
                 // return earlier.
                 _analytics.TrackAction(
-                    actionContext: "launch_window_interaction",
+                    category: "launch_window_interaction",
                     action: "visited-launch-window-home",
-                    actionComponent: trackActionSource,
-                    actionSource: "user",
-                    actionElement: "",
-                    additionalProperties: null);
+                    source: trackActionSource,
+                    appState: "user",
+                    product: "",
+                    data: null);
             });
         }
 
@@ -1877,12 +1902,12 @@ namespace DraleDex.Main
                 // isFirstLaunch is true only when the caller passed the exact source
                 // "navigated-from-onboarding".
                 _analytics.TrackAction(
-                    actionContext: "app_interaction",
+                    category: "app_interaction",
                     action: "visited-app-home",
-                    actionComponent: trackActionSource,
-                    actionSource: "user",
-                    actionElement: "",
-                    additionalProperties: new Dictionary<string, object> { { "isFirstLaunch", trackActionSource.Equals("navigated-from-onboarding") } }
+                    source: trackActionSource,
+                    appState: "user",
+                    product: "",
+                    data: new Dictionary<string, object> { { "isFirstLaunch", trackActionSource.Equals("navigated-from-onboarding") } }
                 );
             });
         }

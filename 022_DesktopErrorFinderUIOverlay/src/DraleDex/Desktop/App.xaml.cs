@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
+using DraleDex.Common;
 using DraleDex.Common.Helpers;
 using DraleDex.Logging;
 using DraleDex.Main;
@@ -32,6 +33,10 @@ namespace DraleDex.Desktop
 
         public App()
         {
+            // The brand follows from the program's name, by the rule BrandNameHelper uses
+            // (DraleDex.Desktop or Galvavio.Desktop); LoggingService and MainApplication read it.
+            Flags.IsGalvavio = "{0}".InsertBrandName() == "Galvavio";
+
             _mainApplication = new MainApplication();
 
             // SingleInstanceCore: Initialize as first instance or cleanup
@@ -112,7 +117,7 @@ namespace DraleDex.Desktop
                 if (args != null && args.Length > 0)
                 {
                     // Process the URI or command line arguments
-                    _mainApplication.HandleUriArguments(args, isFirstInstance: false);
+                    _mainApplication.HandleUriArguments(args, onAppStartup: false);
                 }
             }
             catch (System.Exception ex)
