@@ -101,11 +101,6 @@ public class AsyncCoreChecker : IAsyncCoreChecker
         _textFieldAdapterHelper.AddToDictionary(textId, phrase);
     }
 
-    public void IgnoreWord(string textId, string phrase)
-    {
-        _textFieldAdapterHelper.IgnoreWord(textId, phrase);
-    }
-
     public async Task<ParaphrasingResult> ParaphraseAsync(string text, string language, ParaphrasingCommand command)
     {
         var result = await Await((Task<object>)_engine.Script.paraphrase(text, language, command.ToString()));

@@ -19,8 +19,6 @@ public interface IAsyncCoreChecker
 
     void AddToDictionary(string textId, string phrase);
 
-    void IgnoreWord(string textId, string phrase);
-
     /// <exception cref="Common.Models.CoreChecker.Exception.RejectedException">The core rejected the request</exception>
     Task<ParaphrasingResult> ParaphraseAsync(string text, string language, ParaphrasingCommand command);
 

@@ -1,5 +1,5 @@
 // Stand-in for the backend servers the desktop program calls, whose real addresses are placeholders that can't be
-// had here: the writing API ("CoreServices" client: paraphrase, language detection, translation, AI detection), the
+// had here: the writing API ("CoreServices" client: paraphrase, language detection, translation), the
 // sign-in/token service ("TokenManager" client), the spam check ("SpamCheck" client), the GeoIP init call ("GeoIp"
 // client) and the analytics HTTP API ("Amplitude" client). The core checker's endpoints are in CoreCheckEndpoints.cs.
 // Answers are computed from the request text with plain word-level rules; this is no paraphraser, translator or
@@ -73,13 +73,6 @@ app.MapPost("/api/translator/translate", async (HttpRequest request) =>
     }));
 });
 
-app.MapPost("/api/ai-detector/detect", async (HttpRequest request) =>
-{
-    var body = await ReadJson(request);
-    var text = body?["text"]?.GetValue<string>() ?? "";
-    return Results.Json(Envelope(new JsonObject { ["timedOut"] = false, ["value"] = TextRules.DetectAi(text) }));
-});
-
 // ---- Sign-in / token service ("TokenManager" client): plain stand-in, premium answers unpaid ----
 var sessions = new ConcurrentDictionary<string, (string UserId, string Email)>();
 var idTokens = new ConcurrentDictionary<string, string>();
@@ -146,11 +139,10 @@ app.MapPost("/api/spam-check", (HttpResponse response) =>
     return Results.Json(new { passed = true });
 });
 
-// ---- GeoIP init ("GeoIp" client): the country comes from the caller's Accept-Language region, else the setting ----
-app.MapGet("/webextension/init", (HttpRequest request, IConfiguration configuration) =>
+// ---- GeoIP init ("GeoIp" client): every caller is on this machine, so the country is the GeoIpCountry setting, else US ----
+app.MapGet("/webextension/init", (IConfiguration configuration) =>
 {
-    var country = TextRules.CountryFromAcceptLanguage(request.Headers.AcceptLanguage.ToString())
-                  ?? configuration["GeoIpCountry"] ?? "US";
+    var country = configuration["GeoIpCountry"] ?? "US";
     return Results.Json(new { geoIpCountry = country, geoIpLanguages = TextRules.LanguagesOfCountry(country) });
 });
 

@@ -48,12 +48,6 @@ public static class TextRules
         ["book"] = ["Buch", "livre", "libro"], ["text"] = ["Text", "texte", "texto"], ["write"] = ["schreiben", "écrire", "escribir"],
     };
 
-    private static readonly string[] AiMarkers =
-    [
-        "furthermore", "moreover", "in conclusion", "it is important to", "delve", "comprehensive", "additionally",
-        "overall", "crucial", "in today's", "landscape", "leverage", "seamless", "ensure", "robust"
-    ];
-
     public static (string Language, double Score) DetectLanguage(string text)
     {
         var words = Tokens(text).Select(w => w.ToLowerInvariant()).ToList();
@@ -105,50 +99,6 @@ public static class TextRules
             }
         }
         return sentence;
-    }
-
-    public static JsonObject DetectAi(string text)
-    {
-        var chunks = new JsonArray();
-        var wordIndex = 0;
-        double sum = 0;
-        var sentences = SplitSentences(text).ToList();
-        foreach (var sentence in sentences)
-        {
-            var words = Tokens(sentence).Count;
-            var phrases = AiMarkers.Where(m => sentence.Contains(m, StringComparison.OrdinalIgnoreCase)).ToList();
-            // Marker phrases and long, even sentences read as machine-written.
-            var score = Math.Min(100, phrases.Count * 35 + Math.Max(0, words - 15) * 2);
-            sum += score;
-            chunks.Add(new JsonObject
-            {
-                ["text"] = sentence, ["startSpan"] = wordIndex, ["endSpan"] = wordIndex + words,
-                ["type"] = score >= 50 ? "AI" : "HUMAN", ["aiScore"] = score, ["humanScore"] = 100 - score,
-                ["humanParaphrasedScore"] = 0, ["aiParaphrasedScore"] = 0,
-                ["explainer"] = new JsonObject
-                {
-                    ["categories"] = phrases.Count > 0 ? new JsonArray("PATTERN_MATCH") : new JsonArray(),
-                    ["ai_phrases"] = new JsonArray(phrases.Select(p => (JsonNode)new JsonObject
-                    {
-                        ["phrase"] = p, ["start_span"] = wordIndex, ["end_span"] = wordIndex + words
-                    }).ToArray())
-                }
-            });
-            wordIndex += words;
-        }
-        return new JsonObject
-        {
-            ["aiScore"] = sentences.Count == 0 ? 0 : Math.Round(sum / sentences.Count, 2),
-            ["humanParaphrasedScore"] = 0.0, ["aiParaphrasedScore"] = 0.0,
-            ["id"] = Guid.NewGuid().ToString("N"), ["modelID"] = "standin-ai-detector", ["modelVersion"] = "v2",
-            ["chunks"] = chunks
-        };
-    }
-
-    public static string? CountryFromAcceptLanguage(string acceptLanguage)
-    {
-        var match = Regex.Match(acceptLanguage, @"^[a-zA-Z]{2}-([a-zA-Z]{2})\b");
-        return match.Success ? match.Groups[1].Value.ToUpperInvariant() : null;
     }
 
     public static string[] LanguagesOfCountry(string country) => country switch

@@ -23,8 +23,9 @@ public partial class Languages : UserControl
 
     private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-        // The combo's Tag holds the view model command that saves the new selection.
-        if (e.AddedItems.Count > 0)
+        // The combo's Tag holds the view model command that saves the new selection; the first selection, made
+        // by the binding on load, has nothing removed and saves nothing.
+        if (e.AddedItems.Count > 0 && e.RemovedItems.Count > 0)
             (((FrameworkElement)sender).Tag as ICommand)?.Execute(null);
     }
 }

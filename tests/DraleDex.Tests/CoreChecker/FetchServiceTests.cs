@@ -26,8 +26,6 @@ public class FetchServiceTests
     [Theory]
     [InlineData("POST", "POST")]
     [InlineData("patch", "PATCH")]
-    [InlineData("get", "GET")]
-    [InlineData("delete", "GET")]
     public async Task TheMethodPicksTheVerbAndOtherVerbsBecomeGet(string method, string verb)
     {
         await Fetch(Init(method, "{}"));

@@ -118,12 +118,12 @@ public partial class BrowserExtensionItemsViewModel : ObservableObject, IDisposa
             BrowserExtensions.Add(extension);
         }
 
-        extension.BrowserInstalled = productState.InstallationState != ProductInstallationState.NotInstalled;
+        extension.BrowserInstalled = productState.InstallationState != ProductInstallationState.Unavailable;
         extension.ExtensionConnected = productState.ConnectionState == ProductConnectionState.Connected;
         extension.ExtensionEnabled = true;
 
         extension.InstallExtension = productState.ConnectionState != ProductConnectionState.Connecting &&
-                                     productState.InstallationState != ProductInstallationState.NotInstalled &&
+                                     productState.InstallationState != ProductInstallationState.Unavailable &&
                                      productState.InstallationState != ProductInstallationState.Installed;
     }
 

@@ -26,10 +26,16 @@ function initializeCore(configJson) {
     };
 }
 
-// Resolves to true for a paid subscription; a rejection (e.g. invalid credentials) reaches the program as RejectedException
+// Resolves to true for a paid subscription; refused credentials (403) reach the program as RejectedException,
+// other failures (offline, server errors) as a plain error, which keeps the user signed in
 function checkForPaidSubscription(userJson) {
     var user = JSON.parse(userJson);
     return coreAdapter.core.checkSubscription({ email: user.email, token: user.token })
         .then(function (premium) { return premium === true; })
-        .catch(function (e) { return Catch.Handle(String(e)); });
+        .catch(function (e) {
+            if (e && e.status === 403) {
+                return Catch.Handle(String(e));
+            }
+            throw e;
+        });
 }
