@@ -11,6 +11,8 @@ using DraleDex.Common.Helpers;
 using DraleDex.Common.Models;
 using DraleDex.Common.Models.Controller;
 using DraleDex.Common.Models.CoreChecker;
+using DraleDex.Common.Models.CoreServices.Paraphrasing;
+using DraleDex.Common.Services;
 using DraleDex.Controller.Helpers;
 using DraleDex.Controller.Models;
 using DraleDex.CoreChecker;
@@ -73,7 +75,7 @@ namespace DraleDex.Controller
         private readonly UnderlineClickInterceptor _clickInterceptor;
         private readonly DetectedLanguageProvider _detectedLanguageProvider;
         private readonly TranslationService _translationService;
-        private readonly ParaphrasingApiClient _paraphrasingApiClient;
+        private readonly IParaphraserService _paraphraserService;
 
         private readonly ControllerWorkState _workState = new();
         private readonly PositionRenderGeneration _positionRenderGeneration = new();
@@ -98,7 +100,7 @@ namespace DraleDex.Controller
             GrammarCheckerTabContentViewModel grammarCheckerTab, MouseHook mouseHook,
             HoverDetectionService hoverDetectionService, UnderlineClickInterceptor clickInterceptor,
             DetectedLanguageProvider detectedLanguageProvider, TranslationService translationService,
-            ParaphrasingApiClient paraphrasingApiClient)
+            IParaphraserService paraphraserService)
         {
             _automation = automation;
             _coreChecker = coreChecker;
@@ -118,7 +120,7 @@ namespace DraleDex.Controller
             _clickInterceptor = clickInterceptor;
             _detectedLanguageProvider = detectedLanguageProvider;
             _translationService = translationService;
-            _paraphrasingApiClient = paraphrasingApiClient;
+            _paraphraserService = paraphraserService;
 
             _lastPickyMode = _appSettings.GetPickyMode();
 
@@ -141,7 +143,6 @@ namespace DraleDex.Controller
             _automation.ScrollChanged += IAutomation_ScrollChanged;
             _automation.WindowSizeChanged += IAutomation_WindowSizeChanged;
             _automation.TextSelectionChanged += IAutomation_TextSelectionChanged;
-            _automation.TextInForegroundChanged += IAutomation_TextInForegroundChanged;
             _automation.CleanOverlay += CleanOverlay;
 
             _eventAggregator.Subscribe<PickyModeChangedEvent>(OnPickyModeChanged);
@@ -281,21 +282,6 @@ namespace DraleDex.Controller
             _floatingWidget.UpdateCaretPosition(selectionPosition);
         }
 
-        private void IAutomation_TextInForegroundChanged(bool isInForeground)
-        {
-            var application = _currentApplication;
-            if (!isInForeground)
-            {
-                CleanOverlay(false);
-                return;
-            }
-
-            if (CanCheck(application))
-            {
-                CheckText(application, 0);
-            }
-        }
-
         private void OnPickyModeChanged(PickyModeChangedEvent pickyModeChangedEvent)
         {
             if (pickyModeChangedEvent.PickyModeEnabled == _lastPickyMode) return;
@@ -342,8 +328,8 @@ namespace DraleDex.Controller
                 _grammarCheckerTab.UpdateCheckingState(textEmpty, !textEmpty, false, 0, false);
             }
 
-            CheckText(application, 0);
             _trayIcon.Loading();
+            CheckText(application, 0);
         }
 
         private CancellationToken RenewCheckToken()
@@ -524,6 +510,8 @@ namespace DraleDex.Controller
             _positionRenderGeneration.Invalidate();
             _hoverDetectionService.Reset();
             CloseCards();
+            _toolboxCard.HideToolboxCard();
+            _overlay.ClearSentenceHighlights();
             _overlay.ClearErrors();
         }
 
@@ -1089,15 +1077,18 @@ namespace DraleDex.Controller
                 var dialect = _appSettings.GetLanguageVariantEnglish()?.LanguageVariantId?[^2..].ToUpperInvariant() ?? string.Empty;
                 if (dialect.Equals("GB", StringComparison.OrdinalIgnoreCase)) dialect = "UK";
 
-                var response = await _paraphrasingApiClient.ParaphraseAsync(text,
-                    GetBaseLanguageCode(_detectedLanguageProvider.LanguageCode), mode.Id, dialect, token);
+                var response = await _paraphraserService.ParaphraseAsync(new ParaphraseRequest
+                {
+                    Text = text, ModeId = mode.Id, Dialect = dialect,
+                    SourceLanguage = GetBaseLanguageCode(_detectedLanguageProvider.LanguageCode)
+                }, token);
                 if (!response.IsSuccess)
                 {
                     Logger.Info($"Paraphrasing failed: {response.Status} {response.Message}");
                     return (null, null);
                 }
 
-                return (response.Sentence!.Alternatives.FirstOrDefault() ?? response.Sentence.ParaphrasedText, response.Sentence.ModelId);
+                return (response.ParaphrasedText, response.ModelId);
             }
 
             var result = await _coreChecker.ParaphraseAsync(text,
@@ -1280,7 +1271,6 @@ namespace DraleDex.Controller
             _automation.ScrollChanged -= IAutomation_ScrollChanged;
             _automation.WindowSizeChanged -= IAutomation_WindowSizeChanged;
             _automation.TextSelectionChanged -= IAutomation_TextSelectionChanged;
-            _automation.TextInForegroundChanged -= IAutomation_TextInForegroundChanged;
             _automation.CleanOverlay -= CleanOverlay;
 
             _eventAggregator.Unsubscribe<PickyModeChangedEvent>(OnPickyModeChanged);

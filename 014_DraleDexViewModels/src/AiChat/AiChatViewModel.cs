@@ -80,7 +80,7 @@ public class AiChatViewModel : WebAppViewModelBase
         {
             ["DEV"] = "https://dev-app.example/ai-chat",
             ["QA"]  = "https://qa-app.example/unified-ai-chat",
-            ["PROD"]= "https://app.example/ai-chat"
+            ["PROD"]= "https://app.writing-assistant.example/ai-chat"
         };
 
         return new WebViewHostOptions

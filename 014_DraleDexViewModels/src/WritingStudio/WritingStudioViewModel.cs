@@ -60,7 +60,7 @@ namespace DraleDex.ViewModels.WritingStudio
             var envUrls = new Dictionary<string, string>
             {
                 ["DEV"] = "https://workspace.dev.example/docs/new?backendHost=qa.dev.example",
-                ["PROD"] = "https://app.example/docs/new"
+                ["PROD"] = "https://app.writing-assistant.example/docs/new"
             };
 
             return new WebViewHostOptions
@@ -89,7 +89,7 @@ namespace DraleDex.ViewModels.WritingStudio
             Logger.Trace($"navigation started to : {url}");
 
             var decision = ExternalUrlRouter.Route(url, brandSpecificConstants.AllowedEditorRoutes,
-                matchMode: ExternalUrlMatchMode.Exact, baseUrl: brandSpecificConstants.BaseUrl);
+                matchMode: ExternalUrlMatchMode.StartsWith, baseUrl: brandSpecificConstants.BaseUrl);
 
             switch (decision.Action)
             {

@@ -1,3 +1,4 @@
+using DraleDex.Tests.Doubles;
 using DraleDex.Common.BrandSpecific;
 using Galvavio.Extensions;
 

@@ -1,3 +1,4 @@
+using DraleDex.Tests.Doubles;
 using DraleDex.Common.Models.InterProductCommunication;
 using DraleDex.ViewModels.OnBoarding.Helpers.FlowRouting;
 using DraleDex.ViewModels.OnBoarding.OnboardingSteps;

@@ -9,12 +9,12 @@ internal static class SlackIgnoreCriteria
   /// </summary>
   internal static readonly IgnoreCriterion[] All =
   [
-    new IgnoreCriterion(IgnoreField.AriaRole, ["code"]),
-    new IgnoreCriterion(IgnoreField.AriaRole, ["link"]),
-    new IgnoreCriterion(IgnoreField.ClassName, ["code-block"]),
+    new IgnoreCriterion(IgnoreField.AriaRole, new ExactMatch<string>("code")),
+    new IgnoreCriterion(IgnoreField.AriaRole, new ExactMatch<string>("link")),
+    new IgnoreCriterion(IgnoreField.ClassName, new ExactMatch<string>("code-block")),
     new IgnoreCriterion(IgnoreField.LocalizedControlType,
-      ["blockquote", "block quote"]),
+      new InMatch<string>(["blockquote", "block quote"])),
     new IgnoreCriterion(IgnoreField.ControlTypeId,
-      [50005.ToString()]),
+      new ExactMatch<string>(50005.ToString())),
   ];
 }

@@ -1,6 +1,6 @@
 using DraleDex.Analytics;
 
-namespace DraleDex.Tests.ViewModels;
+namespace DraleDex.Tests.Doubles;
 
 /// <summary>IAnalytics that tracks nothing.</summary>
 public class NoAnalytics : IAnalytics
