@@ -5,7 +5,7 @@ using System.Collections;
 
 namespace NetOffice.WordApi
 {
-    public class Application : IDisposable
+    public class Application
     {
         /// <summary>The running Word instance, or null when none runs (always here).</summary>
         public static Application? GetActiveInstance(bool buildCacheBehavior = true) => null;
@@ -13,10 +13,6 @@ namespace NetOffice.WordApi
         public Document? ActiveDocument { get; set; }
         public ProtectedViewWindow? ActiveProtectedViewWindow { get; set; }
         public Selection? Selection { get; set; }
-
-        public void Dispose()
-        {
-        }
     }
 
     public class Document : IDisposable
@@ -117,32 +113,21 @@ namespace NetOffice.WordApi.Enums
     public enum WdProtectionType
     {
         wdNoProtection = -1,
-        wdAllowOnlyRevisions = 0,
-        wdAllowOnlyComments = 1,
-        wdAllowOnlyFormFields = 2,
         wdAllowOnlyReading = 3
     }
 
     public enum WdCollapseDirection
     {
-        wdCollapseEnd = 0,
-        wdCollapseStart = 1
+        wdCollapseEnd = 0
     }
 
     public enum WdFindWrap
     {
-        wdFindStop = 0,
-        wdFindContinue = 1,
-        wdFindAsk = 2
+        wdFindStop = 0
     }
 
     public enum WdUnits
     {
-        wdCharacter = 1,
-        wdWord = 2,
-        wdSentence = 3,
-        wdParagraph = 4,
-        wdLine = 5,
         wdStory = 6
     }
 }

@@ -151,11 +151,7 @@ internal readonly struct BOOL
 {
     internal readonly int Value;
 
-    internal BOOL(int value) => Value = value;
-
     public static implicit operator bool(BOOL value) => value.Value != 0;
-
-    public static implicit operator BOOL(bool value) => new BOOL(value ? 1 : 0);
 }
 
 [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.298+e4a7320acd.RR")]
@@ -164,8 +160,6 @@ internal readonly struct WPARAM
     internal readonly nuint Value;
 
     internal WPARAM(nuint value) => Value = value;
-
-    public static implicit operator nuint(WPARAM value) => value.Value;
 
     public static implicit operator WPARAM(nuint value) => new WPARAM(value);
 }
@@ -177,8 +171,6 @@ internal readonly struct LPARAM
 
     internal LPARAM(nint value) => Value = value;
 
-    public static implicit operator nint(LPARAM value) => value.Value;
-
     public static implicit operator LPARAM(nint value) => new LPARAM(value);
 }
 
@@ -186,8 +178,4 @@ internal readonly struct LPARAM
 internal readonly struct LRESULT
 {
     internal readonly nint Value;
-
-    internal LRESULT(nint value) => Value = value;
-
-    public static implicit operator nint(LRESULT value) => value.Value;
 }

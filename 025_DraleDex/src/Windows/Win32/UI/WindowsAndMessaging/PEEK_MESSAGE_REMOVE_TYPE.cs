@@ -6,5 +6,4 @@ internal enum PEEK_MESSAGE_REMOVE_TYPE : uint
 {
     PM_NOREMOVE = 0x00000000,
     PM_REMOVE = 0x00000001,
-    PM_NOYIELD = 0x00000002,
 }
