@@ -1,5 +1,5 @@
 // Plain word-level rules behind the stand-in's answers: stop-word counts for language detection, a small synonym
-// table for paraphrases, a word table for translation and a few style signals for AI detection. Every answer is
+// table for paraphrases, and a word table for translation. Every answer is
 // derived from the request text; none of this is a real language service.
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
