@@ -25,6 +25,7 @@ using DraleDex.UIAccess;
 using DraleDex.UIAccess.Common;
 using DraleDex.UIAccess.Common.Extensions;
 using DraleDex.UIAccess.Common.Model;
+using DraleDex.ViewModels.AICursor;
 using DraleDex.ViewModels.AssistantSidebar.Components.TabsContent;
 using DraleDex.ViewModels.AuthWall;
 using DraleDex.ViewModels.FloatingWidget;
@@ -76,6 +77,8 @@ namespace DraleDex.Controller
         private readonly DetectedLanguageProvider _detectedLanguageProvider;
         private readonly TranslationService _translationService;
         private readonly IParaphraserService _paraphraserService;
+        // Galvavio only: the AI cursor follows the caret
+        private readonly IAICursor? _aiCursor;
 
         private readonly ControllerWorkState _workState = new();
         private readonly PositionRenderGeneration _positionRenderGeneration = new();
@@ -100,7 +103,7 @@ namespace DraleDex.Controller
             GrammarCheckerTabContentViewModel grammarCheckerTab, MouseHook mouseHook,
             HoverDetectionService hoverDetectionService, UnderlineClickInterceptor clickInterceptor,
             DetectedLanguageProvider detectedLanguageProvider, TranslationService translationService,
-            IParaphraserService paraphraserService)
+            IParaphraserService paraphraserService, IAICursor? aiCursor = null)
         {
             _automation = automation;
             _coreChecker = coreChecker;
@@ -121,6 +124,7 @@ namespace DraleDex.Controller
             _detectedLanguageProvider = detectedLanguageProvider;
             _translationService = translationService;
             _paraphraserService = paraphraserService;
+            _aiCursor = aiCursor;
 
             _lastPickyMode = _appSettings.GetPickyMode();
 
@@ -280,6 +284,16 @@ namespace DraleDex.Controller
             if (!CanCheck(_currentApplication)) return;
 
             _floatingWidget.UpdateCaretPosition(selectionPosition);
+            if (_aiCursor != null)
+            {
+                var textEmpty = string.IsNullOrEmpty(_currentApplication.FullText);
+                RunOnUi(() =>
+                {
+                    _aiCursor.SetTextEmpty(textEmpty);
+                    _aiCursor.SetSelectionDegenerate(degenerate);
+                    _aiCursor.ShowAtPosition(selectionPosition.ToRectangle());
+                });
+            }
         }
 
         private void OnPickyModeChanged(PickyModeChangedEvent pickyModeChangedEvent)
@@ -1155,6 +1169,7 @@ namespace DraleDex.Controller
             _overlay.ClearSentenceHighlights();
             _overlay.ClearErrors();
             _overlay.Hide();
+            if (_aiCursor != null) RunOnUi(_aiCursor.Hide);
             if (hideWidget)
             {
                 _floatingWidget.Hide();

@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using DraleDex.ViewModels.AssistantSidebar.Components.TabsContent;
 
 namespace GalvaVio.View.AssistantSidebar.TabsContent
 {
@@ -10,6 +11,8 @@ namespace GalvaVio.View.AssistantSidebar.TabsContent
         public GrammarCheckerTabView()
         {
             InitializeComponent();
+            // The view model shows the controller's latest cards only while the tab is on screen.
+            IsVisibleChanged += (_, e) => (DataContext as GrammarCheckerTabContentViewModel)?.SetViewVisible((bool)e.NewValue);
         }
     }
 }
