@@ -62,6 +62,7 @@ public interface IAppSettings
     bool GetWebExtensionsBundlingTriggered();
     void SetWebExtensionsBundlingTriggered();
     int GetTestingGroup();
+    bool UserExperienceNotifiedPerApp(string appName);
     bool GetOverlayBordersEnabled();
     void SetOverlayBordersEnabled(bool enabled);
     string GetUserCountry();

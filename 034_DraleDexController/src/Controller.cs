@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using DraleDex.AppSettings;
 using DraleDex.Common;
+using DraleDex.Common.BrandSpecific;
 using DraleDex.Common.Helpers;
 using DraleDex.Common.Models;
 using DraleDex.Common.Models.Controller;
@@ -20,6 +21,7 @@ using DraleDex.CoreChecker.Helpers.Model;
 using DraleDex.EventAggregator;
 using DraleDex.EventAggregator.Events;
 using DraleDex.Hooks;
+using DraleDex.LanguageResource;
 using DraleDex.TrayIconUtility;
 using DraleDex.UIAccess;
 using DraleDex.UIAccess.Common;
@@ -35,6 +37,7 @@ using DraleDex.ViewModels.Overlay.RecommendationCard;
 using DraleDex.ViewModels.Overlay.ToolboxCardViewModel;
 using DraleDex.ViewModels.TrayAppWindow;
 using Galvavio.CoreServices;
+using Microsoft.Toolkit.Uwp.Notifications;
 using NLog;
 using Language = DraleDex.Common.Models.CoreChecker.Language;
 using Point = System.Drawing.Point;
@@ -76,6 +79,8 @@ namespace DraleDex.Controller
         private readonly UnderlineClickInterceptor _clickInterceptor;
         private readonly DetectedLanguageProvider _detectedLanguageProvider;
         private readonly TranslationService _translationService;
+        private const string UserExperienceEnhancementToast = "showUserExperienceEnhancement";
+        private readonly IBrandSpecificMethods _brandSpecificMethods;
         private readonly IParaphraserService _paraphraserService;
         // Galvavio only: the AI cursor follows the caret
         private readonly IAICursor? _aiCursor;
@@ -103,6 +108,7 @@ namespace DraleDex.Controller
             GrammarCheckerTabContentViewModel grammarCheckerTab, MouseHook mouseHook,
             HoverDetectionService hoverDetectionService, UnderlineClickInterceptor clickInterceptor,
             DetectedLanguageProvider detectedLanguageProvider, TranslationService translationService,
+            IBrandSpecificMethods brandSpecificMethods,
             IParaphraserService paraphraserService, IAICursor? aiCursor = null)
         {
             _automation = automation;
@@ -123,6 +129,7 @@ namespace DraleDex.Controller
             _clickInterceptor = clickInterceptor;
             _detectedLanguageProvider = detectedLanguageProvider;
             _translationService = translationService;
+            _brandSpecificMethods = brandSpecificMethods;
             _paraphraserService = paraphraserService;
             _aiCursor = aiCursor;
 
@@ -196,6 +203,7 @@ namespace DraleDex.Controller
 
                 if (!application.IsSupportedApplication)
                 {
+                    ToastNotificationManagerCompat.History.Remove(UserExperienceEnhancementToast);
                     _floatingWidget.Hide();
                     _trayIcon.Blocked();
                     return;
@@ -209,11 +217,33 @@ namespace DraleDex.Controller
                 }
 
                 StartTextField(application);
+
+                if (_brandSpecificMethods.AppShowsForUserEnhancementHint(supportedApplication!.Name)
+                    && !_appSettings.UserExperienceNotifiedPerApp(supportedApplication.Name))
+                {
+                    SendUserExperienceEnhancementNotification(supportedApplication);
+                }
             }
             catch (Exception e)
             {
                 Logger.Error(e, "Failed to handle focus change");
             }
+        }
+
+        /// <summary>
+        /// The first time an app with a setup guide is checked, a toast offers the guide; MainApplication opens it.
+        /// </summary>
+        private static void SendUserExperienceEnhancementNotification(SupportedApplication application)
+        {
+            new ToastContentBuilder()
+                .AddText(application.DisplayName)
+                .AddText(LocalizationProvider.GetLocalizedString("EnhanceUserExperienceDescription"))
+                .AddButton(new ToastButton()
+                    .SetContent(LocalizationProvider.GetLocalizedString("ShowMe"))
+                    .AddArgument("action", UserExperienceEnhancementToast)
+                    .AddArgument("appName", application.Name))
+                .SetToastDuration(ToastDuration.Short)
+                .Show(toast => toast.Tag = UserExperienceEnhancementToast);
         }
 
         public void IAutomation_TextChanged(PositionRectangle newWindowPosition, string fullText, string[] visibleTexts)
@@ -392,7 +422,10 @@ namespace DraleDex.Controller
                     throw new InvalidOperationException("The core checker could not check the text");
                 }
 
-                var found = result.AllTextFieldErrors.Select(e => e.CoreError).ToList();
+                // Apps such as Slack name text that isn't prose (code, links, quotes): no error is shown there
+                var ignoreRanges = _automation.GetIgnoreRanges();
+                var found = result.AllTextFieldErrors.Select(e => e.CoreError)
+                    .Where(e => !TextSpan.OverlapsAny(ignoreRanges, e.Start, e.End)).ToList();
                 ApplyCheckResult(application, found.Where(e => !e.IsRecommendation).ToList(),
                     found.Where(e => e.IsRecommendation).ToList(), result.SentenceRanges, result.DetectedLanguage, token);
             }
@@ -1201,13 +1234,8 @@ namespace DraleDex.Controller
             var application = _currentApplication;
             if (!CanCheck(application)) return;
 
-            HideUnderlines();
+            // Raises WindowSizeChanged with the new geometry, which moves the overlay and re-renders the underlines
             _automation.RefreshWindowSize();
-            var position = _automation.GetCurrentElementPosition();
-            if (position.HasValue)
-            {
-                MoveToWindow(application, position.Value, application.VisibleTexts);
-            }
         }
 
         public void SetSidebarOpen(bool isOpen)

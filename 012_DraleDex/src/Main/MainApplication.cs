@@ -1087,6 +1087,7 @@ namespace DraleDex.Main
             // The floating widget singleton is activated here so it can act as Owner for assistant
             // sidebars; without it the method returns without doing anything.
             if (overlayService == null) return;
+            overlayService.Show();
             overlayService.Activate();
         }
 

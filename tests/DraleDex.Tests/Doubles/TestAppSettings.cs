@@ -101,6 +101,7 @@ internal class TestAppSettings : IAppSettings
     public bool GetWebExtensionsBundlingTriggered() => WebExtensionsBundlingTriggered;
     public void SetWebExtensionsBundlingTriggered() => WebExtensionsBundlingTriggered = true;
     public int GetTestingGroup() => TestingGroup;
+    public bool UserExperienceNotifiedPerApp(string appName) => true;
     public bool GetOverlayBordersEnabled() => OverlayBordersEnabled;
     public void SetOverlayBordersEnabled(bool enabled) => OverlayBordersEnabled = enabled;
     public string GetUserCountry() => UserCountry;
