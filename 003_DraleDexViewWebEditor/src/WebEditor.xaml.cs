@@ -15,6 +15,8 @@ namespace DraleDex.View.WebEditor
             Height = SystemParameters.PrimaryScreenHeight > 700 ? 700 : 600;
             InitializeComponent();
             Activated += (_, _) => viewModel.ActivatedCommand.Execute(null);
+            // The view model's one WebView2 goes to the next editor window, so a closed one lets it go
+            Closed += (_, _) => ClearValue(ContentProperty);
             IsKeyboardFocusedChanged += (sender, args) =>
             {
                 if ((bool)args.NewValue)
