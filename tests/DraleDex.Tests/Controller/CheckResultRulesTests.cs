@@ -18,10 +18,11 @@ public class CheckResultRulesTests
     };
 
     [Fact]
-    public void CheckResult_BecomesVisibleErrorsAddressedInTheirVisibleRange_AndCountsEveryError()
+    public void CheckResult_BecomesVisibleErrorsAddressedInTheirVisibleRange_ExceptStaleOnes_AndCountsEveryError()
     {
         const string fullText = "Ths is one.\nHidden eror.\nLast linne.";
-        var errors = new List<Error> { NewError("a", 0, "Ths"), NewError("b", 19, "eror"), NewError("c", 30, "linne") }
+        // "s" lies in the visible range, but its phrase no longer matches the text there.
+        var errors = new List<Error> { NewError("a", 0, "Ths"), NewError("s", 4, "iz"), NewError("b", 19, "eror"), NewError("c", 30, "linne") }
             .Select(CheckResultRules.ToMainError).ToList();
         var recommendations = new List<Error> { NewError("r", 25, "Last", recommendation: true) }
             .Select(CheckResultRules.ToMainError).ToList();
@@ -34,17 +35,7 @@ public class CheckResultRulesTests
         var hidden = result.AllTextFieldErrors.Single(e => e.CoreError.Id == "b");
         Assert.Equal((AutomationConstants.DocumentRangeIndex, 19, 23), (hidden.ContainingRange, hidden.StartInRange, hidden.EndInRange));
         Assert.Equal(["r"], result.VisibleRecommendations.Select(e => e.CoreError.Id));
-        Assert.Equal((3, 1), (result.TotalGrammarErrorCount, result.TotalRecommendationsCount));
-    }
-
-    [Fact]
-    public void ErrorWhosePhraseNoLongerMatchesTheVisibleText_IsNotShown()
-    {
-        var stale = CheckResultRules.ToMainError(NewError("a", 0, "Teh"));
-
-        var visible = CheckResultRules.FilterVisible([stale], "The cat.", ["The cat."]);
-
-        Assert.Empty(visible);
+        Assert.Equal((4, 1), (result.TotalGrammarErrorCount, result.TotalRecommendationsCount));
     }
 
     [Fact]

@@ -5,7 +5,6 @@ using DraleDex.CoreChecker.Helpers.Model;
 
 namespace DraleDex.Tests.CoreChecker;
 
-[Collection(nameof(AsyncCoreCheckerTests))]
 public class AsyncCoreCheckerTests(CoreCheckerFixture fixture) : IClassFixture<CoreCheckerFixture>
 {
     private static TextFieldInfo Field(string textId) => new() { TextId = textId, PreferredLanguages = ["en"] };

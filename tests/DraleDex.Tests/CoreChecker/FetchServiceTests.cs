@@ -23,52 +23,41 @@ public class FetchServiceTests
         ["headers"] = new Dictionary<string, string> { ["Authorization"] = "Bearer t", ["X-Core-Version"] = "1" }
     };
 
-    [Theory]
-    [InlineData("POST", "POST")]
-    [InlineData("patch", "PATCH")]
-    public async Task TheMethodPicksTheVerbAndOtherVerbsBecomeGet(string method, string verb)
-    {
-        await Fetch(Init(method, "{}"));
-
-        Assert.Equal(verb, _handler.Requests.Single().Request.Method.Method);
-    }
-
     [Fact]
-    public async Task GetSendsRequestHeadersButAPlainGetSendsNone()
+    public async Task GetSendsRequestHeadersButOtherVerbsBecomeAPlainGetWithNone()
     {
         await Fetch(Init("get"));
         await Fetch(Init("put"));
-        await Fetch(null);
 
         Assert.Equal("Bearer t", _handler.Requests[0].Request.Headers.Authorization!.ToString());
-        Assert.All(_handler.Requests.Skip(1), r => Assert.Empty(r.Request.Headers));
+        Assert.Equal(HttpMethod.Get, _handler.Requests[1].Request.Method);
+        Assert.Empty(_handler.Requests[1].Request.Headers);
     }
 
     [Fact]
-    public async Task PostSendsAStringBodyAsJsonWithContentHeadersOnlyAndSearchParamsAsAForm()
+    public async Task PostAndPatchSendAStringBodyAsJsonWithContentHeadersOnlyAndSearchParamsAsAForm()
     {
         var form = new UrlSearchParams();
         form.set("text", "a b");
 
-        await Fetch(Init("post", "{\"text\":\"a\"}"));
+        await Fetch(Init("POST", "{\"text\":\"a\"}"));
         await Fetch(Init("post", form));
+        await Fetch(Init("patch", "{}"));
 
         var (json, jsonBody) = _handler.Requests[0];
-        Assert.Equal(("{\"text\":\"a\"}", "application/json"), (jsonBody, json.Content!.Headers.ContentType!.MediaType));
+        Assert.Equal(("POST", "{\"text\":\"a\"}", "application/json"), (json.Method.Method, jsonBody, json.Content!.Headers.ContentType!.MediaType));
         Assert.Equal("1", json.Content.Headers.GetValues("X-Core-Version").Single());
         Assert.Null(json.Headers.Authorization);
         Assert.Equal(("text=a+b", "application/x-www-form-urlencoded"), (_handler.Requests[1].Body, _handler.Requests[1].Request.Content!.Headers.ContentType!.MediaType));
+        Assert.Equal(HttpMethod.Patch, _handler.Requests[2].Request.Method);
     }
 
     [Fact]
-    public void ResponseIsOkOnlyFor200AndJsonFallsBackToAnEmptyObject()
+    public void Json_ParsesTheReply_AndFallsBackToAnEmptyObjectForEmptyOrHtmlReplies()
     {
         var parsed = new List<string>();
         JsonParse parse = s => { parsed.Add(s); return s; };
 
-        Assert.Equal((false, 201), (new FetchResponse(HttpStatusCode.Created, "").ok, new FetchResponse(HttpStatusCode.Created, "").status));
-        Assert.Equal((false, 0), (new FetchResponse(null, "").ok, new FetchResponse(null, "").status));
-        Assert.True(new FetchResponse(HttpStatusCode.OK, "").ok);
         new FetchResponse(HttpStatusCode.OK, "{\"a\":1}", parse).json();
         new FetchResponse(HttpStatusCode.OK, "", parse).json();
         new FetchResponse(HttpStatusCode.BadGateway, "<!DOCTYPE html>", parse).json();

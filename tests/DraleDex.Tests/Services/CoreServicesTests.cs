@@ -43,6 +43,25 @@ public class CoreServicesTests
     }
 
     [Fact]
+    public async Task Translate_ReadsTheReplyIntoTheTranslation_AndAServerTimeOutIsATimeout()
+    {
+        const string reply = "{\"data\":{\"translatedSentences\":[{\"text\":\"Hallo.\",\"translation\":\"Hello.\"}],\"timedOut\":false}}";
+        var handler = new StubHandler(_ => StubHandler.Json(reply));
+        var factory = new StubHttpClientFactory(handler);
+        var timedOutHandler = new StubHandler(_ => StubHandler.Json(reply.Replace("false", "true")));
+
+        var ok = await new TranslationService(factory).TranslateAsync("Hallo.", "de", "en");
+        var timedOut = await new TranslationService(new StubHttpClientFactory(timedOutHandler)).TranslateAsync("Hallo.", "de", "en");
+
+        Assert.Equal(["CoreServices"], factory.Names);
+        Assert.Equal("/translator/translate", handler.Requests[0].Request.RequestUri!.AbsolutePath);
+        Assert.Equal("{\"text\":\"Hallo.\",\"sourceLang\":\"de\",\"targetLang\":\"en\"}", handler.Requests[0].Body);
+        Assert.Equal((ApiResults.Ok, "Hello."), (ok.Result, ok.Data!.TranslatedSentences.Single().Translation));
+        Assert.Equal(ApiResults.RequestTimeoutOccurred, timedOut.Result);
+        Assert.Null(timedOut.Data);
+    }
+
+    [Fact]
     public async Task DetectLanguage_ReadsTheLanguage_AndReports408AndTimeoutAsRequestTimeout()
     {
         var handler = new StubHandler(_ => StubHandler.Json("{\"data\":{\"language\":\"de\",\"score\":0.9},\"status\":200}"));

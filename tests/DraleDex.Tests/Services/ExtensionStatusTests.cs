@@ -4,10 +4,6 @@ using Galvavio.Extensions;
 
 namespace DraleDex.Tests.Services;
 
-[CollectionDefinition(nameof(LocalAppDataCollection), DisableParallelization = true)]
-public class LocalAppDataCollection;
-
-[Collection(nameof(LocalAppDataCollection))]
 public class ExtensionStatusTests
 {
     [Fact]

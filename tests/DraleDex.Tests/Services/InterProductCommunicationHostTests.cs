@@ -14,12 +14,14 @@ namespace DraleDex.Tests.Services;
 public class InterProductCommunicationHostTests
 {
     [Fact]
-    public async Task ExtensionOrigin_CompletesTheHandshake_AndEncryptedMessagesFlowBothWays()
+    public async Task ExtensionOrigin_CompletesTheHandshake_EncryptedMessagesFlowBothWays_AndTheClientsDeviceIdIsTakenWhenNoneIsSet()
     {
         var settings = new TestAppSettings { DeviceId = "device-1" };
         var events = new EventAggregatorImpl();
         var received = new TaskCompletionSource<string>();
         events.Subscribe<LoginCredentialsReceivedEvent>(e => received.TrySetResult(e.CustomToken));
+        DeviceIdPresentEvent? deviceIdPresent = null;
+        events.Subscribe<DeviceIdPresentEvent>(e => deviceIdPresent = e);
         var host = new InterProductCommunicationHost(settings, events, new NoAnalytics(), new DataHandler(settings, events));
         var port = FreePort();
         await host.StartAsync(port);
@@ -53,6 +55,18 @@ public class InterProductCommunicationHostTests
             Assert.Equal("token-42", await received.Task.WaitAsync(TimeSpan.FromSeconds(10)));
             Assert.Equal(DraleDex.Common.Models.InterProductCommunication.ProductConnectionState.Connected,
                 events.GetLastEvent<ConnectedProductChangedEvent>()!.State);
+
+            settings.DeviceId = "";
+            await Send(socket, Encrypt(new JObject
+            {
+                ["type"] = "tracking_id_exchange", ["id"] = "m2", ["client_id"] = "chrome-ext-1",
+                ["data"] = new JObject { ["tracking_id"] = "device-2" }
+            }.ToString(), key));
+
+            var reply = JObject.Parse(Decrypt(await Receive(socket), key));
+            Assert.Equal(("tracking_id_response", "device-2"), (reply["type"]!.ToString(), reply["data"]!["tracking_id"]!.ToString()));
+            Assert.Equal("device-2", settings.DeviceId);
+            Assert.True(deviceIdPresent?.Received);
         }
         finally
         {

@@ -11,7 +11,7 @@ namespace DraleDex.Tests.Services;
 public class ProductStateManagerTests
 {
     [Fact]
-    public async Task EdgeState_FollowsDetection_StickyStates_Connection_AndPendingUninstall()
+    public async Task EdgeState_FollowsDetection_StickyStates_Connection_PendingUninstall_AndBlacklist()
     {
         var settings = new TestAppSettings();
         var events = new EventAggregatorImpl();
@@ -47,16 +47,9 @@ public class ProductStateManagerTests
         Connection(ProductConnectionState.Disconnected);
         Assert.Equal(ProductInstallationState.NotInstalled, Edge());
         Assert.Equal(ProductInstallationState.NotInstalled, events.GetLastEvent<ProductStateChangedEvent>()!.StateInfo.InstallationState);
-    }
 
-    [Fact]
-    public async Task EdgeState_BlacklistedWhenExternallyUninstalled()
-    {
-        var extensions = new FakeExtensionManager { EdgeStatus = [new BrowserExtensionStatus { Installed = true, IsExternallyUninstalled = true }] };
-        using var manager = new ProductStateManager(new TestAppSettings(), new NoAnalytics(), new EventAggregatorImpl(), extensions, new QbSpecificConstants(), new RecordingCommandSender()) { IsAppInRegistery = _ => false };
-
+        extensions.EdgeStatus = [new BrowserExtensionStatus { Installed = true, IsExternallyUninstalled = true }];
         await manager.RefreshInstallationStatesAsync();
-
-        Assert.Equal(ProductInstallationState.Blacklisted, manager.GetProductState(ProductType.EdgeExtension).InstallationState);
+        Assert.Equal(ProductInstallationState.Blacklisted, Edge());
     }
 }

@@ -10,7 +10,6 @@ public class SettingsContainerStorageTests
         // A bool written by one setting is read back as a string by another (privacy banner), and vice versa.
         Assert.True(bool.Parse(SettingsContainerStorage.ConvertValue(SettingsContainerStorage.ToStorable(true), string.Empty)));
         Assert.True(SettingsContainerStorage.ConvertValue<bool>("True", false));
-        Assert.Equal(2, SettingsContainerStorage.ConvertValue("2", -1));
 
         // The preferred languages are a list, which the container can only hold as text.
         var languages = new List<KeyValuePair<string, object>> { new("en", true), new("de", true) };

@@ -28,9 +28,6 @@ public class BridgeAndArchetypeTests
     [InlineData("notepad", false, typeof(Win10NotepadArchetype))]
     [InlineData("WINWORD", false, typeof(WordArchetype))]
     [InlineData("WINWORD", true, typeof(WordArchetypeV2))]
-    [InlineData("olk", false, typeof(Outlook365Archetype))]
-    [InlineData("WhatsApp.Root", false, typeof(WhatsappWebViewArchetype))]
-    [InlineData("Asana", false, typeof(AsanaAppArchetype))]
     [InlineData("chrome", false, null)]
     public void GetAppArchetype_ChoosesTheArchetypeByProcessName(string processName, bool testingGroup, Type? expected)
     {

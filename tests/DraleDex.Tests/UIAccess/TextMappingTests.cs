@@ -34,7 +34,7 @@ public class TextMappingTests
     }
 
     [Fact]
-    public void SlackIgnoreCriteria_MatchRoleExactly_ClassAndTypeByContains_ControlIdExactly()
+    public void SlackIgnoreRanges_MatchRoleExactly_ClassAndTypeByContains_ControlIdExactly_MapToTheNormalizedText_AndDropOverlappingErrorsOnly()
     {
         var criteria = SlackIgnoreCriteria.All;
 
@@ -44,11 +44,7 @@ public class TextMappingTests
         Assert.True(IgnoreRangeResolver.Matches(criteria, null, null, "Block Quote", 0));
         Assert.True(IgnoreRangeResolver.Matches(criteria, null, null, null, 50005));
         Assert.False(IgnoreRangeResolver.Matches(criteria, "textbox", "editor", "edit", 50004));
-    }
 
-    [Fact]
-    public void MapSpans_MovesRawOffsetsToTheNormalizedText()
-    {
         // Raw "\uE506\tItem" is normalized to "• Item": the glyph becomes two characters, the tab goes.
         var normalization = TextHelper.NormalizeWithMap("\uE506\tItem code");
 
@@ -56,5 +52,9 @@ public class TextMappingTests
 
         Assert.Equal("• Item code", normalization.NormalizedText);
         Assert.Equal("code", normalization.NormalizedText[mapped[0].Start..mapped[0].End]);
+
+        // An error inside the range is dropped; one that starts where the range ends (half-open) is kept.
+        Assert.True(TextSpan.OverlapsAny(mapped, 8, 10));
+        Assert.False(TextSpan.OverlapsAny(mapped, mapped[0].End, mapped[0].End + 3));
     }
 }

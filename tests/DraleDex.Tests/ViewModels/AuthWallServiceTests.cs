@@ -7,8 +7,7 @@ using DraleDex.ViewModels.AuthWall;
 
 namespace DraleDex.Tests.ViewModels;
 
-// Flags.IsGalvavio is process-wide: tests that set it share this collection and set it back.
-[Collection("Flags.IsGalvavio")]
+// Flags.IsGalvavio is process-wide: tests that set it set it back.
 public class AuthWallServiceTests : IDisposable
 {
     public void Dispose() => Flags.IsGalvavio = false;

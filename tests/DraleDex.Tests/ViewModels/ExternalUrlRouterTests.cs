@@ -11,7 +11,7 @@ public class ExternalUrlRouterTests
         ExternalUrlRouter.Route(url, AllowedRoutes, ExternalUrlMatchMode.Exact, BaseUrl);
 
     [Fact]
-    public void ChatLinks_GoToPremium_Login_OrTheBrowser_AndTheChatItselfStays()
+    public void ChatLinks_GoToPremium_Login_OrTheBrowser_TheChatItselfStays_AndUnreadableOnesAreBlocked()
     {
         var premium = Route("https://writing-assistant.example/premium?product=windows-app-active&referrer=chat-limit&coupon=SAVE10");
         Assert.Equal((ExternalUrlAction.OpenPremium, "chat-limit", "SAVE10"), (premium.Action, premium.Referrer, premium.Coupon));
@@ -21,14 +21,9 @@ public class ExternalUrlRouterTests
 
         var external = Route("https://docs.example.org/grammar");
         Assert.Equal((ExternalUrlAction.OpenExternally, "https://docs.example.org/grammar"), (external.Action, external.ExternalUrl));
-    }
 
-    [Fact]
-    public void UnreadableUrl_IsBlocked()
-    {
-        var decision = Route("https://[broken");
-
-        Assert.Equal(ExternalUrlAction.Block, decision.Action);
-        Assert.NotNull(decision.Error);
+        var broken = Route("https://[broken");
+        Assert.Equal(ExternalUrlAction.Block, broken.Action);
+        Assert.NotNull(broken.Error);
     }
 }
