@@ -115,7 +115,7 @@ public class TrayIcon
     
     private void ChangeGuid()
     {
-        var trayIconProperty = _taskbarIcon.GetType().GetProperty("TrayIcon", BindingFlags.Instance | BindingFlags.NonPublic);
+        var trayIconProperty = _taskbarIcon.GetType().GetProperty("TrayIcon", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
         if (trayIconProperty == null)
             return;
         

@@ -1,6 +1,7 @@
 // Stand-in for the SingleInstanceCore package (not served here), written from what App calls.
 // The first instance claims a per-user name and listens on a named pipe of that name; a later launch
-// finds the name taken, hands its arguments to the first through the pipe and gets false back.
+// finds the name taken, hands its whole command line (program path first) to the first through the pipe
+// and gets false back.
 // The first instance passes them to ISingleInstance.OnInstanceInvoked on its UI thread.
 using System.IO;
 using System.IO.Pipes;
@@ -23,7 +24,7 @@ public static class SingleInstance
     {
         var name = $"{uniqueName}-{Environment.UserName}";
         _mutex = new Mutex(true, name, out var createdNew);
-        var args = Environment.GetCommandLineArgs().Skip(1).ToArray();
+        var args = Environment.GetCommandLineArgs();
         if (!createdNew)
         {
             SendArguments(name, args);
