@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
@@ -18,6 +20,7 @@ using Brush = System.Windows.Media.Brush;
 using Brushes = System.Windows.Media.Brushes;
 using Color = System.Windows.Media.Color;
 using ColorConverter = System.Windows.Media.ColorConverter;
+using Image = System.Windows.Controls.Image;
 using MediaColors = System.Windows.Media.Colors;
 using Point = System.Windows.Point;
 
@@ -284,6 +287,7 @@ namespace DraleDex.ViewModels.AICursor
             OnPropertyChanged(nameof(IsPillHoverExpanded));
             OnPropertyChanged(nameof(DotBorderThickness));
             OnPropertyChanged(nameof(HoverLabelText));
+            OnPropertyChanged(nameof(PillContent));
             OnPropertyChanged(nameof(EffectiveDotWidth));
         }
 
@@ -296,6 +300,23 @@ namespace DraleDex.ViewModels.AICursor
 
         /// <summary>悬停/延展时在药丸右侧显示 "Use AI"，与轮廓一致延伸。</summary>
         public string? HoverLabelText => IsIconVisible && IsPillHoverExpanded ? "Use AI" : null;
+
+        /// <summary>药丸内容：图标，悬停/延展时其右侧为 <see cref="HoverLabelText"/>；视图据此测量展开宽度。</summary>
+        public object? PillContent
+        {
+            get
+            {
+                if (!IsIconVisible) return null;
+                var size = DotStyle.IconSize ?? DotStyle.Diameter;
+                var icon = new Image { Width = size, Height = size, Focusable = false };
+                icon.SetBinding(Image.SourceProperty, new Binding(nameof(IDotStyle.IconContent)) { Source = DotStyle });
+                var panel = new StackPanel { Orientation = Orientation.Horizontal };
+                panel.Children.Add(icon);
+                if (HoverLabelText != null)
+                    panel.Children.Add(new TextBlock { Text = HoverLabelText, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(4, 0, 4, 0) });
+                return panel;
+            }
+        }
 
         /// <summary>有图标且处于悬停/延展时使用延长宽度。</summary>
         public double EffectiveDotWidth => IsIconVisible && IsPillHoverExpanded ? 104.0 : DotWidth;
@@ -550,6 +571,7 @@ namespace DraleDex.ViewModels.AICursor
         {
             OnPropertyChanged(nameof(IsIconVisible));
             OnPropertyChanged(nameof(HoverLabelText));
+            OnPropertyChanged(nameof(PillContent));
             OnPropertyChanged(nameof(DefaultDotTopVisibility));
             OnPropertyChanged(nameof(IconDotTopVisibility));
             OnPropertyChanged(nameof(DefaultDotBottomVisibility));
