@@ -158,7 +158,10 @@ public sealed class SidePanelService : ISidePanelService
                     _appSettings.SetAssistantSidebarSelectedTab(targetTab.Value);
                 }
 
-                Open(target, app.Name, actionSource);
+                if (Open(target, app.Name, actionSource) && targetTab.HasValue && _panel?.DataContext is AssistantSidebarViewModel openedVm)
+                {
+                    openedVm.SelectTab(targetTab.Value, actionSource);
+                }
 
                 if (!string.IsNullOrEmpty(actionSource))
                 {

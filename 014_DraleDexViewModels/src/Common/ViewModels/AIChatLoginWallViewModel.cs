@@ -69,7 +69,7 @@ namespace DraleDex.ViewModels.Common.ViewModels
                 Image = AssetsHelper.LockBW,
                 Header = LocalizationProvider.GetLocalizedString("LoginToTheChat"),
                 Text = LocalizationProvider.GetLocalizedString("LoginToUseTheChatText"),
-                PrimaryButtonText = LocalizationProvider.GetLocalizedString("Login"),
+                PrimaryButtonText = LocalizationProvider.GetLocalizedString("LogIn"),
                 PrimaryAction = () => _openLoginPage.Invoke(),
                 SecondaryButtonText = LocalizationProvider.GetLocalizedString("SignInForFree"),
                 SecondaryAction = () => CommonMethods.OpenUrl(_brandSpecificConstants.SignUpUrl),
