@@ -4,6 +4,7 @@ using DraleDex.EventAggregator.Events;
 using NLog;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading.Tasks;
 using JetBrains.Annotations;
 
@@ -96,7 +97,7 @@ namespace DraleDex.Analytics
             return merged;
         }
 
-        internal static string GetTimestamp() => DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+        internal static string GetTimestamp() => DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture);
 
         public void TrackAction(string eventName, string action, string actionSource, string type, string app = "", Dictionary<string, object> customEventProperties = null)
         {

@@ -1,3 +1,4 @@
+using System.Globalization;
 using DraleDex.Analytics;
 using DraleDex.EventAggregator;
 using DraleDex.EventAggregator.Events;
@@ -24,9 +25,13 @@ public class AnalyticsQueueTests
         var aggregator = new EventAggregatorImpl();
         IAnalytics analytics = new DebuggerImpl(settings, aggregator);
 
+        // Timestamps stay ISO 8601 under a culture with another calendar (the Thai year is 543 ahead).
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("th-TH");
         analytics.TrackAction("queued_first", "opened", "tray");
         analytics.TrackEvent("queued_second", "app-home", "user");
         analytics.TrackCustom("queued_third");
+        CultureInfo.CurrentCulture = culture;
         await Task.Delay(200);
         Assert.Empty(Sent());
 
@@ -39,5 +44,6 @@ public class AnalyticsQueueTests
         Assert.Contains("queued_first", lines[0]);
         Assert.Contains("queued_second", lines[1]);
         Assert.Contains("queued_third", lines[2]);
+        Assert.All(lines, l => Assert.Contains($"timestamp={DateTime.UtcNow.Year}-", l));
     }
 }
