@@ -132,6 +132,9 @@ namespace DraleDex.Analytics
                 {
                     _isProcessing = false;
                 }
+
+                // Pick up anything enqueued while the flag was still set
+                TryStartProcessing();
             }
         }
     }
