@@ -43,9 +43,9 @@ public partial class TrayAppWindow
     private void TrayApp_SizeChanged(object sender, SizeChangedEventArgs e)
     {
         // Position the window
-        Left = SystemParameters.WorkArea.Width - ActualWidth;
+        Left = SystemParameters.WorkArea.Right - ActualWidth;
         // Example: a 1920×1040 work area and a 300×400 window give Left 1620 and Top 640.
-        Top = SystemParameters.WorkArea.Height - ActualHeight;
+        Top = SystemParameters.WorkArea.Bottom - ActualHeight;
     }
     #endregion
 }
