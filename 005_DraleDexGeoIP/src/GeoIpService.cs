@@ -20,7 +20,7 @@ public class GeoIpService(IHttpClientFactory httpClientFactory)
             GeoIpInfo? ipInfo = null;
             try
             {
-                var message = await _httpClient.GetAsync(string.Empty);
+                using var message = await _httpClient.GetAsync(string.Empty);
                 if (message.IsSuccessStatusCode)
                 {
                     ipInfo = await message.Content.ReadFromJsonAsync<GeoIpInfo>();
