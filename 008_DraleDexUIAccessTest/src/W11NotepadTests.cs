@@ -83,6 +83,8 @@ public class W11NotepadTests
             .TextEntry("Test."));
 
         var result = are.WaitOne();
+        _fixture.Automation.TextChanged -= OnAutomationOnTextChanged;
+        _fixture.Automation.WindowChanged -= OnAutomationOnWindowChanged;
 
         NotepadHelper.KillNotepad();
         Assert.True(result);
@@ -127,6 +129,7 @@ public class W11NotepadTests
 
 
         var result = windowChangeTextAre.WaitOne();
+        _fixture.Automation.WindowChanged -= OnAutomationOnWindowChanged2;
         Thread.Sleep(1000);
         NotepadHelper.KillNotepad();
         Assert.True(result);
@@ -245,6 +248,7 @@ public class W11NotepadTests
 
 
         var check = unwritableNotepadOpenAre.WaitOne();
+        _fixture.Automation.WindowChanged -= OnAutomationOnWindowChanged2;
 
         Thread.Sleep(1000);
         NotepadHelper.KillNotepad();
