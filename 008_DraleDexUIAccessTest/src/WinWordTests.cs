@@ -53,8 +53,8 @@ public class WinWordTests: IClassFixture<AutomationFixture>
         var result = are.WaitOne(TimeSpan.FromHours(1));
         Thread.Sleep(100);
         WinWordHelper.KillWord();
-        Assert.True(result);
         _fixture.Automation.WindowChanged -= OnAutomationOnWindowChanged;
+        Assert.True(result);
     }
 
     [Fact(DisplayName = "When Opening Word, it should be detected as checking enabled")]
@@ -142,9 +142,11 @@ public class WinWordTests: IClassFixture<AutomationFixture>
 
         WinWordHelper.KillWord();
         
-        Assert.True(thirdResult);
-
         _fixture.Automation.WindowChanged -= OnAutomationOnWindowChanged1;
         _fixture.Automation.TextChanged -= OnAutomationOnTextChanged;
+
+        Assert.True(firstResult);
+        Assert.True(secondResult);
+        Assert.True(thirdResult);
     }
 }
