@@ -110,6 +110,10 @@ namespace DraleDex.UIAccess.AppArchetypes
 
                     ApplicationChangedNotification(true, runtimeId);
                 }
+                else
+                {
+                    ApplicationChangedNotification(false, "");
+                }
             }
 
             else
