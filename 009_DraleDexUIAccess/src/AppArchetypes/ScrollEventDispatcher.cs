@@ -81,12 +81,13 @@ namespace DraleDex.UIAccess.AppArchetypes
                 return Task.CompletedTask;
             }
 
-            ScrollEventRequest request = new(Interlocked.Increment(ref _nextSequence), started, captureSnapshot, callback);
+            ScrollEventRequest request;
             ScrollEventRequest? replacedRequest;
             bool startProcessor = false;
 
             lock (_sync)
             {
+                request = new(Interlocked.Increment(ref _nextSequence), started, captureSnapshot, callback);
                 replacedRequest = _pendingRequest;
                 _pendingRequest = request;
 
