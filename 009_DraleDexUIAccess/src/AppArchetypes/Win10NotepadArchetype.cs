@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using static DraleDex.Common.Constants;
+using DraleDex.UIAccess.Common;
 using DraleDex.UIAccess.Common.Model;
 using DraleDex.UIAccess.Helpers;
 using Interop.UIAutomationClient;
@@ -60,7 +61,7 @@ namespace DraleDex.UIAccess.AppArchetypes
             {
                 try
                 {
-                    var additionalChar = GetLineBreakCount(start);
+                    var additionalChar = GetLineBreakCount(start, range);
                     var textPattern = TextPatternHelper.GetTextPattern(element);
                     var textRangeElement = TextPatternHelper.GetRangeElement(start - additionalChar, end - additionalChar, range, phrase, textPattern);
                     
@@ -80,7 +81,7 @@ namespace DraleDex.UIAccess.AppArchetypes
         public override List<PositionRectangle> ScrollRangeIntoViewAndGetPositions(int start, int end, int range, string phrase)
         {
             // Same line-break adjustment as GetOnScreenTextPosition.
-            var additionalChar = GetLineBreakCount(start);
+            var additionalChar = GetLineBreakCount(start, range);
             return base.ScrollRangeIntoViewAndGetPositions(start - additionalChar, end - additionalChar, range, phrase);
         }
 
@@ -88,7 +89,7 @@ namespace DraleDex.UIAccess.AppArchetypes
         {
             var currentElement = GetCurrentElement();
             if (currentElement == null) return false;
-            var additionalChar = GetLineBreakCount(start);
+            var additionalChar = GetLineBreakCount(start, range);
             var elementWithRange = TextPatternHelper.GetRangeElementWithAdjustments(start - additionalChar, end - additionalChar, range, originalPhrase,
                 TextPatternHelper.GetTextPattern(currentElement));
             if (elementWithRange == null) return false;
@@ -112,14 +113,14 @@ namespace DraleDex.UIAccess.AppArchetypes
             return false;
         }
 
-        private int GetLineBreakCount(int limitPosition)
+        private int GetLineBreakCount(int limitPosition, int range)
         {
             var currentElement = GetCurrentElement();
             if (currentElement == null) return 0;
             var textPattern = TextPatternHelper.GetTextPattern(currentElement);
 
             var visibleRanges = textPattern?.GetVisibleRanges();
-            var textRange = visibleRanges?.GetElement(0);
+            var textRange = range == AutomationConstants.DocumentRangeIndex ? textPattern?.DocumentRange : visibleRanges?.GetElement(range);
             var valueString = textRange?.GetText(limitPosition);
             var count = valueString?.Count(c => c.Equals('\n'));
             return count ?? 0;
