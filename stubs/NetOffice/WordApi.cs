@@ -5,7 +5,7 @@ using System.Collections;
 
 namespace NetOffice.WordApi
 {
-    public class Application
+    public class Application : IDisposable
     {
         /// <summary>The running Word instance, or null when none runs (always here).</summary>
         public static Application? GetActiveInstance(bool buildCacheBehavior = true) => null;
@@ -13,6 +13,10 @@ namespace NetOffice.WordApi
         public Document? ActiveDocument { get; set; }
         public ProtectedViewWindow? ActiveProtectedViewWindow { get; set; }
         public Selection? Selection { get; set; }
+
+        public void Dispose()
+        {
+        }
     }
 
     public class Document : IDisposable

@@ -165,6 +165,7 @@ namespace DraleDex.UIAccess.AppArchetypes
                 {
                     _wordDoc?.Dispose();
                     _wordDoc = null;
+                    _wordApp?.Dispose();
                     _wordApp = null;
                 }
                 catch (Exception ex)
@@ -200,7 +201,8 @@ namespace DraleDex.UIAccess.AppArchetypes
                 {
                     // Use Document.Content.Text instead of Application.ActiveDocument
                     // because the latter focuses the document (unwanted side effect)
-                    return _wordDoc?.Content?.Text ?? string.Empty;
+                    using var content = _wordDoc?.Content;
+                    return content?.Text ?? string.Empty;
                 }
                 catch (Exception ex)
                 {
@@ -249,6 +251,7 @@ namespace DraleDex.UIAccess.AppArchetypes
                         Logger.Trace("No running Word instance found via NetOffice");
                         return;
                     }
+                    _wordApp?.Dispose();
                     _wordApp = wordApp;
                      _wordDoc = _wordApp.ActiveDocument;
                     if (_wordDoc != null)
@@ -667,7 +670,7 @@ namespace DraleDex.UIAccess.AppArchetypes
                     break;
                 }
                 count++;
-                searchPos = idx + 1;
+                searchPos = idx + phrase.Length;
             }
             return count;
         }
@@ -714,7 +717,7 @@ namespace DraleDex.UIAccess.AppArchetypes
                     }
 
                     // Set the document content text
-                    wordContent.Text = replacement;
+                    wordContent.Text = TextHelper.RestoreLineBreakCharacter(replacement);
 
                     // Move the caret using Selection (this is what moves the visible caret)
                     if (_wordApp != null)
@@ -902,7 +905,7 @@ namespace DraleDex.UIAccess.AppArchetypes
                                 localStart, localEnd, localIdx);
                             return new SentenceSelection(localStart, localEnd, sentenceText);
                         }
-                        searchPos = localIdx + 1;
+                        searchPos = localIdx + sentenceText.Length;
                     }
                     Logger.Debug("GetCursorPositionViaNetOffice: exhausted search loop, falling back to raw selection");
                     return ToFullTextSpace(sentenceRange.Start, sentenceRange.End, sentenceRange.Text);

@@ -68,7 +68,7 @@ internal static class PhraseOccurrenceHelper
       if (i == occurrenceIndex)
         return found;
 
-      searchFrom = found + 1;
+      searchFrom = found + phrase.Length;
     }
 
     return -1;
@@ -89,7 +89,7 @@ internal static class PhraseOccurrenceHelper
         break;
 
       count++;
-      searchFrom = found + 1;
+      searchFrom = found + phrase.Length;
     }
 
     return count;

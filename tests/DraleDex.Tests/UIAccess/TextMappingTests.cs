@@ -21,6 +21,8 @@ public class TextMappingTests
         // A hint that no longer lands on the phrase falls back to the occurrence counted before it.
         Assert.Equal(19, PhraseOccurrenceHelper.ResolveDocumentStart(full, visible, 17, 20, Document, "foo"));
         Assert.Equal(-1, PhraseOccurrenceHelper.ResolveDocumentStart(full, visible, 0, 3, Document, ""));
+        // Occurrences are counted as FindText finds them, without overlap: in four spaces, the double space at 2 is the second.
+        Assert.Equal(1, PhraseOccurrenceHelper.CountOccurrencesBefore("    ", "  ", 2));
     }
 
     [Fact]
