@@ -510,6 +510,7 @@ namespace DraleDex.UIAccess
                     {
                         caretIndex = -1;
                         Logger.Info("Failed to get sentence info from Word.");
+                        if (sentences == null || sentences.Count == 0) return;
                     }
                 }
                 else
