@@ -77,14 +77,14 @@ internal static class IgnoreRangeResolver
             // the document genuinely has no ignored regions.
             if (results.Count == 0)
             {
-                completed = true;
+                completed = candidates.Length <= MaxInspectedNodes;
                 return results;
             }
 
             if (normalizedToRaw != null)
                 results = MapSpans(results, normalizedToRaw);
 
-            completed = true;
+            completed = candidates.Length <= MaxInspectedNodes;
 
             if (logger.IsTraceEnabled)
                 logger.Trace(
