@@ -193,6 +193,7 @@ internal sealed class OccurrenceTextRangeResolver(
     var safety = 0;
     var occurrenceIndex = 0;
     var previousAnchor = default(double[]?);
+    var previousFound = default(IUIAutomationTextRange?);
 
     while (true)
     {
@@ -201,13 +202,14 @@ internal sealed class OccurrenceTextRangeResolver(
         break;
 
       var anchor = CaptureRangeRect(found);
-      if (safety > 0 && IsSameRangeAnchor(previousAnchor, anchor))
+      if (safety > 0 && (IsSameRangeAnchor(previousAnchor, anchor) || IsSameRange(previousFound, found)))
       {
         logger.Warn("[OccurrenceResolver] FindText returned the same anchor repeatedly; stopping ranked collection to avoid provider loop");
         break;
       }
 
       previousAnchor = anchor;
+      previousFound = found;
 
       var foundText = found.GetText(-1) ?? string.Empty;
       if (foundText != phrase && foundText.Trim() != phrase.Trim())
@@ -360,6 +362,15 @@ internal sealed class OccurrenceTextRangeResolver(
     {
       return string.Empty;
     }
+  }
+
+  private static bool IsSameRange(IUIAutomationTextRange? first, IUIAutomationTextRange second)
+  {
+    if (first is null)
+      return false;
+
+    return first.CompareEndpoints(TextPatternRangeEndpoint.TextPatternRangeEndpoint_Start, second, TextPatternRangeEndpoint.TextPatternRangeEndpoint_Start) == 0 &&
+           first.CompareEndpoints(TextPatternRangeEndpoint.TextPatternRangeEndpoint_End, second, TextPatternRangeEndpoint.TextPatternRangeEndpoint_End) == 0;
   }
 
   private static bool IsSameRangeAnchor(double[]? first, double[]? second)
