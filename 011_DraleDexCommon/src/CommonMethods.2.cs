@@ -37,8 +37,8 @@ public static partial class CommonMethods
         var splitted = from position in boundingRec.Split(4).Select(pos => pos.ToList())
             let width = Convert.ToInt32(position[2])
             let height = Convert.ToInt32(position[3])
-            let top = Convert.ToInt32(position[0])
-            let left = Convert.ToInt32(position[1])
+            let top = Convert.ToInt32(position[1])
+            let left = Convert.ToInt32(position[0])
             select ScreenHelper.ScaleForDpi(new Rectangle(left, top, width, height));
 
         rectList.AddRange(splitted);
@@ -262,7 +262,7 @@ public static partial class CommonMethods
 
     private static bool IsPackageInstalled(string appName)
     {
-        var process = new Process
+        using var process = new Process
         {
             StartInfo = new ProcessStartInfo
             {
@@ -290,7 +290,7 @@ public static partial class CommonMethods
 
     private static bool IsAppxPackageInstalled(string appName)
     {
-        var process = new Process
+        using var process = new Process
         {
             StartInfo = new ProcessStartInfo
             {
