@@ -164,6 +164,7 @@ public sealed class WebViewHostController : IWebAppMessenger, IDisposable
 
         _disposed = true;
         DetachWebViewEvents(_webView);
+        _webView.Dispose();
     }
 
     private void CreateAndAssignWebView()
