@@ -10,14 +10,12 @@ namespace DraleDex.Main.Helpers
     internal class PrivacyPolicyUpdateApi
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
-        private readonly HttpClient _httpClient;
+        private static readonly HttpClient _httpClient = new HttpClient();
+        private readonly Uri _requestUri;
 
         public PrivacyPolicyUpdateApi(String email, String addonToken)
         {
-            _httpClient = new HttpClient
-            {
-                BaseAddress = new Uri("https://accounts.example/users/privacy-policy/2024-11-19?email=" + Uri.EscapeDataString(email) + "&addon_token=" + Uri.EscapeDataString(addonToken))
-            };
+            _requestUri = new Uri("https://accounts.example/users/privacy-policy/2024-11-19?email=" + Uri.EscapeDataString(email) + "&addon_token=" + Uri.EscapeDataString(addonToken));
         }
 
         private Task<Boolean> CheckPrivacyPolicyAcceptanceFromApiAsync()
@@ -29,7 +27,7 @@ namespace DraleDex.Main.Helpers
               {
                   try
                   {
-                      var response = await _httpClient.GetAsync(String.Empty);
+                      var response = await _httpClient.GetAsync(_requestUri);
 
                       if (response.IsSuccessStatusCode)
                       {
@@ -72,7 +70,7 @@ namespace DraleDex.Main.Helpers
             {
                 try
                 {
-                    var response = await _httpClient.PostAsJsonAsync(String.Empty, new { accepted = true });
+                    var response = await _httpClient.PostAsJsonAsync(_requestUri, new { accepted = true });
 
                     if (response.IsSuccessStatusCode)
                     {
