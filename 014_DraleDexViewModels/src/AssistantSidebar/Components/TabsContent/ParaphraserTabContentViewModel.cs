@@ -121,6 +121,8 @@ public partial class ParaphraserTabContentViewModel : SidebarTabViewModelBase, I
     [NotifyPropertyChangedFor(nameof(ShowsModeLock))]
     [NotifyPropertyChangedFor(nameof(ShowsLoginForModeLock))]
     [NotifyPropertyChangedFor(nameof(ShowsUpgradeForModeLock))]
+    [NotifyPropertyChangedFor(nameof(ShowsLoginForRestriction))]
+    [NotifyPropertyChangedFor(nameof(ShowsUpgradeForRestriction))]
     private ParaphraserState _state = ParaphraserState.Idle;
 
     [ObservableProperty]
