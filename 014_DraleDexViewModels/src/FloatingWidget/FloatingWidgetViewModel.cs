@@ -68,6 +68,10 @@ public partial class FloatingWidgetViewModel : ObservableObject, IDisposable
     /// </summary>
     private WeakReference<Window>? _cachedWindow;
     private SendFeedback? _sendFeedbackAction;
+    /// <summary>
+    /// True between Show and Hide; a queued alignment makes the badge visible only while it is set.
+    /// </summary>
+    private volatile bool _showRequested;
 
     #region Observable Properties
 
@@ -379,6 +383,7 @@ public partial class FloatingWidgetViewModel : ObservableObject, IDisposable
 
         _currentAppName = appName;
         _positionPosition = positionRectangle;
+        _showRequested = true;
 
         if (textEmpty)
         {
@@ -400,6 +405,7 @@ public partial class FloatingWidgetViewModel : ObservableObject, IDisposable
 
     public void Hide()
     {
+        _showRequested = false;
         // Already hidden, so nothing is queued and the app name is kept.
         if (WidgetOpacity <= 0)
         {
@@ -517,6 +523,7 @@ public partial class FloatingWidgetViewModel : ObservableObject, IDisposable
                     // to the new point.
                     if (WidgetOpacity < 1)
                     {
+                        if (!_showRequested) return;
                         JumpToPoint = new Point(newLeftPosition, newTopPosition);
                         WidgetOpacity = 1;
                     }
