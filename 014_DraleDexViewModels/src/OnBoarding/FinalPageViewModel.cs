@@ -6,6 +6,7 @@ using DraleDex.Common;
 using DraleDex.Common.Helpers;
 using DraleDex.Common.Models;
 using DraleDex.LanguageResource;
+using NLog;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -19,6 +20,7 @@ namespace DraleDex.ViewModels.OnBoarding
     /// </summary>
     public partial class FinalPageViewModel : ObservableObject
     {
+        private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
         private readonly IAppSettings _appSettings;
         private readonly IAnalytics _analytics;
         private readonly GoToEditor _goToEditor;
@@ -178,6 +180,7 @@ namespace DraleDex.ViewModels.OnBoarding
                         });
                 }).ContinueWith(t => 
                 {
+                    Logger.Error(t.Exception, $"Failed to launch application '{launchUri}'");
                 },
                 TaskContinuationOptions.OnlyOnFaulted);
             }
