@@ -19,6 +19,7 @@ public partial class OnboardingWindow : System.Windows.Window
         onboardingViewModel.OnRequestClose += (_, _) => CloseProgrammatically();
 
         Closing += OnWindowClosing;
+        Closed += (_, _) => _viewModel.Dispose();
 
         Loaded += async (_, _) => await BringToFront();
     }

@@ -35,6 +35,7 @@ public partial class OnboardingViewModel : ObservableObject, IDisposable
     private readonly OpenHostApp _openHostApp;
     private bool _initialNextStepTriggered;
     private bool _flowFinished;
+    private bool _disposed;
 
     private OnboardingStepId _currentStepId;
 
@@ -93,7 +94,7 @@ public partial class OnboardingViewModel : ObservableObject, IDisposable
         try
         {
             await Task.Delay(TimeSpan.FromSeconds(5));
-            if (!_initialNextStepTriggered)
+            if (!_initialNextStepTriggered && !_disposed)
             {
                 TryGoToNextStepFromInitial();
             }
@@ -325,6 +326,7 @@ public partial class OnboardingViewModel : ObservableObject, IDisposable
 
     public void Dispose()
     {
+        _disposed = true;
         StopInitialStepWatcher();
     }
 }
