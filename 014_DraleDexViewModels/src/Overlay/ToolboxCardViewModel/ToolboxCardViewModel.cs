@@ -692,7 +692,7 @@ namespace DraleDex.ViewModels.Overlay.ToolboxCardViewModel
                 var temp2 = listModes
                     .Skip(3)
                     .ToList();
-                if (temp2.Count > 1)
+                if (temp2.Count > 0)
                 {
                     temp2.Insert(0, _moreIndicator);
                     ToolboxComboBoxOptions = temp2;
