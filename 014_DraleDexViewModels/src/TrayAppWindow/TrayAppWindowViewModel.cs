@@ -99,6 +99,7 @@ namespace DraleDex.ViewModels.TrayAppWindow
     /// counter.
     /// </summary>
     private CancellationTokenSource _countDownCancellationTokenSource = new CancellationTokenSource();
+    private readonly object _heartClickLock = new object();
     private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
     public TrayAppWindowViewModel(IAnalytics analytics, IAppSettings appSettingsContext,
@@ -252,17 +253,20 @@ namespace DraleDex.ViewModels.TrayAppWindow
       // Example: five clicks less than 750 ms apart bring the counter to 5, which cancels the
       // countdown, resets the counter and toggles insider mode; after a longer pause the counter
       // loses one every 750 ms.
-      _heartClickCounter++;
+      lock (_heartClickLock)
+      {
+        _heartClickCounter++;
 
-      if (_heartClickCounter >= 5)
-      {
-        _countDownCancellationTokenSource.Cancel();
-        _heartClickCounter = 0;
-        ToggleInsiderMode();
-      }
-      else
-      {
-        RestartCountDown();
+        if (_heartClickCounter >= 5)
+        {
+          _countDownCancellationTokenSource.Cancel();
+          _heartClickCounter = 0;
+          ToggleInsiderMode();
+        }
+        else
+        {
+          RestartCountDown();
+        }
       }
     }
 
@@ -383,16 +387,20 @@ namespace DraleDex.ViewModels.TrayAppWindow
 
       // Each expiry lowers the counter by one and starts a new countdown while it stays above
       // zero, so three pending clicks fade away after about 2.25 seconds.
-      Task.Delay(TimeSpan.FromMilliseconds(750), _countDownCancellationTokenSource.Token).ContinueWith(c =>
+      var countDownCancellationTokenSource = _countDownCancellationTokenSource;
+      Task.Delay(TimeSpan.FromMilliseconds(750), countDownCancellationTokenSource.Token).ContinueWith(c =>
       {
-        // A countdown that was cancelled because of a newer click or the fifth click must not
-        // lower the counter.
-        if (c.IsCanceled) return;
-        _heartClickCounter--;
-
-        if (_heartClickCounter > 0)
+        lock (_heartClickLock)
         {
-          RestartCountDown();
+          // A countdown that was cancelled because of a newer click or the fifth click must not
+          // lower the counter.
+          if (c.IsCanceled || countDownCancellationTokenSource.IsCancellationRequested) return;
+          _heartClickCounter--;
+
+          if (_heartClickCounter > 0)
+          {
+            RestartCountDown();
+          }
         }
       }, TaskContinuationOptions.ExecuteSynchronously);
     }
