@@ -61,7 +61,7 @@ public class EventAggregatorImpl : IEventAggregator
                 catch (Exception ex) 
                 {
                     // Enhanced diagnostic logging to capture subscriber information
-                    Logger.Debug(ex, 
+                    Logger.Error(ex, 
                         $"Subscriber exception: Event={typeof(T).Name}, " +
                         $"Subscriber={subscriberAction.Target?.GetType().Name ?? "Unknown"}, " +
                         $"Method={subscriberAction.Method.Name}, " +
