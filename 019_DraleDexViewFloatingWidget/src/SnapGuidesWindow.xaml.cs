@@ -26,7 +26,7 @@ public partial class SnapGuidesWindow : Window
     private PositionRectangle _textFieldBounds;
     private readonly double _widgetWidth;
     private readonly double _widgetHeight;
-    private Rect _workingArea; // Store the current monitor's working area for calculations
+    private Rect _workingArea = Rect.Empty; // Store the current monitor's working area for calculations
     private Point _windowOrigin; // Actual top-left of the snap guide window in WPF coordinates
 
     // Magnetism effect constants
@@ -97,6 +97,7 @@ public partial class SnapGuidesWindow : Window
             catch (Exception ex)
             {
                 Logger.Error(ex, "Failed to fetch working area for snap guides");
+                _workingArea = Rect.Empty;
                 if (posChanged || _snapPointShapes.Count == 0)
                 {
                     RedrawGuides();
@@ -469,6 +470,7 @@ public partial class SnapGuidesWindow : Window
                 
                 var widthAnimation = new DoubleAnimation
                 {
+                    From = rectTarget.Width,
                     To = 85,
                     Duration = duration,
                     EasingFunction = easing,
@@ -477,6 +479,7 @@ public partial class SnapGuidesWindow : Window
                 
                 var heightAnimation = new DoubleAnimation  
                 {
+                    From = rectTarget.Height,
                     To = 24,
                     Duration = duration,
                     EasingFunction = easing,
@@ -486,6 +489,7 @@ public partial class SnapGuidesWindow : Window
                 // Animate position
                 var xAnimation = new DoubleAnimation
                 {
+                    From = Canvas.GetLeft(rectTarget),
                     To = snapPosition.X,
                     Duration = duration,
                     EasingFunction = easing,
@@ -494,6 +498,7 @@ public partial class SnapGuidesWindow : Window
 
                 var yAnimation = new DoubleAnimation
                 {
+                    From = Canvas.GetTop(rectTarget),
                     To = snapPosition.Y,
                     Duration = duration,
                     EasingFunction = easing,
@@ -503,6 +508,7 @@ public partial class SnapGuidesWindow : Window
                 // Animate opacity
                 var opacityAnimation = new DoubleAnimation
                 {
+                    From = rectTarget.Opacity,
                     To = 0.7, // Low alert state
                     Duration = duration,
                     FillBehavior = FillBehavior.Stop
@@ -594,6 +600,7 @@ public partial class SnapGuidesWindow : Window
                 
                 var widthAnimation = new DoubleAnimation
                 {
+                    From = rectangle.Width,
                     To = 14,
                     Duration = duration,
                     EasingFunction = easing,
@@ -602,6 +609,7 @@ public partial class SnapGuidesWindow : Window
                 
                 var heightAnimation = new DoubleAnimation
                 {
+                    From = rectangle.Height,
                     To = 14,
                     Duration = duration, 
                     EasingFunction = easing,
@@ -611,6 +619,7 @@ public partial class SnapGuidesWindow : Window
                 // Animate position to center around the snap point
                 var xAnimation = new DoubleAnimation
                 {
+                    From = Canvas.GetLeft(rectangle),
                     To = targetLeft,
                     Duration = duration,
                     EasingFunction = easing,
@@ -619,6 +628,7 @@ public partial class SnapGuidesWindow : Window
 
                 var yAnimation = new DoubleAnimation
                 {
+                    From = Canvas.GetTop(rectangle),
                     To = targetTop,
                     Duration = duration,
                     EasingFunction = easing,
@@ -628,6 +638,7 @@ public partial class SnapGuidesWindow : Window
                 // Animate to unhighlighted opacity
                 var opacityAnimation = new DoubleAnimation
                 {
+                    From = rectangle.Opacity,
                     To = 0.5, // Low alert state
                     Duration = duration,
                     FillBehavior = FillBehavior.Stop
