@@ -56,10 +56,10 @@ public partial class TrayAppWindow : Window
 
     private void TrayApp_SizeChanged(object sender, SizeChangedEventArgs e)
     {
-        // With a work area 1920 wide and a window 300 wide, Left is 1620, so the right edge meets
-        // the work area's edge.
-        Left = SystemParameters.WorkArea.Width - ActualWidth;
-        Top = SystemParameters.WorkArea.Height - ActualHeight;
+        // With a work area whose right edge is at 1920 and a window 300 wide, Left is 1620, so the
+        // right edge meets the work area's edge.
+        Left = SystemParameters.WorkArea.Right - ActualWidth;
+        Top = SystemParameters.WorkArea.Bottom - ActualHeight;
     }
 
     internal void OpenDevTools()
