@@ -45,6 +45,7 @@ public class ClipboardHelper
     public void UnregisterClipboardListener()
     {
         RemoveClipboardFormatListener(new WindowInteropHelper(_mainWindow!).Handle);
+        ComponentDispatcher.ThreadPreprocessMessage -= ThreadPreprocessMessage;
     }
 
     /// <summary>
@@ -141,6 +142,7 @@ public class ClipboardHelper
                 
                 Clipboard.Clear();
                 _openWebEditorWithParameter.Invoke(string.Empty, false);
+                return;
             }
             catch (COMException exception)
             {
