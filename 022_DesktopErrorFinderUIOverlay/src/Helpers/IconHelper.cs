@@ -107,6 +107,7 @@ public static class IconHelper
                 break;
             }
             case "en_ca" :
+            case "en-ca" :
             {
                 value = @"Assets\Flag\en_ca@2x.png";
                 break;
