@@ -162,11 +162,11 @@ public class NotifyIconHelper
         {
             if (_showRed)
             {
-                _dispatcher!.Invoke(() => _taskbarIcon!.Icon = _loadingRedList[_count].Clone() as Icon);
+                _dispatcher!.Invoke(() => SetIcon(_loadingRedList[_count].Clone() as Icon));
             }
             else
             {
-                _dispatcher!.Invoke(() => _taskbarIcon!.Icon = _loadingBlueList[_count].Clone() as Icon);
+                _dispatcher!.Invoke(() => SetIcon(_loadingBlueList[_count].Clone() as Icon));
             }
         }
         catch (Exception ex)
@@ -196,7 +196,7 @@ public class NotifyIconHelper
         _showRed = false;
         StopAnimationIcon();
 
-        _dispatcher!.Invoke(() => _taskbarIcon!.Icon = new Icon(IconHelper.DoneIcn));
+        _dispatcher!.Invoke(() => SetIcon(new Icon(IconHelper.DoneIcn)));
     }
 
     public void Blocked()
@@ -204,14 +204,14 @@ public class NotifyIconHelper
         _showRed = false;
         StopAnimationIcon();
 
-        _dispatcher!.Invoke(() => _taskbarIcon!.Icon = new Icon(IconHelper.BlockedIcn));
+        _dispatcher!.Invoke(() => SetIcon(new Icon(IconHelper.BlockedIcn)));
     }
 
     public void Fail()
     {
         _showRed = false;
         StopAnimationIcon();
-        _dispatcher!.Invoke(() => _taskbarIcon!.Icon = new Icon(IconHelper.FailIcn));
+        _dispatcher!.Invoke(() => SetIcon(new Icon(IconHelper.FailIcn)));
     }
 
     public void Paused()
@@ -219,7 +219,7 @@ public class NotifyIconHelper
         _showRed = false;
         StopAnimationIcon();
 
-        _dispatcher!.Invoke(() => _taskbarIcon!.Icon = new Icon(IconHelper.PausedIcn));
+        _dispatcher!.Invoke(() => SetIcon(new Icon(IconHelper.PausedIcn)));
     }
 
     //has to accept int from 0 to 99.
@@ -230,11 +230,11 @@ public class NotifyIconHelper
 
         if (numberOfErrors > 99)
         {
-            _dispatcher!.Invoke(() => _taskbarIcon!.Icon = new Icon(Constants.AssemblyBaseDir + $"/Assets/TrayIcon/errorCount-100_32.ico"));
+            _dispatcher!.Invoke(() => SetIcon(new Icon(Constants.AssemblyBaseDir + $"/Assets/TrayIcon/errorCount-100_32.ico")));
             return;
         }
 
-        _dispatcher!.Invoke(() => _taskbarIcon!.Icon = new Icon(Constants.AssemblyBaseDir + $"/Assets/TrayIcon/errorCount-{numberOfErrors}_32.ico"));
+        _dispatcher!.Invoke(() => SetIcon(new Icon(Constants.AssemblyBaseDir + $"/Assets/TrayIcon/errorCount-{numberOfErrors}_32.ico")));
     }
 
     private int _count;
@@ -251,6 +251,13 @@ public class NotifyIconHelper
     {
         _count = 0;
         _animateTimer?.Stop();
+    }
+
+    private void SetIcon(Icon? icon)
+    {
+        var old = _taskbarIcon!.Icon;
+        _taskbarIcon.Icon = icon;
+        old?.Dispose();
     }
 
     public void Dispose()
