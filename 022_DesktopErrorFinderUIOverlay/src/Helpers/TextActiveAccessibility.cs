@@ -633,15 +633,19 @@ namespace DesktopErrorFinder.UIOverlay.Helpers
                 if (counter >= _currentFullText.Length) continue;
 
                 var startCounter = _currentFullText.IndexOf(rangeText, counter, StringComparison.CurrentCulture);
-                counter = startCounter + rangeText.Length;
 
                 if (startCounter != -1)
                 {
+                    counter = startCounter + rangeText.Length;
                     var filteredErrors = errorsToShow.FindAll(e => e.CoreError.start >= startCounter &&
                                                                    e.CoreError.end <= startCounter + rangeText.Length &&
                                                                    rangeText.Contains(e.CoreError.originalPhrase));
                     filteredErrors.ForEach(e => {e.ContainingRange = index;});
-                    filteredErrors.ForEach(AlignPosition);
+                    filteredErrors.ForEach(e =>
+                    {
+                        e.StartInRange = e.CoreError.start - startCounter;
+                        e.EndInRange = e.CoreError.end - startCounter;
+                    });
 
                     result.AddRange(filteredErrors);
                 }
