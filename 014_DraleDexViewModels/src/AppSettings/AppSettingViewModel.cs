@@ -867,13 +867,13 @@ namespace DraleDex.ViewModels.AppSettings
         private void Login()
         {
             _analytics.TrackEvent("login_page_opened", "settings", "action", "", "", null);
-            Process.Start(new ProcessStartInfo { FileName = new UriBuilder(_brandSpecificConstants.LoginUrl).ToString(), UseShellExecute = true });
+            Process.Start(new ProcessStartInfo { FileName = new UriBuilder(_brandSpecificConstants.LoginUrl).ToString(), UseShellExecute = true })?.Dispose();
         }
 
         private void Signup()
         {
             _analytics.TrackEvent("sign_up_page_opened", "settings", "action", "", "", null);
-            Process.Start(new ProcessStartInfo { FileName = new UriBuilder(_brandSpecificConstants.SignUpUrl).ToString(), UseShellExecute = true });
+            Process.Start(new ProcessStartInfo { FileName = new UriBuilder(_brandSpecificConstants.SignUpUrl).ToString(), UseShellExecute = true })?.Dispose();
         }
 
         public void CheckForUserLogin()

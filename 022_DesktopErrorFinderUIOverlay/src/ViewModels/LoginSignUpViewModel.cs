@@ -67,7 +67,7 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
 
                 FileName = new UriBuilder(url).ToString(),
                 UseShellExecute = true
-            });
+            })?.Dispose();
             Cancel();
         }
 
