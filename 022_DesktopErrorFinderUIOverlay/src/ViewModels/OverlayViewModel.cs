@@ -189,6 +189,8 @@ public class OverlayViewModel : ViewModelBase, IDisposable, IMouseHookListener
 
     private readonly IAppSettings _appSettingsContext;
     private CancellationTokenSource _redrawCancellationTokenSource = new();
+    private readonly MouseHook _mouseHook;
+    private readonly MouseListenerImpl _mouseListener;
 
     public Overlay overlay;
 
@@ -208,8 +210,10 @@ public class OverlayViewModel : ViewModelBase, IDisposable, IMouseHookListener
         RedrawTimer.Tick += RedrawTimer_Tick;
         RedrawTimer.Interval = TimeSpan.FromMilliseconds(500);
         SelectedError = new CoreMatch();
-        mouseHook.Listener = new MouseListenerImpl((int message, System.Drawing.Point point) =>
+        _mouseHook = mouseHook;
+        _mouseListener = new MouseListenerImpl((int message, System.Drawing.Point point) =>
             Dispatcher.CurrentDispatcher.BeginInvoke(() => { OnMouseEvent(message, point); }));
+        mouseHook.Listener = _mouseListener;
         ErrorsToShow.CollectionChanged += ErrorsToShow_CollectionChanged;
         _notifyIconHelper = notifyIconHelper;
     }
@@ -521,6 +525,13 @@ public class OverlayViewModel : ViewModelBase, IDisposable, IMouseHookListener
 
     public void Dispose()
     {
+        RedrawTimer.Stop();
+        RedrawTimer.Tick -= RedrawTimer_Tick;
+        ErrorsToShow.CollectionChanged -= ErrorsToShow_CollectionChanged;
+        if (ReferenceEquals(_mouseHook.Listener, _mouseListener))
+        {
+            _mouseHook.Listener = null;
+        }
     }
 
     private enum RuleId
