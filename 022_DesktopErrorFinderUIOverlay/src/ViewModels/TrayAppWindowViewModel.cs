@@ -651,9 +651,10 @@ public class TrayAppWindowViewModel : ViewModelBase, IDisposable
     {
         _countDownCancellationTokenSource.Cancel();
         _countDownCancellationTokenSource = new CancellationTokenSource();
-        Task.Delay(TimeSpan.FromMilliseconds(750), _countDownCancellationTokenSource.Token).ContinueWith(delegate(Task c)
+        CancellationToken token = _countDownCancellationTokenSource.Token;
+        Task.Delay(TimeSpan.FromMilliseconds(750), token).ContinueWith(delegate(Task c)
         {
-            if (!c.IsCanceled)
+            if (!c.IsCanceled && !token.IsCancellationRequested)
             {
                 HeartClickCounter--;
                 if (HeartClickCounter > 0)
@@ -661,7 +662,7 @@ public class TrayAppWindowViewModel : ViewModelBase, IDisposable
                     RestartCountDown();
                 }
             }
-        }, TaskContinuationOptions.ExecuteSynchronously);
+        }, CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     private void ToggleInsiderMode()
