@@ -199,7 +199,7 @@ public partial class WebEditorViewModel : ViewModelBase, IDisposable
 
 		// Everything not allowed, apart from the hard-coded login page, opens externally.
 		if (!_brandSpecificConstants.AllowedEditorRoutes.Contains(url)
-			&& !url.Contains("https://login.example/webextension/login"))
+			&& !url.StartsWith("https://login.example/webextension/login", StringComparison.Ordinal))
 		{
 			CommonMethods.OpenUrl(url);
 			return true;

@@ -122,7 +122,7 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
             {
                 e.Cancel = true;
             }
-            else if (!Constants.AllowedEditorRoutes.Contains(targetUri) && !targetUri.Contains("https://editor.example/webextension/login"))
+            else if (!Constants.AllowedEditorRoutes.Contains(targetUri) && !targetUri.StartsWith("https://editor.example/webextension/login", StringComparison.Ordinal))
             {
                 e.Cancel = true;
                 OpenInBrowser(targetUri);
@@ -174,6 +174,19 @@ namespace DesktopErrorFinder.UIOverlay.ViewModels
 
         public void Dispose()
         {
+            var view = m_webView21;
+            if (view == null) return;
+            view.CoreWebView2InitializationCompleted -= WebView_OnInitialized;
+            view.NavigationStarting -= WebView_NavigationStarting;
+            view.KeyUp -= WebView_KeyUp;
+            if (view.CoreWebView2 != null)
+            {
+                view.CoreWebView2.WebMessageReceived -= CoreWebView2_WebMessageReceived;
+                view.CoreWebView2.NewWindowRequested -= CoreWebView2_NewWindowRequested;
+                view.CoreWebView2.DOMContentLoaded -= CoreWebView2_OnDOMContentLoaded;
+            }
+            m_webView21 = null;
+            view.Dispose();
         }
 
         public void PostText(string text, bool isHtml)
