@@ -150,7 +150,10 @@ public class TrayIcon
 
         try
         {
+            var previousIcon = _taskbarIcon!.Icon;
             _taskbarIcon!.Icon = new System.Drawing.Icon(iconPath);
+            if (previousIcon != null && !ReferenceEquals(previousIcon, System.Drawing.SystemIcons.Application))
+                previousIcon.Dispose();
         }
         catch (Exception e)
         {
