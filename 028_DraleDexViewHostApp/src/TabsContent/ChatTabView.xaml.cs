@@ -37,7 +37,7 @@ namespace DraleDex.View.HostApp.TabsContent
 
         private async void OnParentWindowActivated(object? sender, EventArgs e)
         {
-            await Dispatcher.InvokeAsync(async () => await ClaimAsync(), System.Windows.Threading.DispatcherPriority.ContextIdle);
+            await await Dispatcher.InvokeAsync(async () => await ClaimAsync(), System.Windows.Threading.DispatcherPriority.ContextIdle);
         }
 
         private async void OnViewModelPropertyChanged(object? sender, PropertyChangedEventArgs e)
