@@ -12,7 +12,13 @@ namespace DraleDex.View.HostApp.TabsContent
         {
             InitializeComponent();
             ApplyGradients();
-            SysThemeHelper.ThemeChanged += OnThemeChanged;
+            Loaded += (s, e) =>
+            {
+                SysThemeHelper.ThemeChanged -= OnThemeChanged;
+                SysThemeHelper.ThemeChanged += OnThemeChanged;
+                ApplyGradients();
+            };
+            Unloaded += (s, e) => SysThemeHelper.ThemeChanged -= OnThemeChanged;
         }
 
         private void OnThemeChanged(object? sender, EventArgs e)
