@@ -4,12 +4,24 @@ namespace DraleDex.CoreChecker.EnvironmentFunctionality;
 
 internal class DelayedExecution
 {
+    private static readonly HashSet<Timer> PendingTimers = new();
     internal static void SetTimeout(ScriptObject func, int delay)
     {
-        var t = new Timer(_ =>
+        Timer t = null!;
+        t = new Timer(_ =>
         {
+            lock (PendingTimers)
+            {
+                PendingTimers.Remove(t);
+            }
+            t.Dispose();
             func.Invoke(false);
         });
+
+        lock (PendingTimers)
+        {
+            PendingTimers.Add(t);
+        }
 
         t.Change(delay, Timeout.Infinite);
     }
