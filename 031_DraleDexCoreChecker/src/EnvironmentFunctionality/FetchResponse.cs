@@ -35,6 +35,6 @@ public class FetchResponse
         return _parse?.Invoke("{}") ?? new { };
     }
 
-    public bool ok => _statusCode == HttpStatusCode.OK;
+    public bool ok => _statusCode.HasValue && (int)_statusCode.Value >= 200 && (int)_statusCode.Value <= 299;
     public int status => (int?)_statusCode ?? 0;
 }

@@ -62,5 +62,6 @@ public class FetchServiceTests
         new FetchResponse(HttpStatusCode.OK, "", parse).json();
         new FetchResponse(HttpStatusCode.BadGateway, "<!DOCTYPE html>", parse).json();
         Assert.Equal(["{\"a\":1}", "{}", "{}"], parsed);
+        Assert.True(new FetchResponse(HttpStatusCode.NoContent, "", parse).ok);
     }
 }
