@@ -30,14 +30,18 @@ namespace DraleDex.CoreChecker.EnvironmentFunctionality
             if (methodValue == "post")
             {
                 var content = BuildBodyContent(dataObject);
-                var res = await _client.PostAsync(url, content);
+                var request = new HttpRequestMessage(HttpMethod.Post, url) { Content = content };
+                ApplyHeaders(request.Headers, dataObject, content.Headers);
+                var res = await _client.SendAsync(request);
                 var bodyText = await res.Content.ReadAsStringAsync();
                 return new FetchResponse(res.StatusCode, bodyText, Parse);
             }
             else if (methodValue == "patch")
             {
                 var content = BuildBodyContent(dataObject);
-                var res = await _client.PatchAsync(url, content);
+                var request = new HttpRequestMessage(HttpMethod.Patch, url) { Content = content };
+                ApplyHeaders(request.Headers, dataObject, content.Headers);
+                var res = await _client.SendAsync(request);
                 var bodyText = await res.Content.ReadAsStringAsync();
                 return new FetchResponse(res.StatusCode, bodyText, Parse);
             }
@@ -51,7 +55,9 @@ namespace DraleDex.CoreChecker.EnvironmentFunctionality
             }
             else
             {
-                var res = await _client.GetAsync(url);
+                var request = new HttpRequestMessage(string.IsNullOrEmpty(methodValue) ? HttpMethod.Get : new HttpMethod(methodValue.ToUpperInvariant()), url);
+                ApplyHeaders(request.Headers, dataObject);
+                var res = await _client.SendAsync(request);
                 var bodyText = await res.Content.ReadAsStringAsync();
                 return new FetchResponse(res.StatusCode, bodyText, Parse);
             }
@@ -90,7 +96,7 @@ namespace DraleDex.CoreChecker.EnvironmentFunctionality
             return content;
         }
 
-        private void ApplyHeaders(HttpHeaders headers, dynamic data)
+        private void ApplyHeaders(HttpHeaders headers, dynamic data, HttpHeaders contentHeaders = null)
         {
             if (data == null || !DynamicTool.HasProperty(data, "headers"))
             {
@@ -121,6 +127,12 @@ namespace DraleDex.CoreChecker.EnvironmentFunctionality
 
             foreach (var (key, value) in deserialized)
             {
+                // A header the body already carries isn't sent twice
+                if (contentHeaders?.TryGetValues(key, out _) == true)
+                {
+                    continue;
+                }
+
                 if (!headers.TryAddWithoutValidation(key, value))
                 {
                     Logger.Trace("Failed adding header: " + key);

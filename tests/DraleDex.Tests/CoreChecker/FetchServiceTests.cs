@@ -24,18 +24,20 @@ public class FetchServiceTests
     };
 
     [Fact]
-    public async Task GetSendsRequestHeadersButOtherVerbsBecomeAPlainGetWithNone()
+    public async Task GetAndOtherVerbsSendTheirVerbAndRequestHeaders()
     {
         await Fetch(Init("get"));
         await Fetch(Init("put"));
+        await Fetch(new Dictionary<string, object> { ["headers"] = new Dictionary<string, string> { ["Authorization"] = "Bearer t" } });
 
         Assert.Equal("Bearer t", _handler.Requests[0].Request.Headers.Authorization!.ToString());
-        Assert.Equal(HttpMethod.Get, _handler.Requests[1].Request.Method);
-        Assert.Empty(_handler.Requests[1].Request.Headers);
+        Assert.Equal(HttpMethod.Put, _handler.Requests[1].Request.Method);
+        Assert.Equal("Bearer t", _handler.Requests[1].Request.Headers.Authorization!.ToString());
+        Assert.Equal((HttpMethod.Get, "Bearer t"), (_handler.Requests[2].Request.Method, _handler.Requests[2].Request.Headers.Authorization!.ToString()));
     }
 
     [Fact]
-    public async Task PostAndPatchSendAStringBodyAsJsonWithContentHeadersOnlyAndSearchParamsAsAForm()
+    public async Task PostAndPatchSendAStringBodyAsJsonWithEachHeaderOnceAndSearchParamsAsAForm()
     {
         var form = new UrlSearchParams();
         form.set("text", "a b");
@@ -47,7 +49,8 @@ public class FetchServiceTests
         var (json, jsonBody) = _handler.Requests[0];
         Assert.Equal(("POST", "{\"text\":\"a\"}", "application/json"), (json.Method.Method, jsonBody, json.Content!.Headers.ContentType!.MediaType));
         Assert.Equal("1", json.Content.Headers.GetValues("X-Core-Version").Single());
-        Assert.Null(json.Headers.Authorization);
+        Assert.Equal("Bearer t", json.Headers.Authorization!.ToString());
+        Assert.False(json.Headers.Contains("X-Core-Version"));
         Assert.Equal(("text=a+b", "application/x-www-form-urlencoded"), (_handler.Requests[1].Body, _handler.Requests[1].Request.Content!.Headers.ContentType!.MediaType));
         Assert.Equal(HttpMethod.Patch, _handler.Requests[2].Request.Method);
     }
