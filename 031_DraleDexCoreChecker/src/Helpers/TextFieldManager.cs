@@ -93,7 +93,7 @@ internal class TextFieldManager
         using (_lock.EnterScope())
         {
             // Remove from order queue as well
-            var newQueue = _orderQueue.Where(key => !key.Equals(id));
+            var newQueue = _orderQueue.Where(key => !key.Equals(id)).ToList();
             _orderQueue.Clear();
             foreach (var key in newQueue)
             {

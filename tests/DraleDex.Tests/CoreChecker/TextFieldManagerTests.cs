@@ -22,5 +22,12 @@ public class TextFieldManagerTests
         Assert.Equal(10, manager.Count);
         Assert.False(manager.Has("0"));
         Assert.True(manager.Has("1") && manager.Has("10"));
+
+        // A removed field leaves the others in their order, so the oldest one still goes first.
+        manager.Remove("5");
+        manager.Add("11", new TextFieldWrapper(new object()));
+        manager.Add("12", new TextFieldWrapper(new object()));
+        Assert.False(manager.Has("1"));
+        Assert.True(manager.Has("2") && manager.Has("11") && manager.Has("12"));
     }
 }
