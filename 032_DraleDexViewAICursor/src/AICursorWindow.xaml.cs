@@ -89,6 +89,7 @@ public partial class AICursorWindow : Window, IManagedOverlay
     protected override void OnClosed(EventArgs e)
     {
         _zOrderManager.UnregisterOverlay(this);
+        if (_viewModel is INotifyPropertyChanged npc) npc.PropertyChanged -= ViewModel_PropertyChanged;
         base.OnClosed(e);
     }
 
