@@ -277,7 +277,14 @@ namespace DraleDex.Controller.TextSelection
 
             if (isDue)
             {
-                TryResolveCurrentSelection();
+                try
+                {
+                    TryResolveCurrentSelection();
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error(ex, "Trailing selection resolve failed.");
+                }
             }
         }
 
@@ -292,7 +299,14 @@ namespace DraleDex.Controller.TextSelection
                     return;
             }
 
-            TryResolveSelection(generation, revision, processName, textId);
+            try
+            {
+                TryResolveSelection(generation, revision, processName, textId);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex, "Focus-change selection resolve failed.");
+            }
         }
 
         /// <summary>
