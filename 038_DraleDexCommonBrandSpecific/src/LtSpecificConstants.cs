@@ -106,7 +106,7 @@ public class LtSpecificConstants : IBrandSpecificConstants
         LinkDe = @"https://grammar-checker.example/de/legal/privacy",
         LinkFr = @"https://grammar-checker.example/fr/legal/privacy",
         LinkEs = @"https://grammar-checker.example/es/legal/privacy",
-        LinkNl = @"https://grammar-checker.example/legal/privacy",
+        LinkNl = @"https://grammar-checker.example/nl/legal/privacy",
         LinkPt = @"https://grammar-checker.example/pt-BR/legal/privacy"
     };
     public string BackToSchoolPromotionLink => string.Empty;
