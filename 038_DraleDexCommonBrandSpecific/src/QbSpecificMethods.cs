@@ -142,9 +142,13 @@ namespace DraleDex.Common.BrandSpecific
             {
                 Logger.Warn(ex, "Timeout validating user session");
             }
-            catch (Exception)
+            catch (RetrieveTokenException)
             {
                 ExpireSession();
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex, "Error validating user session");
             }
         }
 

@@ -62,6 +62,21 @@ public class BrandMethodsTests
     }
 
     [Fact]
+    public async Task GalvavioValidationEndsTheSessionOnlyWhenTheRefreshIsRefused()
+    {
+        var methods = QbMethods();
+        _settings.LoginUser = new LoginUser { UserName = "ana", IdToken = "t", RefreshToken = "r" };
+        _tokenManager.Refresh = _ => throw new HttpRequestException("offline");
+        await methods.ValidateUser();
+        Assert.True(_settings.IsUserLoggedIn());
+
+        _tokenManager.Refresh = _ => throw new RetrieveTokenException("refused");
+        await methods.ValidateUser();
+        Assert.False(_settings.IsUserLoggedIn());
+        Assert.Equal(1, _sessionsInvalidated);
+    }
+
+    [Fact]
     public async Task DraleDexValidationEndsTheSessionOnlyWhenTheServerRejectsIt()
     {
         _settings.LoginUser = new LoginUser { UserName = "ana", IsPremium = true };
