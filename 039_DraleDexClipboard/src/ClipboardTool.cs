@@ -53,6 +53,8 @@ public class ClipboardTool
         var interopWindow = new WindowInteropHelper(_mainWindow);
 
         NativeMethods.UnregisterClipboardFormatListener(interopWindow.Handle);
+
+        ComponentDispatcher.ThreadPreprocessMessage -= ThreadPreprocessMessage;
     }
 
     public void CopyTextAndSend()
@@ -89,6 +91,8 @@ public class ClipboardTool
 
     private async void ReadClipboardAndSendToEditor()
     {
+        bool invoked = false;
+
         for(int i = 0; i < 5; i++)
         {
             try
@@ -108,6 +112,7 @@ public class ClipboardTool
                         Logger.Error("not possible to substring " + u.Message);
                     }
 
+                    invoked = true;
                     _callback.Invoke(currentString, true);
                     Clipboard.Clear();
 
@@ -122,6 +127,7 @@ public class ClipboardTool
 
                     string htmlContent = Rtf.ToHtml(rtfContent.ToString());
 
+                    invoked = true;
                     _callback.Invoke(htmlContent, true);
                     Clipboard.Clear();
 
@@ -132,12 +138,14 @@ public class ClipboardTool
 
                 if(!string.IsNullOrEmpty(currentText))
                 {
+                    invoked = true;
                     _callback.Invoke(currentText, false);
                     Clipboard.Clear();
 
                     return;
                 }
 
+                invoked = true;
                 _callback.Invoke(string.Empty, false);
                 Clipboard.Clear();
 
@@ -145,18 +153,31 @@ public class ClipboardTool
             }
             catch(COMException e)
             {
-                _ = e;
+                Logger.Error(e, "Clipboard access failed");
+
+                if(invoked)
+                {
+                    return;
+                }
 
                 await Task.Delay(300);
             }
             catch(TypeInitializationException e)
             {
-                _ = e;
+                Logger.Error(e, "Clipboard access failed");
+                if(invoked)
+                {
+                    return;
+                }
                 await Task.Delay(300);
             }
             catch(Exception e)
             {
-                _ = e;
+                Logger.Error(e, "Clipboard access failed");
+                if(invoked)
+                {
+                    return;
+                }
                 await Task.Delay(300);
             }
         }
