@@ -11,6 +11,7 @@ public static class ProcessHelper
         foreach (var process in processes)
         {
             TryKill(process);
+            process.Dispose();
         }
     }
 
