@@ -127,6 +127,7 @@ namespace DraleDex.LanguageResource
                 if (obj == null)
                     throw new System.InvalidCastException("Type '" + obj.GetType().FullName + "' does not derive from type 'ContentControl'.");
 
+                str = null;
                 try
                 {
                     id = (string)obj.GetValue(ContentIdProperty);
@@ -149,7 +150,7 @@ namespace DraleDex.LanguageResource
                     obj.SetValue(DataGridColumn.HeaderProperty, str);
                 else if (obj.GetType() == typeof(MenuItem))
                     obj.SetValue(HeaderedItemsControl.HeaderProperty, str);
-                else if (obj.GetType() == typeof(Window))
+                else if (obj is Window)
                     obj.SetValue(Window.TitleProperty, str);
                 else if (obj.GetType() == typeof(TextBlock))
                     obj.SetValue(TextBlock.TextProperty, str);
@@ -226,7 +227,7 @@ namespace DraleDex.LanguageResource
                 obj.SetValue(DataGridColumn.HeaderProperty, str);
             else if (obj.GetType() == typeof(MenuItem))
                 obj.SetValue(HeaderedItemsControl.HeaderProperty, str);
-            else if (obj.GetType() == typeof(Window))
+            else if (obj is Window)
                 obj.SetValue(Window.TitleProperty, str);
             else if (obj.GetType() == typeof(TextBlock))
                 obj.SetValue(TextBlock.TextProperty, str);
