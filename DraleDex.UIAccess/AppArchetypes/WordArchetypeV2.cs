@@ -880,12 +880,12 @@ namespace DraleDex.UIAccess.AppArchetypes
                         : WordPositionToFullTextIndex(sentenceRange.Start);
 
                     // Disambiguate duplicate sentences by counting earlier occurrences.
-                    var wordCharsBeforeSentence = CountOccurrencesBefore(_fullText, sentenceText, fullTextIndex);
+                    var occurrencesBeforeSentence = CountOccurrencesBefore(_fullText, sentenceText, fullTextIndex);
                     Logger.Debug("GetCursorPositionViaNetOffice: fullTextIndex={0}, occurrenceIndex={1}",
-                        fullTextIndex, wordCharsBeforeSentence);
+                        fullTextIndex, occurrencesBeforeSentence);
 
                     var searchPos = 0;
-                    for (var occ = 0; occ <= wordCharsBeforeSentence; occ++)
+                    for (var occ = 0; occ <= occurrencesBeforeSentence; occ++)
                     {
                         var localIdx = _fullText.IndexOf(sentenceText, searchPos, StringComparison.Ordinal);
                         if (localIdx < 0)
@@ -897,7 +897,7 @@ namespace DraleDex.UIAccess.AppArchetypes
                             Logger.Debug("GetCursorPositionViaNetOffice: sentence text not found in full text at occurrence {0}, falling back to raw selection", occ);
                             return ToFullTextSpace(selection.Start, selection.End, selection.Text);
                         }
-                        if (occ == wordCharsBeforeSentence)
+                        if (occ == occurrencesBeforeSentence)
                         {
                             var localStart = localIdx;
                             var localEnd = localIdx + sentenceText.Length;
