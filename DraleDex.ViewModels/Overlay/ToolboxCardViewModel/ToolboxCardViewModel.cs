@@ -686,24 +686,24 @@ namespace DraleDex.ViewModels.Overlay.ToolboxCardViewModel
                     .Where(mode => 
                         mode.AvailableLanguages.Count == 0 || mode.AvailableLanguages.Any(e => e.Equals(DetectedSourceLanguage)))
                     .ToList();
-                var temp = listModes
+                var tabModes = listModes
                     .Take(3)
                     .ToList();
-                var temp2 = listModes
+                var comboModes = listModes
                     .Skip(3)
                     .ToList();
-                if (temp2.Count > 0)
+                if (comboModes.Count > 0)
                 {
-                    temp2.Insert(0, _moreIndicator);
-                    ToolboxComboBoxOptions = temp2;
+                    comboModes.Insert(0, _moreIndicator);
+                    ToolboxComboBoxOptions = comboModes;
                 }
                 else
                 {
                     ToolboxComboBoxOptions = null;
                 }
 
-                temp.Insert(0, _dummyOption);
-                ToolboxTabsOptions = temp;
+                tabModes.Insert(0, _dummyOption);
+                ToolboxTabsOptions = tabModes;
         }
 
         public void Dispose()
