@@ -19,6 +19,7 @@ using NLog;
 using System.Diagnostics;
 using System.Threading;
 using System.Windows.Threading;
+using DraleDex.UIAccess.Common;
 
 namespace DraleDex.UIAccess
 {  
@@ -554,7 +555,7 @@ namespace DraleDex.UIAccess
                     }
                 }
 
-                var positions = _currentApp.GetOnScreenTextPosition(sentences.FirstOrDefault().Start, sentences.LastOrDefault().End, -1000, phrase);
+                var positions = _currentApp.GetOnScreenTextPosition(sentences.FirstOrDefault().Start, sentences.LastOrDefault().End, AutomationConstants.DocumentRangeIndex, phrase);
 
                 if (positions is { Count: > 0 })
                 {

@@ -236,7 +236,7 @@ namespace DraleDex.UIAccess.AppArchetypes
 
         private IUIAutomationTextRange? TryResolveLineAnchored(IUIAutomationTextPattern textPattern, int start, int end, int range)
         {
-            if (range != -1000)
+            if (range != AutomationConstants.DocumentRangeIndex)
             {
                 return null;
             }
@@ -251,7 +251,7 @@ namespace DraleDex.UIAccess.AppArchetypes
                 return phrase.ReplaceLineEndings("\n");
             }
 
-            if (range != -1000)
+            if (range != AutomationConstants.DocumentRangeIndex)
             {
                 return string.Empty;
             }

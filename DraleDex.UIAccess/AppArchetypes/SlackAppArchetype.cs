@@ -7,6 +7,7 @@ using static DraleDex.Common.Constants;
 using DraleDex.UIAccess.Common.Model;
 using DraleDex.UIAccess.Helpers;
 using DraleDex.UIAccess.Models.Model;
+using DraleDex.UIAccess.Common;
 
 namespace DraleDex.UIAccess.AppArchetypes
 {
@@ -246,7 +247,7 @@ namespace DraleDex.UIAccess.AppArchetypes
             if (positions.Count == 0)
             {
                 this.Logger.Warn("Could not find phrase, using base implementation");
-                return base.GetOnScreenTextPosition(start, end, -1000, phrase);
+                return base.GetOnScreenTextPosition(start, end, AutomationConstants.DocumentRangeIndex, phrase);
             }
 
             return positions;
@@ -325,7 +326,7 @@ namespace DraleDex.UIAccess.AppArchetypes
             }
 
             this.Logger.Warn($"[OccurrenceResolver] Replace failed via occurrence paths, trying base.Replace phraseLength={originalPhrase?.Length ?? -1}");
-            return base.Replace(start, end, -1000, originalPhrase, replacement);
+            return base.Replace(start, end, AutomationConstants.DocumentRangeIndex, originalPhrase, replacement);
         }
 
         /// <summary>

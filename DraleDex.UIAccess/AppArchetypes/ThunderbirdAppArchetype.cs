@@ -4,6 +4,7 @@ using NLog;
 using static DraleDex.Common.Constants;
 using DraleDex.UIAccess.Common.Model;
 using DraleDex.UIAccess.Helpers;
+using DraleDex.UIAccess.Common;
 
 namespace DraleDex.UIAccess.AppArchetypes
 {
@@ -71,12 +72,12 @@ namespace DraleDex.UIAccess.AppArchetypes
 
 		public override List<DraleDex.UIAccess.Common.Model.PositionRectangle> GetOnScreenTextPosition(int start, int end, int range, string phrase)
 		{
-			return base.GetOnScreenTextPosition(start, end, -1000, phrase);
+			return base.GetOnScreenTextPosition(start, end, AutomationConstants.DocumentRangeIndex, phrase);
 		}
 
 		public override bool Replace(int start, int end, int range, string originalPhrase, string replacement)
 		{
-			return base.Replace(start, end, -1000, originalPhrase, replacement);
+			return base.Replace(start, end, AutomationConstants.DocumentRangeIndex, originalPhrase, replacement);
 		}
 
 	}

@@ -104,7 +104,7 @@ namespace DraleDex.UIAccess.AppArchetypes
             if (positions.Count == 0)
             {
                 Logger.Warn($"Could not resolve phrase by line anchoring, using base implementation - phraseLength={phrase?.Length ?? -1}");
-                return base.GetOnScreenTextPosition(start, end, -1000, phrase);
+                return base.GetOnScreenTextPosition(start, end, AutomationConstants.DocumentRangeIndex, phrase);
             }
 
             return positions;
@@ -187,7 +187,7 @@ namespace DraleDex.UIAccess.AppArchetypes
                 return ReplaceSelectedText(replacement);
 
             Logger.Warn($"[OccurrenceResolver] WhatsApp Replace failed via occurrence paths, trying base.Replace phraseLength={originalPhrase.Length}");
-            return base.Replace(start, end, -1000, originalPhrase, replacement);
+            return base.Replace(start, end, AutomationConstants.DocumentRangeIndex, originalPhrase, replacement);
         }
 
         private bool TryLineAnchoredReplace(IUIAutomationElement element, int start, int end,

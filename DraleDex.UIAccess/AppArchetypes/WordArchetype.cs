@@ -205,7 +205,7 @@ namespace DraleDex.UIAccess.AppArchetypes {
         /// </summary>
         private IUIAutomationTextRange ResolveTextRange(IUIAutomationTextPattern textPattern, int start, int end, int range, string phrase)
         {
-            if (range == -1000)
+            if (range == AutomationConstants.DocumentRangeIndex)
             {
                 var resolved = OccurrenceResolver.ResolveTextRange(phrase, start, end, range, textPattern);
                 if (resolved != null) return resolved;

@@ -13,6 +13,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Application = NetOffice.WordApi.Application;
 using Task = System.Threading.Tasks.Task;
+using DraleDex.UIAccess.Common;
 
 namespace DraleDex.UIAccess.AppArchetypes
 {
@@ -468,7 +469,7 @@ namespace DraleDex.UIAccess.AppArchetypes
             var targetStart = start;
             var targetEnd = end;
 
-            if (range != -1000 && range >= 0 && range < _visibleRangeOffsets.Length)
+            if (range != AutomationConstants.DocumentRangeIndex && range >= 0 && range < _visibleRangeOffsets.Length)
             {
                 var offset = _visibleRangeOffsets[range];
                 if (offset < 0)
@@ -480,7 +481,7 @@ namespace DraleDex.UIAccess.AppArchetypes
                 targetEnd = end + offset;
             }
 
-            var replaced = range == -1000
+            var replaced = range == AutomationConstants.DocumentRangeIndex
                 ? ReplaceViaNetOfficeMapped(targetStart, targetEnd, originalPhrase, replacement)
                 : ReplaceViaNetOfficeByOccurrence(targetStart, targetEnd, originalPhrase, replacement);
             if (replaced)
@@ -1117,7 +1118,7 @@ namespace DraleDex.UIAccess.AppArchetypes
 
         private IUIAutomationTextRange? ResolveTextRange(IUIAutomationTextPattern textPattern, int start, int end, int range, string phrase)
         {
-            if (range == -1000)
+            if (range == AutomationConstants.DocumentRangeIndex)
             {
                 var rangeElement = OccurrenceResolver.ResolveTextRange(phrase, start, end, range, textPattern);
                 if (rangeElement != null)

@@ -3,6 +3,7 @@ using NLog;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DraleDex.UIAccess.Common;
 
 namespace DraleDex.UIAccess.Helpers;
 
@@ -33,7 +34,7 @@ internal sealed class OccurrenceTextRangeResolver(
       var fullText = fullTextProvider();
 
       if (string.IsNullOrEmpty(phrase) &&
-          rangeIndex == -1000 &&
+          rangeIndex == AutomationConstants.DocumentRangeIndex &&
           rangeStart >= 0 && rangeEnd > rangeStart && rangeEnd <= fullText.Length)
       {
         phrase = fullText[rangeStart..rangeEnd];
@@ -128,7 +129,7 @@ internal sealed class OccurrenceTextRangeResolver(
 
   private int ResolveDocumentStart(string fullText, int rangeStart, int rangeEnd, int rangeIndex, string phrase)
   {
-    var visibleTexts = rangeIndex == -1000
+    var visibleTexts = rangeIndex == AutomationConstants.DocumentRangeIndex
       ? Array.Empty<string>()
       : visibleTextsProvider();
 
@@ -152,7 +153,7 @@ internal sealed class OccurrenceTextRangeResolver(
     if (!string.IsNullOrEmpty(phrase) && PhraseOccurrenceHelper.PhraseAtPosition(fullText, documentStart, phrase))
       return phrase;
 
-    if (rangeIndex == -1000 &&
+    if (rangeIndex == AutomationConstants.DocumentRangeIndex &&
         rangeStart >= 0 && rangeEnd > rangeStart && rangeEnd <= fullText.Length)
     {
       var extracted = fullText[rangeStart..rangeEnd];
@@ -409,7 +410,7 @@ internal sealed class OccurrenceTextRangeResolver(
     IUIAutomationTextPattern textPattern)
   {
     var rangeObject = TextPatternHelper.GetRangeElementWithoutFindText(start, end,
-      -1000, phrase, textPattern);
+      AutomationConstants.DocumentRangeIndex, phrase, textPattern);
 
     if (rangeObject == null)
       return null;

@@ -1,6 +1,7 @@
 using NLog;
 using System;
 using System.Linq;
+using DraleDex.UIAccess.Common;
 
 namespace DraleDex.UIAccess.Helpers;
 
@@ -97,7 +98,7 @@ internal static class PhraseOccurrenceHelper
 
   internal static int GetRangeStartOffset(string fullText, string[] visibleTexts, int rangeIndex)
   {
-    if (rangeIndex == -1000)
+    if (rangeIndex == AutomationConstants.DocumentRangeIndex)
       return 0;
 
     if (rangeIndex < 0 || rangeIndex >= visibleTexts.Length)
