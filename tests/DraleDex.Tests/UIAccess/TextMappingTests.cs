@@ -1,3 +1,4 @@
+using DraleDex.UIAccess.Common;
 using DraleDex.UIAccess.Common.Model;
 using DraleDex.UIAccess.Helpers;
 using DraleDex.UIAccess.Models.Model;
@@ -6,7 +7,7 @@ namespace DraleDex.Tests.UIAccess;
 
 public class TextMappingTests
 {
-    private const int Document = -1000;
+    private const int Document = AutomationConstants.DocumentRangeIndex;
 
     [Fact]
     public void ResolveDocumentStart_AddsTheVisibleRangeBase_AndRecoversStaleHintsByOccurrence()

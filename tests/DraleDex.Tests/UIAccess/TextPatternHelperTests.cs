@@ -1,3 +1,4 @@
+using DraleDex.UIAccess.Common;
 using DraleDex.UIAccess.Helpers;
 using Interop.UIAutomationClient;
 
@@ -5,7 +6,7 @@ namespace DraleDex.Tests.UIAccess;
 
 public class TextPatternHelperTests
 {
-    private const int Document = -1000;
+    private const int Document = AutomationConstants.DocumentRangeIndex;
     private const string Text = "the cat saw the dog";
 
     private static (int Start, int End) Span(IUIAutomationTextRange range) =>
