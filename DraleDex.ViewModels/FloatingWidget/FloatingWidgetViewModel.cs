@@ -61,7 +61,7 @@ public partial class FloatingWidgetViewModel : ObservableObject, IDisposable
     /// The text field rectangle last passed to Show, used as the anchor by AlignWidget and
     /// SnapPosition.
     /// </summary>
-    private PositionRectangle _positionPosition;
+    private PositionRectangle _textFieldPosition;
     /// <summary>
     /// Weakly held so a closed window can be collected; UpdateCaretPosition checks it again on
     /// every use.
@@ -382,7 +382,7 @@ public partial class FloatingWidgetViewModel : ObservableObject, IDisposable
         }
 
         _currentAppName = appName;
-        _positionPosition = positionRectangle;
+        _textFieldPosition = positionRectangle;
         _showRequested = true;
 
         if (textEmpty)
@@ -471,14 +471,14 @@ public partial class FloatingWidgetViewModel : ObservableObject, IDisposable
 
     public PositionRectangle GetTextFieldPosition()
     {
-        return _positionPosition;
+        return _textFieldPosition;
     }
 
     public void SnapPosition(Point widgetTopLeft, Rect? workingArea = null)
     {
         // Finds the corner nearest to the dropped position relative to the stored field rectangle,
         // optionally limited to the given working area.
-        var alignment = SnapPointHelper.GetClosestAlignment(widgetTopLeft, _positionPosition,
+        var alignment = SnapPointHelper.GetClosestAlignment(widgetTopLeft, _textFieldPosition,
             WidgetAnchorHelper.CollapsedWidth, WidgetAnchorHelper.Height, workingArea);
 
         // Stored before realigning so the next Show for the same app uses this corner.
@@ -493,7 +493,7 @@ public partial class FloatingWidgetViewModel : ObservableObject, IDisposable
     /// </summary>
     private void AlignWidget(WidgetAlignment alignment, CancellationToken cancellationToken = default)
     {
-        var position = WidgetAnchorHelper.CalculateWidgetPosition(_positionPosition, alignment, WidgetAnchorHelper.CollapsedWidth);
+        var position = WidgetAnchorHelper.CalculateWidgetPosition(_textFieldPosition, alignment, WidgetAnchorHelper.CollapsedWidth);
         var newTopPosition = position.Y;
         var newLeftPosition = position.X;
 
