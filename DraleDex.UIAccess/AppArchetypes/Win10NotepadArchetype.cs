@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using static DraleDex.Common.Constants;
-using DraleDex.UIAccess.Common;
 using DraleDex.UIAccess.Common.Model;
 using DraleDex.UIAccess.Helpers;
 using Interop.UIAutomationClient;
@@ -119,8 +118,7 @@ namespace DraleDex.UIAccess.AppArchetypes
             if (currentElement == null) return 0;
             var textPattern = TextPatternHelper.GetTextPattern(currentElement);
 
-            var visibleRanges = textPattern?.GetVisibleRanges();
-            var textRange = range == AutomationConstants.DocumentRangeIndex ? textPattern?.DocumentRange : visibleRanges?.GetElement(range);
+            var textRange = TextPatternHelper.GetBaseRange(range, textPattern);
             var valueString = textRange?.GetText(limitPosition);
             var count = valueString?.Count(c => c.Equals('\n'));
             return count ?? 0;

@@ -280,7 +280,7 @@ internal static class TextPatternHelper
         return rectangles;
     }
 
-    private static IUIAutomationTextRange? GetBaseRange(int range, IUIAutomationTextPattern? textPattern)
+    internal static IUIAutomationTextRange? GetBaseRange(int range, IUIAutomationTextPattern? textPattern)
     {
         if (textPattern is null)
         {
