@@ -100,7 +100,7 @@ public partial class BrowserExtensionItemsViewModel : ObservableObject, IDisposa
 
     private void ApplyProductState(ProductType productType, ProductStateInfo productState)
     {
-        if (productType == ProductType.WordPlugin) return;
+        if (productType is ProductType.WordPlugin or ProductType.MicrosoftStore) return;
 
         var extension = BrowserExtensions
             .FirstOrDefault(x => x.ProductType == productType);

@@ -5,6 +5,7 @@ using DraleDex.EventAggregator.Events;
 using DraleDex.Tests.Doubles;
 using Galvavio.Extensions;
 using Galvavio.ProductStateManager;
+using DraleDex.ViewModels.Common.ViewModels;
 
 namespace DraleDex.Tests.Services;
 
@@ -51,5 +52,19 @@ public class ProductStateManagerTests
         extensions.EdgeStatus = [new BrowserExtensionStatus { Installed = true, IsExternallyUninstalled = true }];
         await manager.RefreshInstallationStatesAsync();
         Assert.Equal(ProductInstallationState.Blacklisted, Edge());
+    }
+
+    [Fact]
+    public void ExtensionRows_ListOnlyBrowserProducts_WhenTheDesktopConnectionChanges()
+    {
+        var events = new EventAggregatorImpl();
+        var extensions = new FakeExtensionManager();
+        using var manager = new ProductStateManager(new TestAppSettings(), new NoAnalytics(), events, extensions, new QbSpecificConstants(), new RecordingCommandSender()) { IsAppInRegistery = _ => false };
+        using var rows = new BrowserExtensionItemsViewModel(new NoAnalytics(), extensions, new QbSpecificConstants(), (_, _, _) => { }, events, new TestAppSettings(), manager);
+
+        foreach (var state in new[] { ProductConnectionState.Connected, ProductConnectionState.Disconnected })
+            events.PublishAndRetain(new ConnectedProductChangedEvent { InstanceId = "desktop-1", Product = ProductType.MicrosoftStore, State = state });
+
+        Assert.DoesNotContain(rows.BrowserExtensions, x => x.ProductType == ProductType.MicrosoftStore);
     }
 }
