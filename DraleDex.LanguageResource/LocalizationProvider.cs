@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Resources;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -12,8 +13,9 @@ namespace DraleDex.LanguageResource
         public enum CultureLanguagesName { de, fr, es, en, nl, pt_BR, pt = pt_BR }
         public static CultureLanguagesName AppLanguages { get; set; } = LanguageCodeToCultureLanguagesName(CultureInfo.CurrentUICulture.Name);
 
-        private static readonly List<DependencyObject> ContentObjects;
-        private static readonly List<DependencyObject> TitleObjects;
+        // Weakly held, so a closed window and its controls can still be collected.
+        private static readonly ConditionalWeakTable<DependencyObject, object> ContentObjects;
+        private static readonly ConditionalWeakTable<DependencyObject, object> TitleObjects;
 
         public static DependencyProperty ContentIdProperty;
         public static DependencyProperty TitleIdProperty;
@@ -28,8 +30,8 @@ namespace DraleDex.LanguageResource
                 typeof(object),
                 typeof(LocalizationProvider),
                 new FrameworkPropertyMetadata(null, OnValueChanged));
-            ContentObjects = [];
-            TitleObjects = [];
+            ContentObjects = new();
+            TitleObjects = new();
         }
 
         internal static CultureLanguagesName LanguageCodeToCultureLanguagesName(string code)
@@ -122,7 +124,7 @@ namespace DraleDex.LanguageResource
             var id = string.Empty;
             var str = string.Empty;
 
-            foreach (var obj in ContentObjects)
+            foreach (var (obj, _) in ContentObjects)
             {
                 if (obj == null)
                     throw new System.InvalidCastException("Type '" + obj.GetType().FullName + "' does not derive from type 'ContentControl'.");
@@ -157,7 +159,7 @@ namespace DraleDex.LanguageResource
                 else
                     obj.SetValue(ContentControl.ContentProperty, str);
             }
-            foreach (var obj in TitleObjects)
+            foreach (var (obj, _) in TitleObjects)
             {
                 if (obj == null)
                     throw new System.InvalidCastException(string.Format("Type '{0}' does not derive from type 'ContentControl'.", obj.GetType().FullName));
@@ -234,8 +236,7 @@ namespace DraleDex.LanguageResource
             else
                 obj.SetValue(ContentControl.ContentProperty, str);
 
-            if (!ContentObjects.Contains(obj))
-                ContentObjects.Add(obj);
+            ContentObjects.AddOrUpdate(obj, null);
         }
 
         private static void OnTitleIDChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
@@ -256,8 +257,7 @@ namespace DraleDex.LanguageResource
                 return;
 
             obj.SetValue(Window.TitleProperty, str);
-            if (!TitleObjects.Contains(obj))
-                TitleObjects.Add(obj);
+            TitleObjects.AddOrUpdate(obj, null);
         }
 
         public static object GetValue(DependencyObject d)
