@@ -122,24 +122,32 @@ namespace DesktopErrorFinder.UIOverlay
 
             Logger.Error($"Unhandled Exception ({exception.GetType()}) : {exception.Message}");
 
-            var errorFile =
-                await ApplicationData.Current.LocalCacheFolder.CreateFileAsync("Error.txt",
-                    CreationCollisionOption.OpenIfExists);
-
-            while (exception != null)
-            {
-                await FileIO.AppendTextAsync(errorFile, "-----------------------------------------------------------------------------");
-                await FileIO.AppendTextAsync(errorFile, "Date : " + DateTime.Now);
-                await FileIO.AppendTextAsync(errorFile, "\n");
-
-                await FileIO.AppendTextAsync(errorFile, "Type      : " + exception.GetType().FullName);
-                await FileIO.AppendTextAsync(errorFile, "Message   : " + exception.Message);
-                await FileIO.AppendTextAsync(errorFile, "StackTrace: " + exception.StackTrace);
-
-                exception = exception.InnerException;
-            }
-
+            // Set before the first await: the dispatcher reads it when this handler returns.
             e.Handled = true;
+
+            try
+            {
+                var errorFile =
+                    await ApplicationData.Current.LocalCacheFolder.CreateFileAsync("Error.txt",
+                        CreationCollisionOption.OpenIfExists);
+
+                while (exception != null)
+                {
+                    await FileIO.AppendTextAsync(errorFile, "-----------------------------------------------------------------------------");
+                    await FileIO.AppendTextAsync(errorFile, "Date : " + DateTime.Now);
+                    await FileIO.AppendTextAsync(errorFile, "\n");
+
+                    await FileIO.AppendTextAsync(errorFile, "Type      : " + exception.GetType().FullName);
+                    await FileIO.AppendTextAsync(errorFile, "Message   : " + exception.Message);
+                    await FileIO.AppendTextAsync(errorFile, "StackTrace: " + exception.StackTrace);
+
+                    exception = exception.InnerException;
+                }
+            }
+            catch (Exception localEx)
+            {
+                Logger.Error("Failed to write exception to local file: " + localEx.Message, localEx);
+            }
         }
 
         private void AppOnStartup(object sender, StartupEventArgs e)
