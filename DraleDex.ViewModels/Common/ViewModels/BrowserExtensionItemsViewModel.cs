@@ -88,10 +88,6 @@ public partial class BrowserExtensionItemsViewModel : ObservableObject, IDisposa
 
         foreach (var productState in allStates)
         {
-            var productType = productState.Key;
-            if (productType is ProductType.WordPlugin or ProductType.MicrosoftStore)
-                continue;
-
             ApplyProductState(productState.Key, productState.Value);
         }
 
